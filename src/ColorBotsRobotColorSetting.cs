@@ -1,0 +1,14 @@
+using System;
+using EK.Assets;
+using EK.Managers;
+using UnityEngine;
+
+/// <summary>
+/// Links a robot colour to an index into colour data.
+/// </summary>
+[Serializable]
+public class ColorBotsRobotColorSetting
+{
+    public ColorBotsRobotColor RobotColor;
+    public int ColorDataIndex;
+}

@@ -1,0 +1,11 @@
+namespace GooglePlayGames.BasicApi.Events
+{
+    public enum EventVisibility
+    {
+        /// <summary>
+        /// Values start at 1, so a zero EventVisibility matches neither member.
+        /// </summary>
+        Hidden = 1,
+        Revealed = 2
+    }
+}

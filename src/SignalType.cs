@@ -1,0 +1,47 @@
+/// <summary>
+/// Members take implicit values in declaration order, so inserting or reordering one shifts every
+/// later value. Append new signals at the end.
+/// </summary>
+public enum SignalType
+{
+	TestSignal,
+	CoreInitializeComplete,
+	ColoringDrawerClosed,
+	SelectColor,
+	SelectPattern,
+	SelectColoringTool,
+	SelectBrush,
+	SelectSticker,
+	SelectStamp,
+	DragSticker,
+	RefreshColoringPage,
+	Undo,
+	Redo,
+	RemoveActiveSticker,
+	PlacedSticker,
+	RemovedSticker,
+	TransformStickerStart,
+	TransformStickerEnd,
+	UndoItemAdded,
+	SelectStampColor,
+	SelectEffect,
+	DrawSticker,
+	HabitatTreasureMoved,
+	TriggerReaction,
+	TriggerInvestigate,
+	RegisterSpawnSet,
+	CostumeDrop,
+	CostumeSelect,
+	TreatRemoved,
+	PetWashReset,
+	EnvObjectDrop,
+	LocationInitialized,
+	LocationLeaving,
+	CreativityAwarded,
+	RewardEarned,
+	MiniGameRoundFinished,
+	MiniGameFinished,
+	ColoringToolsOpened,
+	CostumeDragStart,
+	WebDownloadComplete
+}
