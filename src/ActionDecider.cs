@@ -1,5 +1,4 @@
 using UnityEngine;
-using Managers;
 using System.Collections.Generic;
 
 [System.Serializable]

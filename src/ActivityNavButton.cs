@@ -1,7 +1,5 @@
 using System;
-using Managers;
 using Red;
-using UI.State.Encounters;
 using UnityEngine;
 using UnityEngine.UI;
 

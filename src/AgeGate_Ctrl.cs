@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Red;
-using Red.RedTween;
+using static Red.RedTween;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using System;
-using Managers;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using logic;
 
 [Serializable]
 public class ArtWorkMoldSaveInfo : ArtWorkSaveInfo

@@ -77,7 +77,7 @@ public class ArtWorkView_Ctrl : DialogController
 			// size and back, on track 1, while track 0 fades it in.
 			float size = SaveCheckmark.transform.localScale.x;
 
-			_animateCheckmark = Red.RedTween.RedTween.CreateSet("AnimateCheckmark");
+			_animateCheckmark = Red.RedTween.CreateSet("AnimateCheckmark");
 			_animateCheckmark.Track(0).AddUIFadeTo(SaveCheckmark, 1, 0.25f, Red.EaseType.Linear);
 			_animateCheckmark.Track(1).AddScaleTo(SaveCheckmark.gameObject, size * 1.25f, 0.25f, Red.EaseType.EaseInBack);
 			_animateCheckmark.Track(1).AddScaleTo(SaveCheckmark.gameObject, size, 0.25f, Red.EaseType.EaseOutBack);

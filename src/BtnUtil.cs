@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-using Zen;
-using Managers;
 
 /// <summary>
 /// Squashes AnimTarget to 80% on pointer down and pops it back through 110% on release or exit. A

@@ -1,6 +1,4 @@
 using UnityEngine;
-using EK.Managers;
-using EK;
 using Red;
 
 public class ColorBotsBucket : MonoBehaviour

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using EK.Managers;
-using EK;
 using Red;
 
 public class ColorBotsDoor : MonoBehaviour

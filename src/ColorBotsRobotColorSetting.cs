@@ -1,6 +1,4 @@
 using System;
-using EK.Assets;
-using EK.Managers;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Managers;
 
 /// <summary>
 /// Shows the objective markers for the ColorBots game.

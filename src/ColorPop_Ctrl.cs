@@ -1,5 +1,4 @@
 using UnityEngine;
-using Managers;
 
 /// <summary>
 /// Shows the objective markers for the ColorPop game, sized from the current location.

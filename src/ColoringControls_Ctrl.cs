@@ -98,7 +98,7 @@ public class ColoringControls_Ctrl : DialogController
     {
         if (_coloringSurface == null) return;
 
-        Red.Signal.Send(SignalType.RefreshColoringPage);
+        Signal.Send(SignalType.RefreshColoringPage);
     }
 
     public void OnBrushDropdownChanged(int value)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Managers;
 using Red;
 using UnityEngine;
 using UnityEngine.AI;

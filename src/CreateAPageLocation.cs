@@ -1,6 +1,5 @@
 using System.Collections;
 using GameTools;
-using logic;
 using Red;
 using UnityEngine;
 

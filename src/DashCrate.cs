@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Managers;
 
 /// <summary>
 /// Crate that bursts when dashed into, pushing bodies resting above it.

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Managers;
 
 /// <summary>
 /// Prop knocked away once when dashed into, with optional animation trigger, effect and sound.

@@ -1,4 +1,3 @@
-using TaltaVex;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using BehaviorTools;
 using System;
 using System.Collections.Generic;
 
@@ -140,3 +139,6 @@ public class DataHub : GameTools.ManagerBase {
 
 public delegate void DataWriteDelegate(bool success);
 public delegate void DataLoadDelegate<T>(T data, bool success);
+
+// The debug screens import this namespace for DataHub; DataHub itself stays in the global namespace.
+namespace GameTools.DataHub { }

@@ -1,5 +1,4 @@
 using Red;
-using Puzzle;
 using System;
 using System.Text;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Zen;
 
 public class ExitAppConfirm : MonoBehaviour
 {

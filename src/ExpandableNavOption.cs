@@ -1,5 +1,4 @@
 using UnityEngine;
-using Managers;
 using Red;
 
 /// <summary>

@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Zen;
 using Red;
-using Managers;
 
 /// <summary>
 /// Derives from EventTrigger so the drag and pointer overrides get input without entries being

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Red;
-using Managers;
 
 /// <summary>
 /// One tile in the free-draw list: either the "new page" tile (no data) or a saved page.

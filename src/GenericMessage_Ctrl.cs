@@ -1,5 +1,4 @@
 using UnityEngine;
-using Managers;
 using UnityEngine.UI;
 using System;
 

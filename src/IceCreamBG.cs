@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using Med;
 
 /// <summary>
 /// Spawns at most one random background prop as a child when created, and destroys it with this

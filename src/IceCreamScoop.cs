@@ -1,4 +1,3 @@
-using Med;
 using UnityEngine;
 
 [RequireComponent(typeof(Collider2D))]

@@ -1,4 +1,3 @@
-using Med;
 using UnityEngine;
 using UnityEngine.UI;
 

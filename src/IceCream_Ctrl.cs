@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using UnityEngine.Purchasing;
 
 using Red;
-using Red.RedTween;
+using static Red.RedTween;
 
 /// <summary>
 /// Dialog that holds no logic beyond the enter and exit calls it passes on to its base class.

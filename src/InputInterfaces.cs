@@ -4,8 +4,11 @@ using UnityEngine;
 /// Groups the input callback contracts; each receives screen positions in the same space as Unity's
 /// touch and mouse input.
 /// </summary>
-public class InputInterfaces
+namespace InputInterfaces
 {
+	public interface ITapListener { void OnTap (Vector3 position); }
+	public interface IKeyListener { void OnKeyDown (Keystroke key); }
+	public interface ISwipeListener { void OnSwipe (Vector3 start, Vector3 end, float time); }
 	public interface IDownListener
 	{
 		void OnDown (Vector3 position);

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Spine.Unity;
 using Red;
-using Managers;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Kingdom.Config;
 using UnityEngine;
 using UnityEngine.AI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using TaltaVex;
 using System.Collections;
 using Red;
 using System.Collections.Generic;

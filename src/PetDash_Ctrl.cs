@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.Purchasing;
 
 using Red;
-using Red.RedTween;
+using static Red.RedTween;
 
 public class PetDash_Ctrl : DialogController
 {

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Red;
 using UnityEngine;
-using GameTools.InputInterfaces;
+using InputInterfaces;
 
 // -------------------------------------------------------------------------------------------------
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GameTools;
 using InputInterfaces;
-using Managers;
 using Red;
 
 [Serializable]

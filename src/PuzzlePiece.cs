@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Red;
-using Managers;
 
 /// <summary>
 /// Copies its own collider shape onto the slot's collider in Awake, so Slot must be assigned before

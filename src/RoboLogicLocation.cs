@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Red;
+using GameTools;
 using System.Linq;
 using UnityEngine;
 
@@ -82,7 +83,7 @@ public class RoboLogicLocation : LocationController, InputInterfaces.IDownListen
     public SimpleEffect TargetHitFX;
     public SimpleEffect DropTileFX;
 
-    [Red.EditorReadOnly]
+    [EditorReadOnly]
     public bool IsPlaying = false;
 
     #endregion

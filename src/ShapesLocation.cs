@@ -7,7 +7,6 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using OnBoard;
 
 public class ShapesLocation : LocationController, InputInterfaces.ITapListener, InputInterfaces.IDragListener
 {

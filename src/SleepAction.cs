@@ -1,4 +1,3 @@
-using Game.Virtua;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Zen;
 using Red;
 using UnityEngine.UI;
 using System.Collections;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Red;
-using Managers;
 
 /// <summary>
 /// Draggable soap: sticks to the wash surface, tints suds on contact and accumulates scrub time

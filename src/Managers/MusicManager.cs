@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using GameTools;
 using Red;
 
-namespace Managers
-{
 	public class MusicManager : ManagerBase
 	{		
         MusicId                 _currMusic          = MusicId.None;
@@ -176,4 +174,3 @@ namespace Managers
         }
         #endregion Fade / Anim
     }
-}

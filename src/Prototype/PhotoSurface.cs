@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using SuperBlur;
-using Managers;
 
 /// <summary>
 /// Drives the camera sketch filter: it draws each camera frame into a fixed-size preview texture,

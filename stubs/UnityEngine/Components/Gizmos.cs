@@ -1,0 +1,14 @@
+// Stand-in for the Unity engine (UnityEngine): Gizmos, the editor's debug drawing; it keeps the colour and draws nothing
+using System;
+
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+    }
+}
