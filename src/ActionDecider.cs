@@ -165,7 +165,7 @@ public class ActionDecider
         {
             // Environment is null at init so we need to look up instead
             Camera cam = Camera.main;
-            HabitatLocation habitat = LocationManager.GetCurrentLocation<HabitatLocation>();
+            HabitatLocation habitat = Managers.LocationManager.GetCurrentLocation<HabitatLocation>();
             if (habitat != null)
                 cam = habitat.Env.EnvCam;
 

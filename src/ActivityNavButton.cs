@@ -73,7 +73,7 @@ public class ActivityNavButton : MonoBehaviour
 			_press = null;
 		});
 		_press.Play();
-		SoundManager.PlaySound(SoundId.General_Button_Press);
+		Managers.SoundManager.PlaySound(SoundId.General_Button_Press);
 	}
 
 	public void Release()
@@ -96,7 +96,7 @@ public class ActivityNavButton : MonoBehaviour
 				RedTween.ScaleTo(_touched, _originalScale, 0.1f, EaseType.EaseOutQuad, (Action)null);
 				_control.SelectActivity(Activity);
 			}
-			SoundManager.PlaySound(SoundId.General_Button_Release);
+			Managers.SoundManager.PlaySound(SoundId.General_Button_Release);
 		}
 	}
 

@@ -273,7 +273,7 @@ public class AgeGate_Ctrl : DialogController
 
         AnimateEntries.Track(0).AddWait(0f, () =>
         {
-            Managers.SoundManager.PlaySound(passed ? SoundId.General_Jingle_Certificate : SoundId.General_IncorrectBuzz);
+            Managers.SoundManager.PlaySound(passed ? SoundId.General_Jingle_Certificate : SoundId.General_Incorrect);
         });
 
         AnimateEntries.Track(0).AddStepFunction((float val) =>

@@ -62,7 +62,7 @@ public class BookBrowser_Ctrl : DialogController
         // non-4x3 screen get 8 slots.
         if (_books.Length < BooksScroll.Width)
         {
-            if (Managers.Game.ScreenType != UI.ScreenType._4x3 && _books.Length == 6)
+            if (Managers.Game.ScreenType != ScreenAspectType.Tablet && _books.Length == 6)
             {
                 BooksScroll.Width = _books.Length + 2;
             }

@@ -121,7 +121,7 @@ public class BtnUtil : MonoBehaviour
 		// already finished.
 		_press.SetEndAction(() => { _press = null; });
 		_press.Play();
-		SoundManager.PlaySound(SoundId.General_Button_Press);
+		Managers.SoundManager.PlaySound(SoundId.General_Button_Press);
 	}
 
 	public void KillAnimation ()
@@ -156,7 +156,7 @@ public class BtnUtil : MonoBehaviour
 			{
 				PopUp();
 			}
-			SoundManager.PlaySound(SoundId.General_Button_Release);
+			Managers.SoundManager.PlaySound(SoundId.General_Button_Release);
 		}
 	}
 
@@ -190,6 +190,6 @@ public class BtnUtil : MonoBehaviour
 		// true.
 		_press.SetEndAction(() => { _press = null; Release(); });
 		_press.Play();
-		SoundManager.PlaySound(SoundId.General_Button_Press);
+		Managers.SoundManager.PlaySound(SoundId.General_Button_Press);
 	}
 }

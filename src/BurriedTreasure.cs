@@ -36,7 +36,7 @@ public class BurriedTreasure : Touchable
         {
             ShakeComponent.Shake();
             // _taps-1 is passed as the sound index, giving 0 to 3 across the four taps.
-            if(ActivateSound != SoundId.Null) Managers.SoundManager.PlaySound(ActivateSound, _taps-1, null, transform.position);
+            if(ActivateSound != SoundId.Unkknown) Managers.SoundManager.PlaySound(ActivateSound, _taps-1, null, transform.position);
         }
     }
 

@@ -62,7 +62,7 @@ public class ColorBotsDoor : MonoBehaviour
         {
             _animateDoor = RedTween.LocalMoveTo(Door, pos, AnimateTime, AnimateEase, OnAnimateDoorDone, delay);
             // The sound waits the same delay as the tween so it starts with the motion.
-            StartCoroutine(DelayPlaySound(delay, open ? SoundId.ColorBots_Door_Open : SoundId.ColorBots_Door_Close));
+            StartCoroutine(DelayPlaySound(delay, open ? SoundId.ColorBots_DoorOpen : SoundId.ColorBots_DoorClose));
         }
         else
         {

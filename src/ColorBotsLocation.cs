@@ -760,7 +760,7 @@ public class ColorBotsLocation : LocationController, IDragListener
     public void PlayCutscene(ColorBotsRobot lastRobot)
     {
         // A cutscene cannot start while the location is still entering or has no state.
-        if(_state.CurrentState == LocationState.Entering || _state.CurrentState == LocationState.None)
+        if(_state.CurrentState == LocationState.Entering || _state.CurrentState == LocationState.Inactive)
             return;
 
         StopGame();

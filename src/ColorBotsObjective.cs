@@ -37,7 +37,7 @@ public class ColorBotsObjective : DialogModule
         KillAnimations();
     }
 
-    public void SetObjective(bool completed)
+    public void SetObjective(bool completed = false)
     {
         if (completed)
         {

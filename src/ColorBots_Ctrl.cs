@@ -80,7 +80,7 @@ public class ColorBots_Ctrl : DialogController {
     public void CompleteObjective(int index) {
         for (int i = 0; i < _objectives.Length; i++) {
             if (_objectives[i].Index == index) {
-                _objectives[i].SetObjective(isComplete:true);
+                _objectives[i].SetObjective(completed:true);
             }
         }
     }

@@ -37,7 +37,7 @@ public class ColorPop_Ctrl : DialogController {
     #region Class Methods:
     private void Load() {
         // Outside a ColorPop location no objectives are created and _objectives stays null.
-        ColorPopLocation colorPop = LocationManager.GetCurrentLocation<ColorPopLocation>();
+        ColorPopLocation colorPop = Managers.LocationManager.GetCurrentLocation<ColorPopLocation>();
         if (colorPop != null) {
             if (_objectives == null || _objectives.Length <= 0) {
                 _objectives = new ColorPopObjective[colorPop.ObjectiveCount];
@@ -73,7 +73,7 @@ public class ColorPop_Ctrl : DialogController {
     public void CompleteObjective(int index) {
         for (int i = 0; i < _objectives.Length; i++) {
             if (_objectives[i].Index == index) {
-                _objectives[i].SetObjective(isComplete: true);
+                _objectives[i].SetObjective(completed: true);
             }
             
         }

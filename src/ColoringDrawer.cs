@@ -182,4 +182,6 @@ public enum ColorDrawer
     Stickers,
     Templates,
     Effects,
+    Patterns,
+    Stamps,
 }

@@ -243,7 +243,7 @@ public class ColoringTools_Ctrl : DialogController {
 			LoadTools();
 		}
 
-		ToolsScroll.SettleOnStartItem();
+		ToolsScroll.SettleOnStartItem(800f, 1.5f, null);
 
 		Managers.SoundManager.PlaySound(SoundId.Coloring_BoxOpen);		
 	}

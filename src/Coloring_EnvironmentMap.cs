@@ -37,7 +37,7 @@ public class Coloring_EnvironmentMap : EnvironmentMap
 		}
 		StopDelaySound();
 		// Stops the load sound in case the delay has already run out.
-		SoundManager.StopSounds(SoundId.Coloring_OnLoad);
+		Managers.SoundManager.StopSounds(SoundId.Coloring_OnLoad);
 		base.Terminate();
 	}
 
@@ -79,7 +79,7 @@ public class Coloring_EnvironmentMap : EnvironmentMap
 	private IEnumerator DelayPlaySound(float delay, SoundId sfx)
 	{
 		yield return new WaitForSeconds(delay);
-		SoundManager.PlaySound(sfx);
+		Managers.SoundManager.PlaySound(sfx);
 	}
 
 	private void Update()

@@ -158,7 +158,7 @@ public class CrayonSortBox : MonoBehaviour
         if (!IsFull && !_animating)
         {
             crayon.OnDropInBox();
-            SoundManager.PlaySound(SoundId.CrayonSort_CrayonCorrect);
+            Managers.SoundManager.PlaySound(SoundId.CrayonSort_CrayonCorrect);
 
             for (int i = 0; i < _crayons.Length; i++)
             {
@@ -233,7 +233,7 @@ public class CrayonSortBox : MonoBehaviour
     public void OnIncorrect()
     {
         StartCoroutine(ShowFeedback(false));
-        SoundManager.PlaySound(SoundId.CrayonSort_CrayonIncorrect);
+        Managers.SoundManager.PlaySound(SoundId.CrayonSort_CrayonIncorrect);
     }
 
     private IEnumerator ShowFeedback(bool isCorrect)

@@ -153,7 +153,7 @@ public class CrayonSortLocation : LocationController, InputInterfaces.IDownListe
         }
 
         var crayon = CheckRay<CrayonSortCrayon>(position);
-        if (crayon && crayon.State == CrayonSortCrayon.CrayonSortCrayonState.Belt)
+        if (crayon && crayon.State == CrayonSortCrayon.CrayonSortCrayonState.OnBelt)
         {
             crayon.OnRemoveFromBelt();
             _targetCrayon = crayon;
@@ -848,7 +848,7 @@ public class CrayonSortLocation : LocationController, InputInterfaces.IDownListe
                                 for (var i = 0; i < crayonsActive.Length; i++)
                                 {
                                     crayon = crayonsActive [i].GetComponent<CrayonSortCrayon>();
-                                    if (crayon && crayon.State == CrayonSortCrayon.CrayonSortCrayonState.Belt && 
+                                    if (crayon && crayon.State == CrayonSortCrayon.CrayonSortCrayonState.OnBelt && 
                                         crayon.CurrentColor == targetBox.CurrentColor)
                                     {
                                         _onboardingDragTarget = crayon;

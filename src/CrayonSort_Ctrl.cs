@@ -35,7 +35,7 @@ public class CrayonSort_Ctrl : DialogController {
     #region Class Methods:
     private void Load() {
         // Outside a CrayonSort location no objectives are made and _objectives stays null.
-        CrayonSortLocation location = LocationManager.GetCurrentLocation<CrayonSortLocation>();
+        CrayonSortLocation location = Managers.LocationManager.GetCurrentLocation<CrayonSortLocation>();
         if (location != null) {
             if (_objectives == null || _objectives.Length <= 0) {
                 _objectives = new CrayonSortObjective[location.ObjectiveCount];
@@ -67,7 +67,7 @@ public class CrayonSort_Ctrl : DialogController {
     public void CompleteObjective(int index) {
         for (int i = 0; i < _objectives.Length; i++) {
             if (_objectives[i].Index == index) {
-                _objectives[i].SetObjective(isComplete:true);
+                _objectives[i].SetObjective(completed:true);
             }
         }
     }

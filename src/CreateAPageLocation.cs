@@ -549,8 +549,8 @@ public class CreateAPageLocation : LocationController, InputInterfaces.IDownList
                     Vector3 slideDownCursorPos = currCursorPos + (Vector3.down * 75);
 
                     Managers.OnboardingManager.Play(standardCanvas.worldCamera,
-                        new OnboardingGesturePrompt(OnboardingGesture.DRAG, new Vector3[] { slideUpCursorPos, slideDownCursorPos }, markDuration: 0.75f, markDelayTime: 1f),
-                        new OnboardingGesturePrompt(OnboardingGesture.DRAG, new Vector3[] { slideDownCursorPos, slideUpCursorPos }, markDuration: 0.75f, markDelayTime: 0f)
+                        new OnboardingGesturePrompt(OnboardingGesture.DRAG, new Vector3[] { slideUpCursorPos, slideDownCursorPos }, time: 0.75f, delay: 1f),
+                        new OnboardingGesturePrompt(OnboardingGesture.DRAG, new Vector3[] { slideDownCursorPos, slideUpCursorPos }, time: 0.75f, delay: 0f)
                         );
                 }
             }
@@ -565,7 +565,7 @@ public class CreateAPageLocation : LocationController, InputInterfaces.IDownList
             if (photoCaptureDialog != null && standardCanvas != null)
             {
                 Vector3 currCameraTrans = photoCaptureDialog.CaptureButton.position;
-                Managers.OnboardingManager.Play(standardCanvas.worldCamera, new OnboardingGesturePrompt(OnboardingGesture.TAP, new Vector3[] { currCameraTrans }, markDuration: 0.75f, markDelayTime: 1.5f));
+                Managers.OnboardingManager.Play(standardCanvas.worldCamera, new OnboardingGesturePrompt(OnboardingGesture.TAP, new Vector3[] { currCameraTrans }, time: 0.75f, delay: 1.5f));
             }
         }
         else if (step == CreateAPageOnboardingStep.TapToSave)
@@ -575,7 +575,7 @@ public class CreateAPageLocation : LocationController, InputInterfaces.IDownList
             if (createAPageDialog != null && standardCanvas != null)
             {
                 Vector3 saveButtonCursorPos = createAPageDialog.SaveButton.position;
-                Managers.OnboardingManager.Play(standardCanvas.worldCamera, new OnboardingGesturePrompt(OnboardingGesture.TAP, new Vector3[] { saveButtonCursorPos }, markDuration: 0.75f, markDelayTime: 1.5f));
+                Managers.OnboardingManager.Play(standardCanvas.worldCamera, new OnboardingGesturePrompt(OnboardingGesture.TAP, new Vector3[] { saveButtonCursorPos }, time: 0.75f, delay: 1.5f));
             }
         }
     }

@@ -56,7 +56,7 @@ public class DashCrate : DashInteractable
 
             if (_soundOptions != null && _soundOptions.Length > 0)
             {
-                SoundManager.PlaySoundOld(_soundOptions[Random.Range(0, _soundOptions.Length)], 1.0f);
+                Managers.SoundManager.PlaySoundOld(_soundOptions[Random.Range(0, _soundOptions.Length)], 1.0f);
             }
 
             // Removing the rigidbody and collider leaves the effect playing with nothing left to

@@ -55,7 +55,7 @@ public class DashDestructable : DashInteractable
 
             if (_soundOptions != null && _soundOptions.Length > 0)
             {
-                SoundManager.PlaySoundOld(_soundOptions[Random.Range(0, _soundOptions.Length)], 1.0f);
+                Managers.SoundManager.PlaySoundOld(_soundOptions[Random.Range(0, _soundOptions.Length)], 1.0f);
             }
         }
     }

@@ -242,7 +242,7 @@ public class DashGame : MonoBehaviour
 
         yield return new WaitForSeconds(1.25f);
 
-        Managers.SoundManager.PlaySound(SoundId.PetDash_Truck_Engine);
+        Managers.SoundManager.PlaySound(SoundId.PetDash_Truck_Enter);
         Managers.SoundManager.PlaySound(SoundId.PetDash_Truck_Loop);
 
         yield return new WaitForSeconds(.25f);
@@ -268,7 +268,7 @@ public class DashGame : MonoBehaviour
         if (_round >= 1)
             Managers.SoundManager.PlaySound(SoundId.PetDash_Door_Open);
         Managers.SoundManager.StopSounds(SoundId.PetDash_Truck_Loop);
-        Managers.SoundManager.PlaySound(SoundId.PetDash_Truck_Away);
+        Managers.SoundManager.PlaySound(SoundId.PetDash_Truck_Exit);
         time = 0;
         while (time < truckEase)
         {

@@ -105,7 +105,7 @@ public class DragIntercept : MonoBehaviour
 				if (Parent != null && petDrag.Pet.EngagedWithObject == Parent)
 				{
 					bool playerInitiated = true;
-					Parent.Disengage(petDrag.Pet, playerInitiated);
+					Parent.Disengage(petDrag.Pet, playerInitiated, null);
 				}
 			}
 			if (Parent != null)

@@ -357,7 +357,7 @@ public class EnvObject : MonoBehaviour
     {
         if (BelongsToSpawnSet)
         {
-            _spawnSet.RemoveObject(this);
+            _spawnSet.RemoveObject(this, false);
         }
 
         Destroy(Container.gameObject);

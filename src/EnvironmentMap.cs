@@ -800,7 +800,7 @@ public class EnvironmentMap :
 		}
 	}
 
-	public Character GetClosestCharacter(Vector3 position, float range, bool filterIntercepted = false)
+	public Character GetClosestCharacter(Vector3 position, float range = 1000f, bool filterIntercepted = false)
 	{
 		if (Characters.Count == 0)
 		{

@@ -66,7 +66,7 @@ public class ExpandableNavOption : MonoBehaviour {
             _press = null;
         });
         _press.Play();
-        SoundManager.PlaySound(SoundId.General_Button_Press);
+        Managers.SoundManager.PlaySound(SoundId.General_Button_Press);
     }
 
     public void Release() {
@@ -85,7 +85,7 @@ public class ExpandableNavOption : MonoBehaviour {
                 RedTween.ScaleTo(_touched, _originalScale, 0.1f, EaseType.EaseOutQuad);
                 Click();
             }
-            SoundManager.PlaySound(SoundId.General_Button_Release);
+            Managers.SoundManager.PlaySound(SoundId.General_Button_Release);
         }
     }
 

@@ -137,7 +137,7 @@ public class ExpandableNav_Ctrl : DialogController
             // Focus follows the menu: open focuses the character closest to the camera, close
             // clears focus.
             if(_env != null){
-                _env.UnFocusPet();
+                _env.UnFocusPet(false);
             }
         }
         else

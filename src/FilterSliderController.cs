@@ -79,7 +79,7 @@ public class FilterSliderController : EventTrigger
 	public void SetSliderContainer ()
 	{
 		// The container is 270 wide on phones and 500 otherwise.
-		if (Managers.Game.ScreenType == ScreenType.Phone)
+		if (Managers.Game.ScreenType == ScreenAspectType.Phone)
 		{
 			SliderContainer.sizeDelta = new Vector2(270, 0);
 		}

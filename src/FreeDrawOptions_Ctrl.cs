@@ -95,7 +95,7 @@ public class FreeDrawOptions_Ctrl : DialogController {
         count++;
 
         // load pages from location
-        _items = ArtOrganizer.GetFreeDrawPages();
+        _items = Managers.ArtOrganizer.GetFreeDrawPages();
         count += _items.Length;
 
         Canvas main = DialogManager.GetCanvasControl("Standard").MyCanvas;
@@ -103,7 +103,7 @@ public class FreeDrawOptions_Ctrl : DialogController {
         float refWidth = main.pixelRect.width / main.scaleFactor;
         // On X screens the width comes from the height at 16:9 instead, e.g. 1125 / 1.5 * 1.778 is
         // about 1333.
-        if (Game.ScreenType == ScreenAspectType.X) {
+        if (Managers.Game.ScreenType == ScreenAspectType.X) {
             // figure out equivalent of 1920 in whatever resolution we're on
             refWidth = main.pixelRect.height * 1.778f / main.scaleFactor;
         }
@@ -176,12 +176,12 @@ public class FreeDrawOptions_Ctrl : DialogController {
     /// removed page.
     /// </summary>
     public void EndDelete() {
-        ArtOrganizer.RemoveFromArtWorkSaveHistory(_removeId);
+        Managers.ArtOrganizer.RemoveFromArtWorkSaveHistory(_removeId);
         _removeId = null;
     }
 
     public void SelectCancel() {
         // back to coloring map
-        LocationManager.GoTo(SceneType.ColoringMap);
+        Managers.LocationManager.GoTo(LocationName.ColoringMap);
     }
 }

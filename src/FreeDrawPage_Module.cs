@@ -56,10 +56,10 @@ public class FreeDrawPage_Module : DialogModule {
     }
 
     public void SelectPage() {
-        FreeDrawLocation freeDraw = LocationManager.GetCurrentLocation<FreeDrawLocation>();
+        FreeDrawLocation freeDraw = Managers.LocationManager.GetCurrentLocation<FreeDrawLocation>();
         // No data starts a blank drawing; otherwise the saved page is opened by id.
         if (_data == null) {
-            freeDraw.StartFreeDraw(true);
+            freeDraw.StartFreeDraw(true, null);
         }
         else {
             freeDraw.StartFreeDraw(false, _data.PageId);

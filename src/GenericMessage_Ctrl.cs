@@ -60,6 +60,6 @@ public class GenericMessage_Ctrl : DialogController {
     public void HandleClose()
     {
         // Closing goes through DialogManager, which leads to OnExit and the close action.
-        DialogManager.Remove(DialogType.GenericMessageDialog);
+        DialogManager.Remove(DialogName.GenericMessageDialog);
     }
 }

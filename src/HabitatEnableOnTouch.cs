@@ -50,7 +50,7 @@ public class HabitatEnableOnTouch : Touchable
         ObjectToEnable.SetActive(false);
         // Input is accepted again after RefreshTime whether the object is being shown or hidden.
         Red.RedTween.Wait(RefreshTime, RefreshTouchable, ObjectToEnable.name+"_ready");
-        if(DisableSound != SoundId.Null)
+        if(DisableSound != SoundId.Unkknown)
             Managers.SoundManager.PlaySound(DisableSound, null, transform.position);
     }
 
@@ -62,7 +62,7 @@ public class HabitatEnableOnTouch : Touchable
         if(!Toggle)
             Red.RedTween.Wait(DisableTime, DisableObject, ObjectToEnable.name + "_wait");
         if(Shake && ShakeComponent != null) ShakeComponent.Shake();
-        if(ActivateSound != SoundId.Null) Managers.SoundManager.PlaySound(ActivateSound, null, transform.position);
+        if(ActivateSound != SoundId.Unkknown) Managers.SoundManager.PlaySound(ActivateSound, null, transform.position);
     }
 
     void RefreshTouchable()

@@ -73,7 +73,7 @@ public class HabitatMagicChest : EnvObject {
             RedTween.Wait(1.15f, OpenChest);
         }
 
-        if (Sound != SoundId.NONE) {
+        if (Sound != SoundId.Unkknown) {
             Managers.SoundManager.PlaySound(Sound);
         }
     }
@@ -218,7 +218,7 @@ public class HabitatMagicChest : EnvObject {
 
         RedTween.Wait(1.15f, () => { RejectObject(obj); });
 
-        if (Sound != SoundId.NONE) {
+        if (Sound != SoundId.Unkknown) {
             Managers.SoundManager.PlaySound(Sound);
         }
     }

@@ -92,7 +92,7 @@ public class HabitatStackable : MonoBehaviour {
     /// <summary>
     /// Unlinks this item and every item above it; whatever is below still points up to this item.
     /// </summary>
-    public void DisruptStack(bool instant = false) {
+    public void DisruptStack(bool returnToIdle = false) {
         HabitatStackable curObj = this;
 
         while (curObj != null) {

@@ -233,7 +233,7 @@ public class HabitatTapToDrop : Touchable {
             return;
         }
         for (int i = 0; i < DropPoints.Count; i++) {
-            _map.RemoveOldestSpawnObject (Spawner);
+            _map.RemoveOldestSpawnObject (Spawner, true);
         }
     }
 }

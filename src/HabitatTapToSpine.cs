@@ -57,7 +57,7 @@ public class HabitatTapToSpine : Touchable {
         if (_useTrigger && _taps >= TriggerTaps) {
             _taps = 0;
             _ready = false;
-            if (TriggerSound != SoundId.SoundEmpty) {
+            if (TriggerSound != SoundId.Unkknown) {
                 Managers.SoundManager.PlaySound (TriggerSound, null);
             }
             Spine.PlayAnimation (TriggerAnim, false, TriggerIdle, 1f);
@@ -68,7 +68,7 @@ public class HabitatTapToSpine : Touchable {
                 }, "triggerFX");
             }
         } else {
-            if (TapSound != SoundId.SoundEmpty) {
+            if (TapSound != SoundId.Unkknown) {
                 Managers.SoundManager.PlaySound (TapSound, null);
             }
             Spine.PlayAnimation (TapAnim, false, TapIdle, 1f);
@@ -105,7 +105,7 @@ public class HabitatTapToSpine : Touchable {
                 Spine.PlayAnimation (TapIdleAnim, true);
             }
         } else {
-            if (ResetSound != SoundId.SoundEmpty) {
+            if (ResetSound != SoundId.Unkknown) {
                 Managers.SoundManager.PlaySound (ResetSound, null);
             }
             Spine.PlayAnimation (ResetAnim, false, TapIdle, 1f);

@@ -61,7 +61,7 @@ public class HatchArea : MonoBehaviour
 
         // IntroClipIndex -1 means no clip index is passed, leaving the choice of clip to the sound
         // manager.
-        if (IntroSound != SoundId.NONE)
+        if (IntroSound != SoundId.Unkknown)
         {
             if (IntroClipIndex >= 0)
                 Managers.SoundManager.PlaySound(IntroSound, IntroClipIndex);
@@ -71,7 +71,7 @@ public class HatchArea : MonoBehaviour
 
         // The voice-over starts 2 scaled seconds after activation. The coroutine stops if this
         // object is disabled or destroyed first.
-        if (IntroVO != SoundId.NONE)
+        if (IntroVO != SoundId.Unkknown)
         {
             StartCoroutine(DelayPlaySound(2f, IntroVO));
         }

@@ -653,7 +653,7 @@ public class IceCreamLocation : LocationController, InputInterfaces.IDownListene
 			// Once one scoop sits on the cone, only the top scoop's collider can catch. This stops
 			// scoops landing on the bare cone beside the stack.
 			Cone.ColliderRef.enabled = false;
-			Managers.SoundManager.PlaySound(SoundId.IceCream_Land);
+			Managers.SoundManager.PlaySound(SoundId.IceCream_Stack);
 
 			// Remove scoops no longer in the scene
 			int oldestScoop = 0;
@@ -965,7 +965,7 @@ public class IceCreamLocation : LocationController, InputInterfaces.IDownListene
 	private void PlayCutscene() {
 		// Skip the cutscene while the location is exiting or not yet entered, for example when
 		// FallStack's delay ends after the player has left.
-		if (_state.CurrentState == LocationController.LocationState.Exiting || _state.CurrentState == LocationState.None) return;
+		if (_state.CurrentState == LocationController.LocationState.Exiting || _state.CurrentState == LocationState.Inactive) return;
 		
 		if (!IsCutscene) {
 			StopGame();

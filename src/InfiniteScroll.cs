@@ -482,7 +482,7 @@ public class InfiniteScroll : MonoBehaviour
 		SetSelected(selected);
 	}
 	
-	public void JumpToItem(BaseData item, bool select, Action endAction)
+	public void JumpToItem(BaseData item, bool select = false, Action endAction = null)
 	{
 		InfiniteScrollModule module = null;
 

@@ -238,13 +238,13 @@ public abstract class LocationController : MonoBehaviour
     /// The success flag is not forwarded, because true is always reported. Entering runs BaseEnter,
     /// and from there the subclass's Enter.
     /// </summary>
-    protected void InitComplete(bool success)
+    protected void InitComplete(bool success = true)
     {
         Managers.LocationManager.NewSceneInitialized(this, true);
         SetState(LocationState.Entering);
     }
 
-    protected void Exited(bool success)
+    protected void Exited(bool success = true)
     {
         // The state is set Inactive before the callbacks run, so a callback that calls
         // LeaveLocation completes immediately.
@@ -267,7 +267,7 @@ public abstract class LocationController : MonoBehaviour
         return _saveState.GetField(DEST, key, true);
     }
 
-    protected void Entered(bool success)
+    protected void Entered(bool success = true)
     {
         // show meter
         if (ShowRewardMeter)

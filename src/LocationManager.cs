@@ -598,7 +598,7 @@ public class LocationManager : GameTools.ManagerBase  // Singleton instance in M
         float timeScale = Time.time;
         Debug.Log("==> LocationManager Loading Scene START " + Time.time);
 
-        AssetBundleLoadLevelBaseOperation bundleLoadLevel = Managers.AssetBundleHelperManager.LoadSceneAsyncFromMap(_currentTransition.Destination);
+        AssetBundleLoadLevelBaseOperation bundleLoadLevel = Managers.AssetBundleHelperManager.LoadSceneAsyncFromMap(_currentTransition.Destination, true);
 
         if (bundleLoadLevel != null)
         {

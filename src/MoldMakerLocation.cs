@@ -2175,7 +2175,7 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
                 if (CurrentStep == MoldMakerGameStep.MIX && !_tappedMixHose)
                 {
                     Managers.SoundManager.StopSounds(SoundId.MoldMaker_Step1);
-                    Managers.SoundManager.PlaySound(SoundId.MoldMaker_Step1_TapToMix);
+                    Managers.SoundManager.PlaySound(SoundId.MoldMaker_TapNozzles);
 
                     Managers.OnboardingManager.Play(EnvCamera, new OnboardingGesturePrompt(OnboardingGesture.TAP,
                         new Vector3[] { RedHose.ChamberFill.transform.position }, 0.5f, 0.25f));
@@ -2194,7 +2194,7 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
 
                     if (item)
                     {
-                        Managers.SoundManager.PlaySound(SoundId.MoldMaker_Modifiers_TapToDrag);
+                        Managers.SoundManager.PlaySound(SoundId.MoldMaker_Step2_AddEffect);
 
                         _onboardingDragTarget = item.transform;
 

@@ -171,7 +171,7 @@ public class MoldMakerTank : MonoBehaviour
 
     void OnResetContainerPositionDone()
     {
-        SoundManager.PlaySound(SoundId.General_ObjectDrop);
+        Managers.SoundManager.PlaySound(SoundId.General_ObjectDrop);
     }
 
     void Update()
@@ -524,7 +524,7 @@ public class MoldMakerTank : MonoBehaviour
     {
         yield return new WaitForSeconds(delay);
 
-        if (SoundManager)
-            SoundManager.PlaySound(sfx);
+        if (Managers.SoundManager)
+            Managers.SoundManager.PlaySound(sfx);
     }
 }

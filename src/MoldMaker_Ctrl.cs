@@ -59,7 +59,7 @@ public class MoldMaker_Ctrl : DialogController {
     // =========================================================
     #region Class Methods:
     private void Load() {
-        _location = LocationManager.GetCurrentLocation<MoldMakerLocation>();
+        _location = Managers.LocationManager.GetCurrentLocation<MoldMakerLocation>();
 
         // Saved once so the done button always slides relative to its layout position.
         _doneButtonStartPos = this.DoneButton.transform.localPosition;
@@ -125,7 +125,7 @@ public class MoldMaker_Ctrl : DialogController {
             // restart.
             if (_completed == false) {
                 _completed = true;
-                SoundManager.PlaySound(SoundId.General_ObjectiveComplete);
+                Managers.SoundManager.PlaySound(SoundId.General_ObjectiveComplete);
             }
         }
     }

@@ -52,7 +52,7 @@ public class NewContentBadge : MonoBehaviour
         Evaluate(pop);
     }
 
-    public void Initialize(InvType type, string id, bool pop)
+    public void Initialize(InvType type, string id, bool pop = false)
     {
         ShowHide(Managers.UnlocksManager.IsNewContent(type, id), pop);
     }

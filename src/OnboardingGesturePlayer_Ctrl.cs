@@ -18,7 +18,7 @@ public class OnboardingGesturePrompt {
     /// Positions are given in world space and are overwritten in place with canvas-local points
     /// when the sequence plays.
     /// </summary>
-    public OnboardingGesturePrompt(OnboardingGesture gesture, Vector3[] positions, float time, float delay = 0f, System.Action callback = null) {
+    public OnboardingGesturePrompt(OnboardingGesture gesture, Vector3[] positions, float time = 1f, float delay = 0f, System.Action callback = null) {
         Gesture = gesture;
         Positions = positions;
         Time = time;

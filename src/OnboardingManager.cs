@@ -62,7 +62,7 @@ public class OnboardingManager : GameTools.ManagerBase    // Singleton instance 
 
     #region Play
 
-    public void Play(Camera envCam, OnboardingGesturePrompt[] gesturePrompts)
+    public void Play(Camera envCam, params OnboardingGesturePrompt[] gesturePrompts)
     {
         if (_gesturePlayer != null)
         {

@@ -167,7 +167,7 @@ public class PetBuilder : ManagerBase
 		petDef.Id = Guid.NewGuid().ToString();
 		petDef.BaseAsset = options.BaseAssetId;
 
-		PetPartType[] partTypes = EnumUtils.GetEnumValues<PetPartType>();
+		PetPartType[] partTypes = EnumUtils.GetEnumArray<PetPartType>();
 		foreach(PetPartType partType in partTypes)
 		{
 			// NONE is not a real part and BASE comes from BaseAssetId, so neither is picked as a

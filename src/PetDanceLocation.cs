@@ -279,7 +279,7 @@ public class PetDanceLocation : LocationController, InputInterfaces.ITapListener
 
     private void AdjustForScreenAspect()
     {
-        if (Managers.Game.ScreenType != Game.Screen.TABLET)
+        if (Managers.Game.ScreenType != ScreenAspectType.Tablet)
         {
             for (int i = 0; i < Spotlights.Count; i++)
                 Spotlights[i].MoveToWideTarget();
@@ -784,13 +784,13 @@ public class PetDanceLocation : LocationController, InputInterfaces.ITapListener
         switch (step)
         {
             case PetDanceOnboardingStep.PickInstrument:
-                Managers.SoundManager.PlaySound(SoundId.PetDance_Instruments);
+                Managers.SoundManager.PlaySound(SoundId.PetDance_Instruction);
                 // PickInstrument has no gesture. Once its voice line has played, it counts as
                 // complete and chains to the drag prompt.
                 StopOnboardingPrompt(PetDanceOnboardingStep.PickInstrument);
                 break;
             case PetDanceOnboardingStep.DragInstrument:
-                Managers.SoundManager.PlaySound(SoundId.PetDance_Place);
+                Managers.SoundManager.PlaySound(SoundId.PetDance_Add);
                 Vector3 firstPoint = Cam.ViewportToWorldPoint(new Vector3(0.5f, 0.15f, Cam.transform.position.z));
                 // Requires at least two speakers. The drag gesture points from the lower middle of
                 // the screen to just above the second speaker.

@@ -733,7 +733,7 @@ public class PetDressUpLocation : LocationController, InputInterfaces.IDragListe
         switch (step)
         {
             case PetDressUpOnboardingStep.AddAccessory:
-                Managers.SoundManager.PlaySound(SoundId.Hint_Drag);
+                Managers.SoundManager.PlaySound(SoundId.DressUp_Add);
                 // The drag hint goes from the lower middle of the view up to its centre.
                 var firstPoint = Cam.ViewportToWorldPoint(new Vector3(0.5f, 0.15f, Cam.transform.position.z));
                 var secondPoint = Cam.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, Cam.transform.position.z));
@@ -741,7 +741,7 @@ public class PetDressUpLocation : LocationController, InputInterfaces.IDragListe
                 break;
 
             case PetDressUpOnboardingStep.RemoveAccessory:
-                Managers.SoundManager.PlaySound(SoundId.Hint_Tap);
+                Managers.SoundManager.PlaySound(SoundId.DressUp_Remove);
                 // The remove hint plays a tap sound, but it shows a drag from the centre toward
                 // the left.
                 firstPoint = Cam.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, Cam.transform.position.z));

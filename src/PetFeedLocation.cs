@@ -578,7 +578,7 @@ public class PetFeedLocation : LocationController, InputInterfaces.IDownListener
         if (_clickButton != null)
         {
             _clickButton.Release();
-            _clickButton.Action(_clickButton);
+            _clickButton.Action.Invoke(_clickButton);
             _clickButton = null;
         }
     }

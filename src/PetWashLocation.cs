@@ -670,7 +670,7 @@ public class PetWashLocation : LocationController, IDragListener
             _requestBubbleInstance.SetIcon2(icon, RequestColor2, iconScale);
             
             var iconMaskOffset = new Vector3(0f, -0.4f, 0f);
-            _requestBubbleInstance.SetIconMask(RequestIconMask, showFilling: false, invertMask: true, scale: iconScale, maskOffset: iconMaskOffset);
+            _requestBubbleInstance.SetIconMask(RequestIconMask, maskIcon: false, maskIcon2: true, scale: iconScale, maskProgressOffset: iconMaskOffset);
             _requestBubbleInstance.UpdateProgress(0f);
             
             var bubbleRiseTime = 1f;
@@ -753,7 +753,7 @@ public class PetWashLocation : LocationController, IDragListener
         // 3s and the state completes after another 3s, about 6s from the start of the celebration.
         _waitTween.Track(0, true).AddWait(waitTime, ()=>
         {
-            Managers.RewardManager.AddCreativityDust(CreativityRewardSize.Small);
+            Managers.RewardManager.AddCreativityDust(CreativityRewardSize.Small, null);
         });
 
         // This clears _waitTween itself so Exit and the next StartCelebrate do not kill a finished
@@ -1018,14 +1018,14 @@ public class PetWashLocation : LocationController, IDragListener
                 Managers.SoundManager.PlaySound(SoundId.PetWash_Step, 0);
                 var firstPoint = Soap.transform.position;
                 var secondPoint = _petBase.GetSocketTransform(PetSocket.GLASSES).position;
-                Managers.OnboardingManager.Play(Cam, new OnboardingGesturePrompt(OnboardingGesture.DRAG, new Vector3[] {firstPoint, secondPoint}, phaseOne: 0.75f, phaseTwo: 0.5f));
+                Managers.OnboardingManager.Play(Cam, new OnboardingGesturePrompt(OnboardingGesture.DRAG, new Vector3[] {firstPoint, secondPoint}, time: 0.75f, delay: 0.5f));
                 break;
 
             case PetWashOnboardingStep.DragWater:
                 Managers.SoundManager.PlaySound(SoundId.PetWash_Step, 1);
                 firstPoint = Spout.transform.position;
                 secondPoint = _petBase.GetSocketTransform(PetSocket.GLASSES).position;
-                Managers.OnboardingManager.Play(Cam, new OnboardingGesturePrompt(OnboardingGesture.DRAG, new Vector3[] { firstPoint, secondPoint }, phaseOne: 0.75f, phaseTwo: 0.5f));
+                Managers.OnboardingManager.Play(Cam, new OnboardingGesturePrompt(OnboardingGesture.DRAG, new Vector3[] { firstPoint, secondPoint }, time: 0.75f, delay: 0.5f));
                 break;
 
             case PetWashOnboardingStep.SlideFan:
@@ -1033,7 +1033,7 @@ public class PetWashLocation : LocationController, IDragListener
                 firstPoint = FanLever.transform.position;
                 // The fan hint drags 2.5 units straight up from the lever.
                 secondPoint = firstPoint + Vector3.up * 2.5f;
-                Managers.OnboardingManager.Play(Cam, new OnboardingGesturePrompt(OnboardingGesture.DRAG, new Vector3[] { firstPoint, secondPoint }, phaseOne: 0.75f, phaseTwo: 0.5f));
+                Managers.OnboardingManager.Play(Cam, new OnboardingGesturePrompt(OnboardingGesture.DRAG, new Vector3[] { firstPoint, secondPoint }, time: 0.75f, delay: 0.5f));
                 break;
             default:
                 break;

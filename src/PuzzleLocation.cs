@@ -98,7 +98,7 @@ public class PuzzleLocation : LocationController, IDragListener {
 		ManagerDirector.Inst.GetManager<InputManager>().AddDragListener(this);
 		yield return StartCoroutine(Load());
 		if(Application.isEditor) {
-			StartCoroutine(SoundManager.LoadAudioBundle("audio/arcade"));
+			StartCoroutine(Managers.SoundManager.LoadAudioBundle("audio/arcade"));
 		}
 		InitComplete(true);
 	}
@@ -283,7 +283,7 @@ public class PuzzleLocation : LocationController, IDragListener {
 	/// </summary>
 	private IEnumerator Load() {
 		//Get any unlocked artwork should we need to display it to the player:
-		LinkedList<ArtWorkSaveInfo> artList = ArtOrganizer.GetArtWorkInfo(true, false);
+		LinkedList<ArtWorkSaveInfo> artList = Managers.ArtOrganizer.GetArtWorkInfo(true, false);
 		_orderedArt = new List<ArtWorkSaveInfo>();
 		var node = artList.Last;
 		while(node != null) {
@@ -363,7 +363,7 @@ public class PuzzleLocation : LocationController, IDragListener {
 	#region SFX:
 	private IEnumerator DelayPlaySound(float delay, SoundId sfx) {
 		yield return new WaitForSeconds(delay);
-		SoundManager.PlaySound(sfx);
+		Managers.SoundManager.PlaySound(sfx);
 	}
 	#endregion
 
@@ -389,7 +389,7 @@ public class PuzzleLocation : LocationController, IDragListener {
 			}
 		}
 
-		SoundManager.PlaySound(SoundId.Puzzles_Encourage);
+		Managers.SoundManager.PlaySound(SoundId.Puzzles_Encourage);
 
 		GiveReward();
 		//Wait for give coin to call:
@@ -441,7 +441,7 @@ public class PuzzleLocation : LocationController, IDragListener {
 				}
 				//Pull from our pages directory:
 				else {
-					ColoringPagesData pageData = DataHub.GetData<ColoringPagesData>();
+					ColoringPagesData pageData = Managers.DataHub.GetData<ColoringPagesData>();
 					if(pageData == null || pageData.Pages.Count == 0) {
 						Debug.LogError("Could not find Pages Data.");
 						yield break;
@@ -456,7 +456,7 @@ public class PuzzleLocation : LocationController, IDragListener {
 					}
 					_currentColorPageIndex = randomColorPage;
 					//Load the color page image:
-					yield return AssetBundleHelperManager.LoadAssetAsyncFromMap<Texture2D>(pageData.Pages[_currentColorPageIndex].PageThumb, false, delegate(Texture2D tex)
+					yield return Managers.AssetBundleHelperManager.LoadAssetAsyncFromMap<Texture2D>(pageData.Pages[_currentColorPageIndex].PageThumb, false, delegate(Texture2D tex)
 					{
 						if(tex != null) {
 							Sprite sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
@@ -608,7 +608,7 @@ public class PuzzleLocation : LocationController, IDragListener {
 
 	private void GiveReward() {
 		_givenReward = false;
-		RewardManager.AddCreativityDust(RewardSize, OnGiveRewardComplete);
+		Managers.RewardManager.AddCreativityDust(RewardSize, OnGiveRewardComplete);
 	}
 	
 	private void OnGiveRewardComplete(CreativityFillReturnType type)
@@ -630,7 +630,7 @@ public class PuzzleLocation : LocationController, IDragListener {
 		//Drag Directions:
 		if(step == PuzzleOnboardingStep.DragDrop) {
 			if(_onboardingDragTarget != null) {
-				SoundManager.PlaySound(SoundId.Puzzles_Drag);
+				Managers.SoundManager.PlaySound(SoundId.Puzzles_Drag);
 				Managers.OnboardingManager.Play(EnvCamera, new OnboardingGesturePrompt(OnboardingGesture.DRAG,  new Vector3[] { _onboardingDragTarget.DroppedPos, _onboardingDragTarget.Slot.transform.position }, 1.5f, 0.5f));
 			}
 		}

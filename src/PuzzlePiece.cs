@@ -65,7 +65,7 @@ public class PuzzlePiece : MonoBehaviour
 
 		this.transform.localScale = Vector3.one * _location.PuzzlePieceDragScale;
 
-		SoundManager.PlaySound(SoundId.General_ObjectPickUp);
+		Managers.SoundManager.PlaySound(SoundId.General_ObjectPickUp);
 	}
 
 	public void OnPlaced()
@@ -77,7 +77,7 @@ public class PuzzlePiece : MonoBehaviour
 		
 		this.transform.localScale = Vector3.one;
 
-		SoundManager.PlaySound(SoundId.General_ObjectDrop);
+		Managers.SoundManager.PlaySound(SoundId.General_ObjectDrop);
 	}
 
 	public void OnDropped(bool animate = true, bool playSFX = true)

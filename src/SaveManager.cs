@@ -264,7 +264,7 @@ public class SaveManager : GameTools.ManagerBase
         yield return SaveAdminData(force);
     }
 
-    public IEnumerator SavePlayerData(bool force)
+    public IEnumerator SavePlayerData(bool force = false)
     {
         // With force false, a clean save skips both the device and cloud writes.
         if (!SaveFile.IsDirty && !force){
@@ -276,7 +276,7 @@ public class SaveManager : GameTools.ManagerBase
         yield return Managers.BackendManager.WritePlayerData(null);
     }
 
-    public IEnumerator SavePlayerRecord(SaveRecordType type, bool force)
+    public IEnumerator SavePlayerRecord(SaveRecordType type, bool force = false)
     {
         // Checks only one record's dirty flag but writes the whole save file.
         if (!GetRecord(type).IsDirty && !force) {

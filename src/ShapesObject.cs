@@ -177,7 +177,7 @@ public class ShapesObject : MonoBehaviour {
 
 		// The jingle order is outcome phrase, then object name, then step end; with no object
 		// sound the whole sequence is skipped.
-		if(ShapeObjSound != SoundId.NONE)
+		if(ShapeObjSound != SoundId.Unkknown)
 		{
 			List<SoundId> jingle = new List<SoundId>();
 			jingle.Add(_outcomeSound);

@@ -53,7 +53,7 @@ public class SpineUtil : MonoBehaviour
     /// Only track 0 is checked. Asking for the animation already playing there restarts it from
     /// time zero instead of assigning it again.
     /// </summary>
-    public void PlayAnimation(string name, bool loop, System.Action endAction = null, float timeScale = 1f)
+    public void PlayAnimation(string name, bool loop = false, System.Action endAction = null, float timeScale = 1f)
     {
         TrackEntry entry = null;
         if (Animation.AnimationState != null)

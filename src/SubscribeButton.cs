@@ -58,7 +58,7 @@ public class SubscribeButton : MonoBehaviour
 
             SubscriptionPeriod p = EnumUtils.ParseEnum<SubscriptionPeriod>(productInfo.Period, true);
             // A period that parses as NONE keeps the value set in the inspector.
-            if (p != SubscriptionPeriod.NONE)
+            if (p != SubscriptionPeriod.UNKNOWN)
             {
                 Period = p;
             }
@@ -69,7 +69,7 @@ public class SubscribeButton : MonoBehaviour
             CompareProductId = compareProductInfo.ProductId;
 
             SubscriptionPeriod cp = EnumUtils.ParseEnum<SubscriptionPeriod>(compareProductInfo.Period, true);
-            if (cp != SubscriptionPeriod.NONE)
+            if (cp != SubscriptionPeriod.UNKNOWN)
             {
                 ComparePeriod = cp;
             }

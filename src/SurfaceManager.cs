@@ -168,13 +168,13 @@ public class SurfaceManager : MonoBehaviour, IDownListener, IUpListener, IUpdate
         }
 
         // Hookup to needed game events.
-        Signal.AddListener(SignalType.SelectColoringTool, HandleToolChanged);
+        Signal.AddListener<ToolType>(SignalType.SelectColoringTool, HandleToolChanged);
         Signal.AddListener(SignalType.RefreshColoringPage, HandleRefreshColoringPage);
         Signal.AddListener(SignalType.Undo, HandleUndo);
         Signal.AddListener(SignalType.Redo, HandleRedo);
-        Signal.AddListener(SignalType.PlacedSticker, HandlePlacedSticker);
-        Signal.AddListener(SignalType.TransformStickerEnd, HandleTransformStickerEnd);
-        Signal.AddListener(SignalType.DrawSticker, HandleFinalizeSticker);
+        Signal.AddListener<Sticker>(SignalType.PlacedSticker, HandlePlacedSticker);
+        Signal.AddListener<Sticker>(SignalType.TransformStickerEnd, HandleTransformStickerEnd);
+        Signal.AddListener<Sticker>(SignalType.DrawSticker, HandleFinalizeSticker);
     }
 
     private void UnregisterForEvents()
@@ -192,13 +192,13 @@ public class SurfaceManager : MonoBehaviour, IDownListener, IUpListener, IUpdate
         }
 
         // Unhook from game events.
-        Signal.RemoveListener(SignalType.SelectColoringTool, HandleToolChanged);
+        Signal.RemoveListener<ToolType>(SignalType.SelectColoringTool, HandleToolChanged);
         Signal.RemoveListener(SignalType.RefreshColoringPage, HandleRefreshColoringPage);
         Signal.RemoveListener(SignalType.Undo, HandleUndo);
         Signal.RemoveListener(SignalType.Redo, HandleRedo);
-        Signal.RemoveListener(SignalType.PlacedSticker, HandlePlacedSticker);
-        Signal.RemoveListener(SignalType.TransformStickerEnd, HandleTransformStickerEnd);
-        Signal.RemoveListener(SignalType.DrawSticker, HandleFinalizeSticker);
+        Signal.RemoveListener<Sticker>(SignalType.PlacedSticker, HandlePlacedSticker);
+        Signal.RemoveListener<Sticker>(SignalType.TransformStickerEnd, HandleTransformStickerEnd);
+        Signal.RemoveListener<Sticker>(SignalType.DrawSticker, HandleFinalizeSticker);
     }
     #endregion
 
@@ -642,7 +642,7 @@ public class SurfaceManager : MonoBehaviour, IDownListener, IUpListener, IUpdate
 
         // While a sticker is being manipulated, the pinch transforms the sticker and leaves the
         // camera alone.
-        if (Stickers.SurfaceState != StickerSurfaceState.None)
+        if (Stickers.SurfaceState != StickerSurface.State.Rest)
         {
             Stickers.SurfaceInputHandler.OnPinchStart(firstPosition, secondPosition);
         }
@@ -668,7 +668,7 @@ public class SurfaceManager : MonoBehaviour, IDownListener, IUpListener, IUpdate
             return;
         }
 
-        if (Stickers.SurfaceState != StickerSurfaceState.None)
+        if (Stickers.SurfaceState != StickerSurface.State.Rest)
         {
             Stickers.SurfaceInputHandler.OnPinchUpdate(firstPosition, secondPosition);
             return;
@@ -721,7 +721,7 @@ public class SurfaceManager : MonoBehaviour, IDownListener, IUpListener, IUpdate
             _gestureActive = false;
         }
 
-        if (Stickers.SurfaceState != StickerSurfaceState.None)
+        if (Stickers.SurfaceState != StickerSurface.State.Rest)
         {
             Stickers.SurfaceInputHandler.OnPinchStart(firstPosition, secondPosition);
         }

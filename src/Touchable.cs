@@ -165,7 +165,7 @@ public class Touchable : MonoBehaviour
         }
 
         // The sound plays straight away, before a bounced activation.
-        if (ActivateSound != SoundId.None)
+        if (ActivateSound != SoundId.Unkknown)
         {
             PlayActivateSound();
         }

@@ -95,7 +95,7 @@ public class WashSoap : WashItem
         // washing, so progress cannot run on after the stage ends.
         if (_scrubbing)
         {
-            if (_location != null && _location.GetWashState() == PetWashLocation.WashState.NEED_WASH)
+            if (_location != null && _location.GetWashState() == PetWashLocation.WashState.NEED_SOAP)
             {
                 s_cumulativeScrubTime += Time.deltaTime;
                 _location.UpdateRequestProgress(Mathf.Clamp01(s_cumulativeScrubTime / s_requiredScrubTime));
@@ -137,7 +137,7 @@ public class WashSoap : WashItem
         // completes if the player leaves visible suds.
         if (s_cumulativeScrubTime > s_requiredScrubTime)
         {
-            if (_location != null && _location.GetWashState() == PetWashLocation.WashState.NEED_WASH && _location.SudsActive())
+            if (_location != null && _location.GetWashState() == PetWashLocation.WashState.NEED_SOAP && _location.SudsActive())
             {
                 _location.OnDidSoap();
             }
@@ -264,12 +264,12 @@ public class WashSoap : WashItem
         if (play && !_playingSoapMoveSFX)
         {
             _playingSoapMoveSFX = true;
-            SoundManager.PlaySound(SoundId.PetWash_SoapMove_Loop);
+            Managers.SoundManager.PlaySound(SoundId.PetWash_SoapMove_Loop);
         }
         else if (!play && _playingSoapMoveSFX)
         {
             _playingSoapMoveSFX = false;
-            SoundManager.StopSounds(SoundId.PetWash_SoapMove_Loop);
+            Managers.SoundManager.StopSounds(SoundId.PetWash_SoapMove_Loop);
         }
     }
 
@@ -278,12 +278,12 @@ public class WashSoap : WashItem
         if (play && !_playingSoapScrubSFX)
         {
             _playingSoapScrubSFX = true;
-            SoundManager.PlaySound(SoundId.PetWash_SoapScrub_Loop);
+            Managers.SoundManager.PlaySound(SoundId.PetWash_SoapScrub_Loop);
         }
         else if (!play && _playingSoapScrubSFX)
         {
             _playingSoapScrubSFX = false;
-            SoundManager.StopSounds(SoundId.PetWash_SoapScrub_Loop);
+            Managers.SoundManager.StopSounds(SoundId.PetWash_SoapScrub_Loop);
         }
     }
 }

@@ -13,6 +13,7 @@ using Red;
         Red.RedTween.Set        _fadeOutAnim        = null;
 
         float _defaultFadeTime = .75f;
+        SoundManager SoundManager { get { return Managers.SoundManager; } }
 
 		public float DefaultFadeTime { get { return _defaultFadeTime; } }
 
@@ -76,7 +77,7 @@ using Red;
 
             // Looks for a SoundId with the same name as the MusicId, ignoring case.
             SoundId soundId = GetSoundId(music);
-            if (soundId == SoundId.Unknown)
+            if (soundId == SoundId.Unkknown)
             {
                 Debug.LogWarningFormat("Error playing music!  No matching soundId found for '{0}'!", music.ToString());
                 return;

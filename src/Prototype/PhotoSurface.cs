@@ -344,7 +344,7 @@ public class PhotoSurface : MonoBehaviour
         _processing = true;
 
         _startTime = Time.unscaledTime;
-        DialogManager.Remove("PhotoCaptureDialog", null);
+        Managers.DialogManager.Remove("PhotoCaptureDialog", null);
 
         _imageProcess = StartCoroutine(
             ProcessFilters(

@@ -25,7 +25,7 @@ namespace Firebase
             return new FirebaseTask(() => { throw error; });
         }
 
-        public new FirebaseTask ContinueWith(Action<FirebaseTask> continuation)
+        public FirebaseTask ContinueWith(Action<FirebaseTask> continuation)
         {
             return RunContinuation(() => continuation(this));
         }
@@ -59,7 +59,7 @@ namespace Firebase
             return new FirebaseTask<T>(() => { throw error; });
         }
 
-        public new FirebaseTask ContinueWith(Action<FirebaseTask<T>> continuation)
+        public FirebaseTask ContinueWith(Action<FirebaseTask<T>> continuation)
         {
             return FirebaseTask.RunContinuation(() => continuation(this));
         }

@@ -103,16 +103,16 @@ namespace UnityEngine
         {
             public float constant { get; set; }
 
-            public MinMaxCurve(float constant) { this.constant = constant; }
+            internal MinMaxCurve(float constant) { this.constant = constant; }
 
             public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
         }
 
         public struct MinMaxGradient
         {
-            public Color color { get; set; }
+            internal Color color { get; set; }
 
-            public MinMaxGradient(Color color) { this.color = color; }
+            internal MinMaxGradient(Color color) { this.color = color; }
 
             public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }

@@ -12,9 +12,6 @@ namespace UnityEngine
 
         public Collider2D collider { get { return m_Collider; } }
         public Vector2 point { get { return m_Point; } }
-        public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-
-        public static implicit operator bool(RaycastHit2D hit) { return hit.m_Collider != null; }
     }
 
     public static class Physics2D

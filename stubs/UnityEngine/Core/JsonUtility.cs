@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): JsonUtility with the engine's field rules, the work handed to Newtonsoft.Json
 using System;
+using System.Runtime.CompilerServices;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -85,8 +86,12 @@ namespace UnityEngine
                 if (objectType.IsPrimitive || objectType.IsEnum || objectType == typeof(string) || objectType.IsArray
                     || SerializationRules.IsList(objectType))
                     return base.CreateContract(objectType);
-                // Every other type is written as an object of its serialized fields.
-                return CreateObjectContract(objectType);
+                // Every other type is written as an object of its serialized fields; like the engine, a type
+                // without a parameterless constructor is still made (its fields then come from the text).
+                JsonObjectContract contract = CreateObjectContract(objectType);
+                if (contract.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface)
+                    contract.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(objectType);
+                return contract;
             }
 
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)

@@ -89,6 +89,7 @@ namespace UnityEngine
                 Time.s_InFixedUpdate = false;
             }
 
+            ComponentFrame.Run();
             Engine.Broadcast(m => m.Update, true);
             CoroutineScheduler.ResumeAfterUpdate();
             Engine.Broadcast(m => m.LateUpdate, true);
