@@ -315,7 +315,18 @@ public class DialogManager : ManagerBase
         _dialogs[dialogName] = dialog;
         control.Dialogs[dialogName] = dialog;
 
-        if (!dialog.Initialize(dialogName))
+        bool initialized;
+        try
+        {
+            initialized = dialog.Initialize(dialogName);
+        }
+        catch (Exception e)
+        {
+            // A controller that throws while setting up has failed to initialize, like one that says so.
+            Debug.LogException(e);
+            initialized = false;
+        }
+        if (!initialized)
         {
             Debug.LogError("DialogManager: dialog " + dialogName + " failed to initialize");
             Forget(dialogName, dialog);
