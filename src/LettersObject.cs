@@ -268,7 +268,7 @@ public class LettersObject : MonoBehaviour
                         Vector3 p1 = testPos;
                         Vector3 p2 = testPos + (Vector2.left * testHit.x);
                         Vector3 p3 = testPos + (Vector2.down * testHit.y);
-                        Vector3 p4 = p2 + (Vector2.down * testHit.y);
+                        Vector3 p4 = p2 + (Vector3)(Vector2.down * testHit.y);
 
                         Debug.DrawLine(p1, p2, hitColor, debugDuration);
                         Debug.DrawLine(p1, p3, hitColor, debugDuration);

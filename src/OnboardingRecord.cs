@@ -59,6 +59,7 @@ public class OnboardingRecord : BaseRecord {
         if(_viewed.Contains(tutorial) == false)
         {
             _viewed.Add(tutorial);
+            _dirty = true;
         }
     }
 

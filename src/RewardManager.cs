@@ -154,7 +154,7 @@ public class RewardManager : ManagerBase
     {
         if (!_ready)
         {
-            end(CreativityFillReturnType.Fail);
+            if (end != null) end(CreativityFillReturnType.Fail);
             return;
         }
 

@@ -122,9 +122,6 @@ namespace UnityEngine
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
-        // A Vector3 plus a Vector2 (z unchanged): LettersObject adds them, which the two implicit
-        // conversions between Vector2 and Vector3 would otherwise leave ambiguous.
-        public static Vector3 operator +(Vector3 a, Vector2 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
         public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }

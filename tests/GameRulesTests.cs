@@ -1,0 +1,317 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The game's rules after a boot: creativity dust and the reward schedule, unlocking and saving items,
+/// the subscription check, onboarding steps and user pets.
+/// </summary>
+public class GameRulesTests
+{
+    const int Threshold = 100;
+
+    /// <summary>
+    /// Boots at the location with the boot scene's reward settings (the meter's size and the egg icon),
+    /// which the managers read before their asset load. A data folder given again is a relaunch.
+    /// </summary>
+    static string BootGame(string location, string data = null)
+    {
+        data = data ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Boot boot = Boot.Start(data, location);
+        RewardManager rewards = boot.Root.GetComponent<RewardManager>();
+        rewards.FillThreshold = Threshold;
+        rewards.EggSprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
+        Assert.True(boot.Run(600), boot.Report());
+        return data;
+    }
+
+    static void StepUntil(Func<bool> done, int maxFrames = 900)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++)
+        {
+            PlayerLoopRunner.Step();
+        }
+        Assert.True(done(), "condition not reached by frame " + Time.frameCount);
+    }
+
+    static void Run(System.Collections.IEnumerator routine)
+    {
+        bool done = false;
+        Managers.Game.StartCoroutine(Wrap(routine, () => done = true));
+        StepUntil(() => done);
+    }
+
+    static System.Collections.IEnumerator Wrap(System.Collections.IEnumerator routine, Action end)
+    {
+        yield return routine;
+        end();
+    }
+
+    /// <summary>The reward meter dialog with the parts its controller is wired to in its prefab.</summary>
+    static void RegisterRewardFillDialog()
+    {
+        GameObject prefab = new GameObject("RewardFillDialog", typeof(RectTransform));
+        prefab.SetActive(false);
+        RewardFill_Ctrl ctrl = prefab.AddComponent<RewardFill_Ctrl>();
+        ctrl.Container = Part<RectTransform>(prefab, "Container");
+        ctrl.ChestAnim = Part<Animator>(prefab, "Chest");
+        ctrl.Sparkles = Part<ParticleSystem>(prefab, "Sparkles");
+        ctrl.Fill = Part<RectTransform>(prefab, "Fill");
+        ctrl.FillShadow = Part<Image>(prefab, "FillShadow");
+        ctrl.ChestContainer = Part<RectTransform>(prefab, "ChestContainer");
+        ctrl.ChestRot = Part<RectTransform>(prefab, "ChestRot");
+        ctrl.Rainbows = new List<RectTransform> { Part<RectTransform>(prefab, "Rainbow1"), Part<RectTransform>(prefab, "Rainbow2") };
+        ctrl.CreativityParticles = Part<RectTransform>(prefab, "CreativityParticles").gameObject;
+        ctrl.GlowTip = Part<RectTransform>(prefab, "GlowTip");
+        ctrl.Burst = Part<RainbowBurst>(prefab, "Burst");
+        ctrl.InputBlock = Part<RectTransform>(prefab, "InputBlock").gameObject;
+        ctrl.TapMeter = Part<Button>(prefab, "TapMeter");
+        UnityEngine.Object.DontDestroyOnLoad(prefab);
+        Resources.RegisterPrefab("RewardFillDialog", prefab);
+    }
+
+    static T Part<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject part = new GameObject(name, typeof(RectTransform));
+        part.transform.SetParent(parent.transform, false);
+        T component = part.GetComponent<T>();
+        return component != null ? component : part.AddComponent<T>();
+    }
+
+    /// <summary>Adds dust as a game location does and waits for the fill's end action or the reward.</summary>
+    static CreativityFillReturnType? AddDust(int amount, Func<bool> rewarded = null)
+    {
+        CreativityFillReturnType? result = null;
+        Managers.RewardManager.AddCreativityDust(amount, type => result = type);
+        StepUntil(() => result != null || (rewarded != null && rewarded()));
+        return result;
+    }
+
+    static bool HasPlayerUnlock(InvType type, string id)
+    {
+        HashSet<string> ids;
+        return SaveUtil.Rewards.GetPlayerUnlocks().TryGetValue(type, out ids) && ids.Contains(id);
+    }
+
+    // ---------------------------------------------------------------- rewards
+
+    [Fact]
+    public void FillingTheMeterGivesTheNextScheduledRewardIntoTheInventory()
+    {
+        BootGame("BookBrowser");
+        RegisterRewardFillDialog();
+        // The schedule starts with a sticker; the only locked one is the rainbow.
+        Assert.False(Managers.UnlocksManager.IsUnlocked(InvType.Sticker, "Sticker_Rainbow"));
+
+        AddDust(Managers.RewardManager.GetAmountForSize(CreativityRewardSize.Fill), () => HasPlayerUnlock(InvType.Sticker, "Sticker_Rainbow"));
+
+        Assert.True(Managers.UnlocksManager.IsUnlocked(InvType.Sticker, "Sticker_Rainbow"));
+        Assert.True(Managers.UnlocksManager.IsNewContent(InvType.Sticker, "Sticker_Rainbow"));
+        Assert.Equal(0, SaveUtil.Rewards.LastRewardIndex);
+        Assert.Equal(0, SaveUtil.Rewards.CreativityMeter);
+    }
+
+    [Fact]
+    public void DustBelowTheThresholdOnlyFillsAndTheOverflowCarriesIntoTheNextCycle()
+    {
+        BootGame("BookBrowser");
+        RegisterRewardFillDialog();
+
+        Assert.Equal(CreativityFillReturnType.FillMeter, AddDust(60));
+        Assert.Equal(60, SaveUtil.Rewards.CreativityMeter);
+        Assert.Equal(0.6f, Managers.RewardManager.PercentFill, 3);
+        Assert.False(Managers.UnlocksManager.IsUnlocked(InvType.Sticker, "Sticker_Rainbow"));
+
+        AddDust(50, () => HasPlayerUnlock(InvType.Sticker, "Sticker_Rainbow"));
+        Assert.Equal(10, SaveUtil.Rewards.CreativityMeter);
+    }
+
+    [Fact]
+    public void AScheduledEggAddsToTheEggsInsteadOfUnlockingAnItem()
+    {
+        BootGame("BookBrowser");
+        RegisterRewardFillDialog();
+        // As the reward schedule dialog does: the schedule resumes after index 1, at the egg.
+        bool rebuilt = false;
+        Managers.RewardManager.SetLastAwardIndex(1, () => rebuilt = true);
+        StepUntil(() => rebuilt);
+        int eggs = SaveUtil.Rewards.Eggs;
+        string unlocks = Managers.UnlocksManager.PrintUnlocks();
+
+        AddDust(Threshold, () => SaveUtil.Rewards.Eggs > eggs);
+
+        Assert.Equal(eggs + 1, Managers.RewardManager.NewEggs);
+        Assert.True(Managers.UnlocksManager.HasNewContent(new List<InvType> { InvType.Egg }));
+        Assert.Equal(2, SaveUtil.Rewards.LastRewardIndex);
+        Assert.Equal(unlocks, Managers.UnlocksManager.PrintUnlocks());
+    }
+
+    [Fact]
+    public void DustAddedWhileAFillRunsIsRefused()
+    {
+        BootGame("BookBrowser");
+        RegisterRewardFillDialog();
+        CreativityFillReturnType? first = null, second = null;
+
+        Managers.RewardManager.AddCreativityDust(20, type => first = type);
+        Managers.RewardManager.AddCreativityDust(20, type => second = type);
+        Assert.Equal(CreativityFillReturnType.Fail, second);
+        // Pet wash and pet feed add dust with no end action: refused, it must not throw.
+        Managers.RewardManager.AddCreativityDust(CreativityRewardSize.Small, null);
+
+        StepUntil(() => first != null);
+        Assert.Equal(CreativityFillReturnType.FillMeter, first);
+        Assert.Equal(20, SaveUtil.Rewards.CreativityMeter);
+    }
+
+    [Fact]
+    public void DustIsRefusedAndTheMeterKeptWhenTheMeterDialogCannotOpen()
+    {
+        // The boot's RewardFillDialog holds only its controller, so it fails to initialize.
+        BootGame("BookBrowser");
+
+        Assert.Equal(CreativityFillReturnType.Fail, AddDust(30));
+        Assert.Equal(0, SaveUtil.Rewards.CreativityMeter);
+        // Readiness is restored: the next dust is tried again rather than refused at once.
+        CreativityFillReturnType? again = null;
+        Managers.RewardManager.AddCreativityDust(30, type => again = type);
+        Assert.Null(again);
+        StepUntil(() => again != null);
+        Assert.Equal(CreativityFillReturnType.Fail, again);
+    }
+
+    // ---------------------------------------------------------------- unlocks
+
+    [Fact]
+    public void AnUnlockedItemIsOwnedAndSavedAcrossALaunch()
+    {
+        string data = BootGame("BookBrowser");
+        Run(Managers.Inventory.LoadType(InvType.Sticker));
+        Assert.DoesNotContain(Managers.Inventory.GetUnlockedItemList<StickerItem>(InvType.Sticker), s => s.Id == "Sticker_Rainbow");
+
+        Managers.UnlocksManager.UnlockItem("Sticker_Rainbow", InvType.Sticker);
+        Assert.Contains(Managers.Inventory.GetUnlockedItemList<StickerItem>(InvType.Sticker), s => s.Id == "Sticker_Rainbow");
+        Run(Managers.SaveManager.SavePlayerRecord(SaveRecordType.Rewards));
+
+        BootGame("BookBrowser", data);
+        Assert.True(Managers.UnlocksManager.IsUnlocked(InvType.Sticker, "Sticker_Rainbow"));
+        Assert.True(Managers.UnlocksManager.IsNewContent(InvType.Sticker, "Sticker_Rainbow"));
+        Assert.False(Managers.UnlocksManager.IsUnlocked(InvType.Stamp, "Stamp_Paw"));
+
+        // Using it clears "new" only; it stays owned after the next launch.
+        Managers.UnlocksManager.UseUnlockable(InvType.Sticker, "Sticker_Rainbow");
+        Run(Managers.SaveManager.SavePlayerRecord(SaveRecordType.Rewards));
+        BootGame("BookBrowser", data);
+        Assert.False(Managers.UnlocksManager.IsNewContent(InvType.Sticker, "Sticker_Rainbow"));
+        Assert.True(Managers.UnlocksManager.IsUnlocked(InvType.Sticker, "Sticker_Rainbow"));
+    }
+
+    // ---------------------------------------------------------------- subscription
+
+    [Fact]
+    public void AnUnpaidPlayerIsNotSubscribedAndIsSentToTheSubscribeScreen()
+    {
+        BootGame("InitialSetup");
+
+        StepUntil(() => Boot.CurrentLocation is SubscribeLocation);
+        Assert.True(Managers.RemoteManager.IsStoreInitialized());
+        Assert.True(Managers.RemoteManager.IsPayWallUp);
+    }
+
+    [Fact]
+    public void AProductMarkedBoughtIsStillRefusedBecauseItsReceiptDoesNotValidate()
+    {
+        BootGame("InitialSetup");
+        StepUntil(() => Boot.CurrentLocation is SubscribeLocation);
+        List<string> failed = new List<string>(), succeeded = new List<string>();
+        Managers.RemoteManager.PurchaseFailed += (id, info) => failed.Add(id + ": " + info);
+        Managers.RemoteManager.PurchaseSuccessful += (id, info) => succeeded.Add(id);
+        try
+        {
+            UnityEngine.Purchasing.StoreController.MarkBought("subscription_monthly");
+            Managers.RemoteManager.ReconfigureStore();      // the store now reports a receipt
+            Assert.True(Managers.RemoteManager.IsPayWallUp);
+
+            Managers.RemoteManager.PurchaseSubscription("subscription_monthly");
+
+            Assert.Equal(new[] { "subscription_monthly: The purchase couldn't be validated." }, failed);
+            Assert.Empty(succeeded);
+            Assert.True(Managers.RemoteManager.IsPayWallUp);
+        }
+        finally
+        {
+            UnityEngine.Purchasing.StoreController.ClearBought();
+        }
+    }
+
+    [Fact]
+    public void ASavedSubscriptionEndDateWithoutAValidReceiptKeepsThePaywallAndIsWiped()
+    {
+        BootGame("Subscribe");
+        Managers.SaveManager.Admin.SubscriptionLocalEndTime = DateTime.UtcNow.AddMonths(1).Ticks;
+
+        Managers.RemoteManager.ReconfigureStore();
+
+        Assert.True(Managers.RemoteManager.IsPayWallUp);
+        Assert.True(Managers.SaveManager.Admin.SubscriptionLocalEndTime < DateTime.UtcNow.Ticks);
+    }
+
+    [Fact]
+    public void BuyingBeforeTheStoreIsConfiguredFailsAsUnavailable()
+    {
+        BootGame("BookBrowser");
+        List<string> failed = new List<string>();
+        Managers.RemoteManager.PurchaseFailed += (id, info) => failed.Add(info);
+
+        Managers.RemoteManager.PurchaseSubscription("subscription_monthly");
+
+        Assert.Equal(new[] { "The Purchasing System is unavailable." }, failed);
+    }
+
+    // ---------------------------------------------------------------- onboarding
+
+    [Fact]
+    public void ACompletedOnboardingStepIsNotShownAgainAtThatLocationEvenAfterALaunch()
+    {
+        string data = BootGame("PetWash");
+        Assert.True(Managers.OnboardingManager.CheckStep("intro"));
+
+        Managers.OnboardingManager.CompleteStep("intro");
+        Assert.False(Managers.OnboardingManager.CheckStep("intro"));
+        Assert.True(Managers.OnboardingManager.CheckStep("scrub"));
+        StepUntil(() => !SaveUtil.Onboarding.IsDirty);
+
+        BootGame("PetWash", data);
+        Assert.False(Managers.OnboardingManager.CheckStep("intro"));
+        BootGame("Puzzle", data);
+        Assert.True(Managers.OnboardingManager.CheckStep("intro"));   // steps are per location
+    }
+
+    // ---------------------------------------------------------------- pets
+
+    [Fact]
+    public void ARandomPetIsBuiltFromTheOptionsAndKeptWithItsHabitatAcrossALaunch()
+    {
+        string data = BootGame("BookBrowser");
+        PetOptionsData options = Managers.DataHub.GetData<PetOptionsData>();
+
+        PetDefinition pet = Managers.PetBuilder.GenerateRandomPet();
+        Assert.Equal(options.BaseAssetId, pet.BaseAsset);
+        // One part for each part type that has options: ears, eyes, tail.
+        Assert.Equal(new[] { PetPartType.EARS, PetPartType.EYES, PetPartType.TAIL },
+            pet.Parts.ConvertAll(id => options.PartList.Find(p => p.Id == id).Type).ToArray());
+        Assert.False(string.IsNullOrEmpty(pet.BaseColor));
+
+        Managers.PetBuilder.AddUserPet(pet);
+        Managers.PetBuilder.SetHabitatAssignment(pet.Id, "Beach");
+
+        BootGame("BookBrowser", data);
+        Assert.Equal(pet.Parts, Managers.PetBuilder.GetUserPet(pet.Id).Parts);
+        List<string> beach = new List<string>();
+        Managers.PetBuilder.FindPetIdsForHabitat("Beach", beach);
+        Assert.Equal(new[] { pet.Id }, beach);
+    }
+}

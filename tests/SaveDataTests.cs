@@ -1,0 +1,280 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The saving and data jobs: the player and parent saves (SaveManager), the data files (DataHub),
+/// Data.cs's device files, the coloring save files (ColoringSerialization) and the artwork history
+/// built from them (ArtOrganizer).
+/// </summary>
+public class SaveDataTests
+{
+    static string NewDataFolder()
+    {
+        string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(data);
+        return data;
+    }
+
+    /// <summary>Boots the game on the given data folder, as the start program does.</summary>
+    static void BootOn(string data, string location = "BookBrowser")
+    {
+        Boot boot = Boot.Start(data, location);
+        Assert.True(boot.Run(600), boot.Report());
+    }
+
+    /// <summary>Runs a coroutine of the game on a host object, stepping frames until it ends.</summary>
+    static void RunToEnd(MonoBehaviour host, IEnumerator routine, int maxFrames = 300)
+    {
+        bool done = false;
+        host.StartCoroutine(Wrap(routine, () => done = true));
+        for (int i = 0; i < maxFrames && !done; i++) PlayerLoopRunner.Step();
+        Assert.True(done, "the coroutine did not finish");
+    }
+
+    static IEnumerator Wrap(IEnumerator routine, Action done)
+    {
+        yield return routine;
+        done();
+    }
+
+    /// <summary>Steps frames, a millisecond apart, until the condition holds (background jobs need real time).</summary>
+    static void StepUntil(Func<bool> condition, int maxMilliseconds = 5000)
+    {
+        DateTime end = DateTime.UtcNow.AddMilliseconds(maxMilliseconds);
+        while (!condition() && DateTime.UtcNow < end)
+        {
+            PlayerLoopRunner.Step();
+            Thread.Sleep(1);
+        }
+        Assert.True(condition(), "the condition did not hold within " + maxMilliseconds + " ms");
+    }
+
+    static string GameSave(string data, string file) { return Path.Combine(data, "GameSave", file); }
+
+    // ---------------------------------------------------------------------------------------------
+    // SaveManager: the player save and the parent account on the device
+    // ---------------------------------------------------------------------------------------------
+
+    [Fact]
+    public void ThePlayerSaveWrittenAtBootIsFoundAgainByASecondBoot()
+    {
+        string data = NewDataFolder();
+        BootOn(data);
+        Assert.True(File.Exists(GameSave(data, "PlayerSave.txt")));
+        Assert.True(File.Exists(GameSave(data, "Admin.txt")));
+
+        // A change is written once the save is marked dirty; the name only lives in the device copy
+        // (the cloud merge leaves it alone).
+        Managers.SaveManager.SaveFile.PlayerName = "Ann";
+        Managers.SaveManager.SaveFile.MarkDirty();
+        RunToEnd(Managers.SaveManager, Managers.SaveManager.SavePlayerData());
+        Assert.False(Managers.SaveManager.SaveFile.IsDirty);
+
+        BootOn(data);
+        Assert.Equal("Default", Managers.SaveManager.CurrentMember);
+        Assert.Equal("Ann", Managers.SaveManager.SaveFile.PlayerName);
+    }
+
+    [Fact]
+    public void ANewPlayerSaveTakesTheLastActiveMemberOfTheParentAccount()
+    {
+        string data = NewDataFolder();
+        Directory.CreateDirectory(Path.Combine(data, "GameSave"));
+        File.WriteAllText(GameSave(data, "Admin.txt"), "{\"m_lastActiveMember\":\"Kid\"}");
+
+        BootOn(data);
+
+        Assert.Equal("Kid", Managers.SaveManager.CurrentMember);
+        Assert.Contains("\"PlayerId\":\"Kid\"", File.ReadAllText(GameSave(data, "PlayerSave.txt")));
+    }
+
+    /// <summary>An id-less save on the device is replaced by a fresh one, and the game still boots.</summary>
+    [Theory]
+    [InlineData("PlayerSave.txt", "{\"PlayerName\":\"Ann\"}")]
+    public void AnIdLessSaveFileIsReplacedAndTheGameBoots(string file, string contents)
+    {
+        string data = NewDataFolder();
+        Directory.CreateDirectory(Path.Combine(data, "GameSave"));
+        File.WriteAllText(GameSave(data, file), contents);
+
+        BootOn(data);
+
+        Assert.Equal("Default", Managers.SaveManager.CurrentMember);
+        EvmevanSaveFile onDevice = JsonUtility.FromJson<EvmevanSaveFile>(File.ReadAllText(GameSave(data, "PlayerSave.txt")));
+        Assert.Equal("Default", onDevice.PlayerId);
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // DataHub: the data files loaded through the asset-bundle map
+    // ---------------------------------------------------------------------------------------------
+
+    static readonly Type[] DataFiles =
+    {
+        typeof(GameConfigData), typeof(BrushesData), typeof(ColorsData), typeof(RoughPatternsData), typeof(ToolsData),
+        typeof(PatternsData), typeof(StickersData), typeof(StampsData), typeof(ColoringBooksData), typeof(ColoringPagesData),
+        typeof(LineArtData), typeof(EffectsData), typeof(CharacterAnimationData), typeof(CrayonAnimationData),
+        typeof(PetOptionsData), typeof(AccessoriesData), typeof(PetTreatsData), typeof(PetActivitiesData), typeof(AudioData),
+        typeof(InstrumentsData), typeof(MoldsData), typeof(ShapesData), typeof(UnlocksData), typeof(RewardSchedule),
+        typeof(VideosData), typeof(LettersData),
+    };
+
+    [Fact]
+    public void DataHubHoldsEveryDataFileAfterBoot()
+    {
+        BootOn(NewDataFolder());
+
+        foreach (Type type in DataFiles)
+        {
+            DataFile file = Managers.DataHub.GetData(type);
+            Assert.True(file != null, type.Name + " is missing");
+            Assert.IsType(type, file);
+        }
+        Assert.NotEmpty(Managers.DataHub.GetData<ColoringPagesData>().Pages);
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // Data.cs: device files as JSON or as compressed binary
+    // ---------------------------------------------------------------------------------------------
+
+    [Fact]
+    public void ThePlayersPetsSavedThroughDataAreLoadedByTheNextBoot()
+    {
+        string data = NewDataFolder();
+        BootOn(data);
+        PetDefinition pet = new PetDefinition();
+        pet.Id = "pet-1";
+        pet.BaseAsset = "Pet_Base_01";
+        pet.BaseColor = "FF8800";
+        Managers.PetBuilder.AddUserPet(pet);
+        Managers.PetBuilder.SaveUserPets();
+
+        BootOn(data);
+
+        PetDefinition loaded = Assert.Single(Managers.PetBuilder.PetsList);
+        Assert.Equal(("pet-1", "Pet_Base_01", "FF8800"), (loaded.Id, loaded.BaseAsset, loaded.BaseColor));
+    }
+
+    [Fact]
+    public void DataWritesAndLoadsACompressedBinaryFile()
+    {
+        BootOn(NewDataFolder());
+        UserPets pets = new UserPets();
+        pets.Pets.Add(new PetDefinition { Id = "pet-2", BaseColor = "00FF00" });
+        string folder = Data.PDP_PATH + "Binary/";
+
+        Assert.True(Data.WriteData(pets, folder, "UserPets.bin", true));
+        UserPets loaded = Data.LoadData<UserPets>(folder, "UserPets.bin", true);
+
+        Assert.NotNull(loaded);
+        Assert.Equal(("pet-2", "00FF00"), (loaded.Pets[0].Id, loaded.Pets[0].BaseColor));
+        // Stored LZF-compressed: unpacked, the file is the formatter's stream (its header record is 0).
+        Assert.Equal((byte)0, CLZF2.Decompress(File.ReadAllBytes(folder + "UserPets.bin"))[0]);
+    }
+
+    [Fact]
+    public void DataWritesAndLoadsInTheBackgroundAndAnswersOnTheMainThread()
+    {
+        BootOn(NewDataFolder());
+        HabitatSaveData habitat = new HabitatSaveData();
+        habitat.Objects.Add(new HabitatObjectData("Rock", new Vector3(1, 2, 3), Vector3.zero, "open"));
+        string folder = Data.PDP_PATH + "GameSave/";
+        int mainThread = Thread.CurrentThread.ManagedThreadId;
+
+        List<int> written = new List<int>();
+        Data.WriteDataAsync(habitat, folder, "HabitatSave_Test.txt", false, success => { Assert.True(success); written.Add(Thread.CurrentThread.ManagedThreadId); });
+        StepUntil(() => written.Count > 0);
+
+        HabitatSaveData loaded = null;
+        List<int> read = new List<int>();
+        Data.LoadDataAsync<HabitatSaveData>(folder, "HabitatSave_Test.txt", false, (d, success) => { Assert.True(success); loaded = d; read.Add(Thread.CurrentThread.ManagedThreadId); });
+        StepUntil(() => read.Count > 0);
+
+        Assert.Equal(new[] { mainThread, mainThread }, written.Concat(read));
+        Assert.Equal("Rock", loaded.Objects[0].Prefab);
+        Assert.Equal(new Vector3(1, 2, 3), loaded.Objects[0].Position);
+    }
+
+    /// <summary>A damaged JSON file, or a missing or damaged binary file, loads as null (logged), never as an exception.</summary>
+    [Theory]
+    [InlineData(false, "{\"Pets\":[{\"Id\":")]
+    [InlineData(true, null)]
+    [InlineData(true, "not compressed")]
+    public void AMissingOrDamagedDataFileLoadsAsNull(bool binary, string contents)
+    {
+        BootOn(NewDataFolder());
+        string folder = Data.PDP_PATH + "Broken/";
+        Directory.CreateDirectory(folder);
+        if (contents != null) File.WriteAllText(folder + "UserPets.txt", contents);
+
+        Assert.Null(Data.LoadData<UserPets>(folder, "UserPets.txt", binary));
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // ArtOrganizer: the artwork save history built from the coloring save files
+    // ---------------------------------------------------------------------------------------------
+
+    static void WriteArt(string folder, string id, DateTime written, bool withThumbnail)
+    {
+        Directory.CreateDirectory(folder);
+        string art = Path.Combine(folder, id + ".gz");
+        File.WriteAllBytes(art, new byte[] { 0x1f, 0x8b });
+        File.SetLastWriteTimeUtc(art, written);
+        if (withThumbnail)
+        {
+            Texture2D thumb = new Texture2D(4, 3);
+            File.WriteAllBytes(Path.Combine(folder, id + "_thumb.jpg"), thumb.EncodeToJPG());
+        }
+    }
+
+    [Fact]
+    public void TheArtworkSavedOnTheDeviceIsListedOldestFirstAtBoot()
+    {
+        string data = NewDataFolder();
+        string saves = Path.Combine(data, "ColoringSaves");
+        string freeDraw = Path.Combine(saves, "FreeDraw");
+        DateTime now = DateTime.UtcNow;
+        WriteArt(freeDraw, "fd_new", now.AddMinutes(-1), true);
+        WriteArt(saves, "ColoringPage_00", now.AddMinutes(-5), true);
+        WriteArt(freeDraw, "fd_old", now.AddMinutes(-9), true);
+        // Without its thumbnail a save is left out of the history.
+        WriteArt(saves, "ColoringPage_01", now.AddMinutes(-3), false);
+        WriteArt(freeDraw, "fd_nothumb", now.AddMinutes(-2), false);
+
+        BootOn(data);
+
+        LinkedList<ArtWorkSaveInfo> art = Managers.ArtOrganizer.GetArtWorkInfo(false);
+        Assert.Equal(new[] { "fd_old", "ColoringPage_00", "fd_new" }, art.Select(a => a.PageId));
+        Assert.Equal(new[] { ArtType.FreeDrawArt, ArtType.ColoringArt, ArtType.FreeDrawArt }, art.Select(a => a.Type));
+        Assert.Equal(now.AddMinutes(-5).Ticks, art.First.Next.Value.LastUpdated);
+        Assert.Equal(4, art.First.Value.Thumb.texture.width);
+        Assert.False(Managers.ArtOrganizer.GetPage("ColoringPage_01").HasSave);
+    }
+
+    [Fact]
+    public void ANewSaveJoinsTheHistoryAndARemovalDeletesItsFiles()
+    {
+        string data = NewDataFolder();
+        BootOn(data);
+        string freeDraw = Path.Combine(data, "ColoringSaves", "FreeDraw");
+        string id = ColoringSerialization.GenerateFreeDrawId();
+        WriteArt(freeDraw, id, DateTime.UtcNow, true);
+        WriteArt(Path.Combine(data, "ColoringSaves"), "ColoringPage_00", DateTime.UtcNow, true);
+
+        Managers.ArtOrganizer.AddToArtWorkSaveHistory(id, ColoringSerialization.GetColoringSavePath(id), ColoringSerialization.GetThumbnailPath(id));
+        Managers.ArtOrganizer.AddToArtWorkSaveHistory("ColoringPage_00", ColoringSerialization.GetColoringSavePath("ColoringPage_00"), ColoringSerialization.GetThumbnailPath("ColoringPage_00"));
+        Assert.Equal(id, Assert.Single(Managers.ArtOrganizer.GetFreeDrawPages()).PageId);
+        Assert.True(Managers.ArtOrganizer.GetPage("ColoringPage_00").HasSave);
+
+        Managers.ArtOrganizer.RemoveFromArtWorkSaveHistory(id, true);
+        Managers.ArtOrganizer.RemoveFromArtWorkSaveHistory("ColoringPage_00", true);
+
+        Assert.Empty(Managers.ArtOrganizer.GetArtWorkInfo(false));
+        Assert.Empty(Directory.GetFiles(Path.Combine(data, "ColoringSaves"), "*", SearchOption.AllDirectories));
+    }
+}
