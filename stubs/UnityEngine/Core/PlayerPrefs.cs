@@ -45,8 +45,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { Set(key, new JValue(value)); }
 
-        public static void SetFloat(string key, float value) { Set(key, new JValue(value)); }
-
         public static void SetString(string key, string value) { Set(key, new JValue(value ?? "")); }
 
         public static int GetInt(string key, int defaultValue = 0)
@@ -54,33 +52,6 @@ namespace UnityEngine
             JValue v;
             if (!Values.TryGetValue(key, out v) || v.Type != JTokenType.Integer) return defaultValue;
             return v.Value<int>();
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            JValue v;
-            if (!Values.TryGetValue(key, out v) || v.Type != JTokenType.Float) return defaultValue;
-            return v.Value<float>();
-        }
-
-        public static string GetString(string key, string defaultValue = "")
-        {
-            JValue v;
-            if (!Values.TryGetValue(key, out v) || v.Type != JTokenType.String) return defaultValue;
-            return v.Value<string>();
-        }
-
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-        public static void DeleteKey(string key)
-        {
-            if (Values.Remove(key)) Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
         }
 
         public static void Save()
