@@ -48,6 +48,8 @@ public abstract class DialogController : MonoBehaviour
 
     internal void Enter(Action<bool> onEntered)
     {
+        // Already entering (a second show before the first has entered): wait for that transition.
+        if (_onEntered != null) { _onEntered += onEntered; return; }
         IsExiting = false;
         _onExited = null;
         _onEntered = onEntered;
