@@ -15,20 +15,12 @@ namespace Spine
 
     public class EventData
     {
-        public EventData(string name)
-        {
-            Name = name;
-        }
 
         public string Name { get; private set; }
     }
 
     public class Event
     {
-        public Event(EventData data)
-        {
-            Data = data;
-        }
 
         public EventData Data { get; private set; }
     }

@@ -10,8 +10,6 @@ namespace UnityEngine
         private readonly ulong m_U64_0;
         private readonly ulong m_U64_1;
 
-        public Hash128(ulong u64_0, ulong u64_1) { m_U64_0 = u64_0; m_U64_1 = u64_1; }
-
         public override string ToString() { return m_U64_0.ToString("x16") + m_U64_1.ToString("x16"); }
     }
 

@@ -13,12 +13,6 @@ namespace UnityEngine
 
         public Transform transform { get { return m_GameObject != null ? m_GameObject.m_Transform : null; } }
 
-        public string tag
-        {
-            get { return m_GameObject.tag; }
-            set { m_GameObject.tag = value; }
-        }
-
         public bool CompareTag(string tag) { return m_GameObject.tag == tag; }
 
         public override string name

@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public static void LogException(Exception exception) { Write("Error: ", exception); }
 
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }

@@ -11,7 +11,6 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        public void RemoveAllListeners() { ClearListeners(); }
         protected abstract void ClearListeners();
     }
 
@@ -37,7 +36,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction<T0>> m_Listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { m_Listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_Listeners.Remove(call); }
         protected override void ClearListeners() { m_Listeners.Clear(); }
 
         public void Invoke(T0 arg0)
@@ -50,9 +48,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         private readonly List<UnityAction<T0, T1>> m_Listeners = new List<UnityAction<T0, T1>>();
-
-        public void AddListener(UnityAction<T0, T1> call) { m_Listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { m_Listeners.Remove(call); }
         protected override void ClearListeners() { m_Listeners.Clear(); }
 
         public void Invoke(T0 arg0, T1 arg1)

@@ -154,8 +154,6 @@ namespace UnityEngine
                 child.m_GameObject.CollectInChildren(type, includeInactive, into);
         }
 
-        public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
-
         public T GetComponentInParent<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInParent(typeof(T), includeInactive);

@@ -65,20 +65,6 @@ namespace UnityEngine
             }
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-            try
-            {
-                using (JsonTextReader reader = new JsonTextReader(new StringReader(json)))
-                    s_Serializer.Populate(reader, objectToOverwrite);
-            }
-            catch (JsonException e)
-            {
-                throw new ArgumentException("JSON parse error: " + e.Message, e);
-            }
-        }
-
         private sealed class EngineContractResolver : DefaultContractResolver
         {
             protected override JsonContract CreateContract(Type objectType)

@@ -10,8 +10,6 @@ namespace UnityEngine
 
         public WWW(string url) { m_Url = url; }
 
-        public string url { get { return m_Url; } }
-
         public string error { get { return UnityEngine.Networking.UnityWebRequest.NoNetworkError; } }
 
         public override bool keepWaiting { get { return false; } }
@@ -28,8 +26,6 @@ namespace UnityEngine.Networking
         private AsyncOperation m_Operation;
 
         private UnityWebRequest(string url) { m_Url = url; }
-
-        public string url { get { return m_Url; } }
 
         /// <summary>Seconds before the request gives up; 0 means no limit.</summary>
         public int timeout { get; set; }

@@ -54,33 +54,6 @@ namespace UnityEngine
 
         public static bool operator !=(Object x, Object y) { return !CompareObjects(x, y); }
 
-        // ---- Instantiate: copies the whole object tree of a GameObject or Component (see ObjectCopier) ----
-
-        public static Object Instantiate(Object original)
-        {
-            return ObjectCopier.Instantiate(original, null, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return ObjectCopier.Instantiate(original, parent, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return ObjectCopier.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return ObjectCopier.Instantiate(original, null, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return ObjectCopier.Instantiate(original, parent, true, position, rotation);
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)ObjectCopier.Instantiate(original, null, false, null, null);

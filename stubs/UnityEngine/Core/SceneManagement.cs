@@ -25,22 +25,11 @@ namespace UnityEngine.SceneManagement
             get { SceneManager.SceneData d = SceneManager.Data(m_Handle); return d != null ? d.Name : null; }
         }
 
-        /// <summary>True once the load has finished (false while SceneContents fills it).</summary>
-        public bool isLoaded
-        {
-            get { SceneManager.SceneData d = SceneManager.Data(m_Handle); return d != null && d.IsLoaded; }
-        }
-
         /// <summary>A scene that is loaded or being loaded.</summary>
         public bool IsValid()
         {
             SceneManager.SceneData d = SceneManager.Data(m_Handle);
             return d != null && !d.Unloaded;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            return Engine.RootObjects(m_Handle).ToArray();
         }
     }
 

@@ -332,12 +332,6 @@ namespace UnityEngine
             set { m_AnchorMax = value; }
         }
 
-        public Vector2 pivot
-        {
-            get { return m_Pivot; }
-            set { m_Pivot = value; }
-        }
-
         public Vector2 sizeDelta
         {
             get { return m_SizeDelta; }

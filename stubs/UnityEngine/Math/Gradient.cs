@@ -36,27 +36,6 @@ namespace UnityEngine
         private GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         private GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        // Keys are kept sorted by time.
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set
-            {
-                m_ColorKeys = value == null ? new GradientColorKey[0] : (GradientColorKey[])value.Clone();
-                Array.Sort(m_ColorKeys, (a, b) => a.time.CompareTo(b.time));
-            }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set
-            {
-                m_AlphaKeys = value == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])value.Clone();
-                Array.Sort(m_AlphaKeys, (a, b) => a.time.CompareTo(b.time));
-            }
-        }
-
         // The colour at time (0..1): colour and alpha each blended linearly between their nearest keys.
         public Color Evaluate(float time)
         {

@@ -10,8 +10,6 @@ namespace UnityEngine
         // The target that draws go to and ReadPixels reads from; null is the screen.
         public static RenderTexture active { get; set; }
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             m_Width = width;

@@ -37,20 +37,5 @@ namespace UnityEngine
         public Texture2D texture { get { return m_Texture; } }
         public Rect rect { get { return m_Rect; } }
         public Rect textureRect { get { return m_Rect; } }
-
-        // The pivot in pixels from the bottom-left corner of rect.
-        public Vector2 pivot { get { return m_Pivot; } }
-        public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
-
-        // The sprite's box in its own space (world units), placed so the pivot sits at the origin.
-        public Bounds bounds
-        {
-            get
-            {
-                Vector2 size = new Vector2(m_Rect.width, m_Rect.height) / m_PixelsPerUnit;
-                Vector2 center = (new Vector2(m_Rect.width, m_Rect.height) * 0.5f - m_Pivot) / m_PixelsPerUnit;
-                return new Bounds(new Vector3(center.x, center.y, 0f), new Vector3(size.x, size.y, 0f));
-            }
-        }
     }
 }

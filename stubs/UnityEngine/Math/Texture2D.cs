@@ -18,9 +18,6 @@ namespace UnityEngine
             Allocate(width, height);
         }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
-            : this(width, height, textureFormat, mipChain) { }
-
         // A new or resized texture starts fully transparent black.
         private void Allocate(int width, int height)
         {
@@ -40,8 +37,6 @@ namespace UnityEngine
             get { return m_Height; }
             set { throw new NotSupportedException("Texture2D.height cannot be set; use Resize"); }
         }
-
-        public TextureFormat format { get { return m_Format; } }
 
         internal override Color32[] GetPixelBuffer() { return m_Pixels; }
 
@@ -64,8 +59,6 @@ namespace UnityEngine
 
         // The pixels here are already what every reader sees, so there is nothing to upload.
         public void Apply() { }
-
-        public void Apply(bool updateMipmaps) { }
 
         // New size; the old pixels are dropped and the texture starts transparent black.
         public bool Resize(int width, int height)

@@ -63,8 +63,6 @@ namespace UnityEngine
 
         public Vector3 normalized { get { return Normalize(this); } }
 
-        public void Normalize() { this = Normalize(this); }
-
         public static Vector3 Normalize(Vector3 value)
         {
             float m = value.magnitude;

@@ -58,8 +58,6 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) { return WentDown(Key(key)); }
 
-        public static bool GetKeyUp(KeyCode key) { return WentUp(Key(key)); }
-
         // ---- stand-in only: feeding input ----
 
         /// <summary>Stand-in only: moves the mouse and sets whether the given button is held.</summary>
@@ -132,7 +130,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
         public TouchType type { get; set; }
     }

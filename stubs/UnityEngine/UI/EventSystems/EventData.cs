@@ -11,8 +11,6 @@ namespace UnityEngine.EventSystems
         {
             m_EventSystem = eventSystem;
         }
-
-        public EventSystem eventSystem { get { return m_EventSystem; } }
     }
 
     /// <summary>What the stand-in's hit test found under a pointer.</summary>
