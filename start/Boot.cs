@@ -18,12 +18,14 @@ public class Boot
         { "FreeDrawBrowser", "FreeDrawLocation" },
         { "LabMap", "LabLocation" },
         { "HabitatBeach", "HabitatLocation" },
+        { "HabitatJungle", "HabitatLocation" },
     };
 
     /// <summary>Dialog names whose controller is not NAME_Ctrl, NAME-less-"Dialog"_Ctrl or NAME.</summary>
     public static readonly Dictionary<string, string> DialogControllers = new Dictionary<string, string>
     {
         { "AccountInfoDialog", "AcountInfo_Ctrl" },
+        { "DebugDialog", "DebugMain_Ctrl" },
         { "RewardScheduleDialog", "RewardSched_Ctrl" },
     };
 
