@@ -58,17 +58,31 @@ public abstract class DialogController : MonoBehaviour
 
     internal void Exit(Action<bool> onExited)
     {
+        // Already exiting (a second hide or remove before the first has exited): wait for that transition.
+        if (IsExiting) { _onExited += onExited; return; }
         IsEntered = false;
         IsExiting = true;
-        _onEntered = null;
         _onExited = onExited;
+        CancelEnter();
         OnExit();
     }
 
     internal void Terminate()
     {
+        CancelEnter();
         DestroyAllModules();
         OnTerminate();
+    }
+
+    /// <summary>The callers still waiting for the enter get false: the dialog leaves before it entered.</summary>
+    private void CancelEnter()
+    {
+        Action<bool> callback = _onEntered;
+        _onEntered = null;
+        if (callback != null)
+        {
+            callback(false);
+        }
     }
 
     #endregion

@@ -52,7 +52,7 @@ public class DialogManager : ManagerBase
     /// <summary>
     /// Shows the dialog of that name on the given canvas layer, making it first if needed.
     /// setup runs before the dialog enters, onEntered when its enter transition is over (false
-    /// when it could not be shown), onComplete once it is entering.
+    /// when it could not be shown), onComplete once it is entering (with null when it could not be shown).
     /// </summary>
     public IEnumerator ShowAsync<T>(string dialogName, string canvas = "Standard", Action<T> setup = null, DialogTransitionDelegate onEntered = null, Action<T> onComplete = null) where T : DialogController
     {
@@ -85,6 +85,10 @@ public class DialogManager : ManagerBase
             if (onEntered != null)
             {
                 onEntered(false);
+            }
+            if (onComplete != null)
+            {
+                onComplete(null);
             }
             yield break;
         }
@@ -154,7 +158,7 @@ public class DialogManager : ManagerBase
     }
 
     /// <summary>
-    /// Plays the dialog's exit (if it is shown), then terminates and destroys it. onRemoved gets
+    /// Plays the dialog's exit (if it has entered), then terminates and destroys it. onRemoved gets
     /// false at once when there is no such dialog.
     /// </summary>
     public void Remove(string dialogName, DialogTransitionDelegate onRemoved = null)
@@ -172,7 +176,9 @@ public class DialogManager : ManagerBase
         // Taken out at once, so a new ShowAsync of the name makes a fresh one.
         Forget(dialogName, dialog);
 
-        if (!dialog.gameObject.activeSelf)
+        // Hidden, or neither entered nor exiting (a controller that does not report its transitions never
+        // enters): there is no exit to wait for.
+        if (!dialog.gameObject.activeSelf || !dialog.IsEntered && !dialog.IsExiting)
         {
             TerminateAndDestroy(dialog);
             if (onRemoved != null)

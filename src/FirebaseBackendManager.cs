@@ -203,6 +203,12 @@ public class FirebaseBackendManager : BackendManager
 
 	public void ResolveGlobalData(Action<StatusCode, string> action)
 	{
+		// SaveManager keeps the global data that the remote data-version check reads.
+		StartCoroutine (GetData (SaveRecordType.Global, delegate(StatusCode iStatus, string iMessage) 
+		{
+			Managers.SaveManager.Global = m_CachedGlobalData;
+			action(iStatus, iMessage);
+		}));
 	}
 
 	public IEnumerator WriteAdminData(ServerResponse onComplete = null)

@@ -540,8 +540,14 @@ public class Game : ManagerBase, IKeyListener, ITapListener
         Managers.LocationManager.GoTo("TitleSplash", null, false, false, false);
     }
 
+    // A second tap within a second of the first opens the debug menu.
     public void DebugMenuTap()
     {
+        if (Time.time - _prevDebugTap < 1f)
+        {
+            StartCoroutine(Managers.DialogManager.ShowAsync<DebugMain_Ctrl>("DebugDialog", "Dialog"));
+        }
+        _prevDebugTap = Time.time;
     }
 
     public void OnKeyDown(Keystroke key)

@@ -89,6 +89,13 @@ public class RemoteManager : ManagerBase, IStoreListener
         yield return null;
     }
 
+    public override void OnFullyInitialized()
+    {
+        base.OnFullyInitialized();
+        // Checks the server's data version for this app version once every manager is up.
+        UpdateRemote();
+    }
+
     /// <summary>
     /// The writer already autoflushes, so this periodic flush only runs every 5 seconds of game
     /// time.

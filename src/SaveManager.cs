@@ -21,7 +21,7 @@ public class SaveManager : GameTools.ManagerBase
 
     public EvmevanSaveFile SaveFile { get { return _saveFile; } }
     public AdminData Admin { get { return _admin; } }
-    public GlobalData Global { get { return _global; } }
+    public GlobalData Global { get { return _global; } set { _global = value; } }
     public string CurrentMember
     {
         // The save file must be loaded before this is read.

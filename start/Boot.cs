@@ -68,10 +68,18 @@ public class Boot
         {
             root.AddComponent(manager);
         }
-        // Where the asset-bundle map lies in the content folder (the boot scene's setting).
+        // The boot scene's settings of its managers: where the asset-bundle map lies in the content folder,
+        // the sound pool's template (a child object with an AudioSource), the reward meter's size and the
+        // egg reward's icon (the content folder's, else a blank placeholder).
         AssetBundleHelperManager bundles = root.GetComponent<AssetBundleHelperManager>();
         bundles.AssetBundleMapBundle = "data";
         bundles.AssetBundleMapName = "AssetBundleMap";
+        GameObject soundTemplate = new GameObject("SoundTemplate");
+        soundTemplate.transform.SetParent(root.transform);
+        root.GetComponent<SoundManager>().TemplateSource = soundTemplate.AddComponent<AudioSource>();
+        RewardManager rewards = root.GetComponent<RewardManager>();
+        rewards.FillThreshold = 100;
+        rewards.EggSprite = Resources.Load<Sprite>("EggIcon");
         Game game = root.GetComponent<Game>();
         game.DefaultStartLocation = DefaultStartLocation;
         game.StartLocationOverride = location;

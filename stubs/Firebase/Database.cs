@@ -131,9 +131,42 @@ namespace Firebase.Database
             }
         }
 
+        /// <summary>The data as JSON; a branch whose keys are 0 to n-1 comes back as an array, as it was written.</summary>
         public string GetRawJsonValue()
         {
-            return m_value == null ? null : m_value.ToString(Formatting.None);
+            return m_value == null ? null : ToJson(m_value).ToString(Formatting.None);
+        }
+
+        private static JToken ToJson(JToken token)
+        {
+            JObject branch = token as JObject;
+            if (branch == null)
+            {
+                return token;
+            }
+
+            bool isArray = true;
+            int index = 0;
+            foreach (JProperty property in branch.Properties())
+            {
+                isArray &= property.Name == (index++).ToString();
+            }
+            if (isArray)
+            {
+                JArray array = new JArray();
+                foreach (JProperty property in branch.Properties())
+                {
+                    array.Add(ToJson(property.Value));
+                }
+                return array;
+            }
+
+            JObject result = new JObject();
+            foreach (JProperty property in branch.Properties())
+            {
+                result[property.Name] = ToJson(property.Value);
+            }
+            return result;
         }
 
         private static object ToObject(JToken token)

@@ -65,6 +65,13 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Reads the JSON into the fields of an existing object (also of an engine Object, e.g. a ScriptableObject).</summary>
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            using (JsonTextReader reader = new JsonTextReader(new StringReader(json)))
+                s_Serializer.Populate(reader, objectToOverwrite);
+        }
+
         private sealed class EngineContractResolver : DefaultContractResolver
         {
             protected override JsonContract CreateContract(Type objectType)

@@ -32,7 +32,7 @@ namespace UnityEngine
 
     /// <summary>
     /// Reads assets from the content folder ContentRoot (stand-in only): a TextAsset from PATH.json, .txt or
-    /// .bytes; a Texture2D or Sprite from PATH.png. Art that is asked for as Texture2D or Sprite but has no file
+    /// .bytes; a ScriptableObject from PATH.json; a Texture2D or Sprite from PATH.png. Art that is asked for as Texture2D or Sprite but has no file
     /// is a blank placeholder; a missing TextAsset is null. GameObject prefabs are only what the start program
     /// handed in with RegisterPrefab (stand-in only). The same path and type give the same object each time.
     /// </summary>
@@ -100,6 +100,15 @@ namespace UnityEngine
                 foreach (string ext in s_TextExtensions)
                     if (File.Exists(baseName + ext))
                         return new TextAsset(File.ReadAllBytes(baseName + ext)) { name = shortName };
+
+            // A ScriptableObject asset (e.g. a sound's AudioItem) from PATH.json: the JSON of its serialized fields.
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && File.Exists(baseName + ".json"))
+            {
+                Object asset = (Object)Activator.CreateInstance(type);
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(baseName + ".json"), asset);
+                asset.name = shortName;
+                return asset;
+            }
 
             bool wantsTexture = type.IsAssignableFrom(typeof(Texture2D));
             bool wantsSprite = type == typeof(Sprite);
