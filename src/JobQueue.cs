@@ -82,208 +82,123 @@ public class DelegateJob : Job
 
 /// <summary>
 /// Runs jobs off the main thread (one worker thread, started by Initialize) and back on it (each
-/// Update, pumped by Game). A job runs once it has no dependency left; DoWork returning false
-/// runs it again later. A finished job is cleared from the dependencies of the jobs still queued
-/// and then destroyed.
+/// Update, pumped by Game), in the order they were added. DoWork returning false runs the job
+/// again later; a finished job is destroyed.
 /// </summary>
 public class JobQueue
 {
-    private static JobQueue s_instance;
-    private static readonly object s_instanceLock = new object();
+	private static readonly JobQueue sInstance = new JobQueue();
+	public static JobQueue Instance
+	{
+		get
+		{
+			return sInstance;
+		}
+	}
 
-    public static JobQueue Instance
-    {
-        get
-        {
-            lock (s_instanceLock)
-            {
-                if (s_instance == null)
-                {
-                    s_instance = new JobQueue();
-                }
-                return s_instance;
-            }
-        }
-    }
+	// Each list is touched only under its own lock.
+	private readonly List<Job> mBackgroundJobs = new List<Job>();
+	private readonly List<Job> mMainThreadJobs = new List<Job>();
 
-    // Touched by the worker thread only under _backgroundLock.
-    private readonly List<Job> _backgroundJobs = new List<Job>();
-    private readonly object _backgroundLock = new object();
+	private System.Threading.Thread mWorker;
 
-    // Touched by the main thread only.
-    private readonly List<Job> _mainThreadJobs = new List<Job>();
+	/// <summary>
+	/// Starts the background worker; jobs added before this wait for it. A second call does nothing.
+	/// </summary>
+	public void Initialize()
+	{
+		lock (mBackgroundJobs)
+		{
+			if (mWorker != null)
+				return;
 
-    // Main-thread jobs handed in from other threads wait here until the next Update.
-    private readonly List<Job> _pendingMainThreadJobs = new List<Job>();
-    private readonly object _pendingLock = new object();
-    // Background jobs finished since the last Update, to be cleared from main-thread dependencies.
-    private readonly List<Job> _finishedBackgroundJobs = new List<Job>();
+			mWorker = new System.Threading.Thread(RunBackgroundJobs);
+			mWorker.IsBackground = true;
+			mWorker.Name = "JobQueue";
+			mWorker.Start();
+		}
+	}
 
-    private System.Threading.Thread _worker;
+	public void AddBackgroundJob(Job job)
+	{
+		lock (mBackgroundJobs)
+		{
+			mBackgroundJobs.Add(job);
+			System.Threading.Monitor.Pulse(mBackgroundJobs);
+		}
+	}
 
-    /// <summary>
-    /// Starts the background worker; jobs added before this wait for it. A second call does nothing.
-    /// </summary>
-    public void Initialize()
-    {
-        lock (_backgroundLock)
-        {
-            if (_worker != null)
-            {
-                return;
-            }
-            _worker = new System.Threading.Thread(RunBackgroundJobs);
-            _worker.IsBackground = true;
-            _worker.Name = "JobQueue";
-            _worker.Start();
-        }
-    }
+	/// <summary>
+	/// The job runs at the next Update, whichever thread hands it in; the callers, background jobs
+	/// handing their result back, pass fromOtherThread true.
+	/// </summary>
+	public void AddMainThreadJob(Job job, bool fromOtherThread)
+	{
+		lock (mMainThreadJobs)
+		{
+			mMainThreadJobs.Add(job);
+		}
+	}
 
-    public void AddBackgroundJob(Job job)
-    {
-        lock (_backgroundLock)
-        {
-            _backgroundJobs.Add(job);
-            System.Threading.Monitor.Pulse(_backgroundLock);
-        }
-    }
+	/// <summary>
+	/// Runs, on the main thread, the main-thread jobs handed in before this call; jobs they add wait
+	/// for the next Update.
+	/// </summary>
+	public void Update()
+	{
+		Job[] jobs;
+		lock (mMainThreadJobs)
+		{
+			if (mMainThreadJobs.Count == 0)
+				return;
 
-    /// <summary>
-    /// fromOtherThread must be true when the caller is not the main thread (a background job
-    /// handing its result back); such a job joins the main-thread jobs at the next Update.
-    /// </summary>
-    public void AddMainThreadJob(Job job, bool fromOtherThread = false)
-    {
-        if (fromOtherThread)
-        {
-            lock (_pendingLock)
-            {
-                _pendingMainThreadJobs.Add(job);
-            }
-        }
-        else
-        {
-            _mainThreadJobs.Add(job);
-        }
-    }
+			jobs = mMainThreadJobs.ToArray();
+			mMainThreadJobs.Clear();
+		}
 
-    /// <summary>
-    /// Runs, on the main thread, every main-thread job that is free of dependencies.
-    /// </summary>
-    public void Update()
-    {
-        lock (_pendingLock)
-        {
-            _mainThreadJobs.AddRange(_pendingMainThreadJobs);
-            _pendingMainThreadJobs.Clear();
-            foreach (Job done in _finishedBackgroundJobs)
-            {
-                foreach (Job job in _mainThreadJobs)
-                {
-                    job.ClearDependency(done);
-                }
-            }
-            _finishedBackgroundJobs.Clear();
-        }
+		for (int i = 0; i < jobs.Length; i++)
+		{
+			if (RunJob(jobs[i]))
+				jobs[i].Destroy();
+			else
+				AddMainThreadJob(jobs[i], false);
+		}
+	}
 
-        // A job may add further jobs while it runs; those wait for the next Update.
-        int count = _mainThreadJobs.Count;
-        int index = 0;
-        for (int i = 0; i < count; i++)
-        {
-            Job job = _mainThreadJobs[index];
-            if (!job.HasDependency && RunJob(job))
-            {
-                _mainThreadJobs.RemoveAt(index);
-                foreach (Job other in _mainThreadJobs)
-                {
-                    other.ClearDependency(job);
-                }
-                ClearFromDependencies(job);
-                job.Destroy();
-            }
-            else
-            {
-                index++;
-            }
-        }
-    }
+	private void RunBackgroundJobs()
+	{
+		while (true)
+		{
+			Job job;
+			lock (mBackgroundJobs)
+			{
+				while (mBackgroundJobs.Count == 0)
+					System.Threading.Monitor.Wait(mBackgroundJobs);
 
-    private void RunBackgroundJobs()
-    {
-        while (true)
-        {
-            Job job = null;
-            lock (_backgroundLock)
-            {
-                for (int i = 0; i < _backgroundJobs.Count; i++)
-                {
-                    if (!_backgroundJobs[i].HasDependency)
-                    {
-                        job = _backgroundJobs[i];
-                        _backgroundJobs.RemoveAt(i);
-                        break;
-                    }
-                }
-                if (job == null)
-                {
-                    // Nothing runnable: sleep until a job is added, and look again now and then
-                    // for dependencies cleared by main-thread jobs.
-                    System.Threading.Monitor.Wait(_backgroundLock, 50);
-                    continue;
-                }
-            }
+				job = mBackgroundJobs[0];
+				mBackgroundJobs.RemoveAt(0);
+			}
 
-            if (RunJob(job))
-            {
-                ClearFromDependencies(job);
-                job.Destroy();
-            }
-            else
-            {
-                lock (_backgroundLock)
-                {
-                    _backgroundJobs.Add(job);
-                }
-            }
-        }
-    }
+			if (RunJob(job))
+				job.Destroy();
+			else
+				AddBackgroundJob(job);
+		}
+	}
 
-    /// <summary>
-    /// A job that throws is logged and counts as finished.
-    /// </summary>
-    private static bool RunJob(Job job)
-    {
-        try
-        {
-            return job.DoWork();
-        }
-        catch (System.Exception e)
-        {
-            Debug.LogError("JobQueue: job " + job.GetType().Name + " failed: " + e);
-            return true;
-        }
-    }
-
-    private void ClearFromDependencies(Job done)
-    {
-        lock (_backgroundLock)
-        {
-            foreach (Job job in _backgroundJobs)
-            {
-                job.ClearDependency(done);
-            }
-        }
-        lock (_pendingLock)
-        {
-            foreach (Job job in _pendingMainThreadJobs)
-            {
-                job.ClearDependency(done);
-            }
-            if (System.Threading.Thread.CurrentThread == _worker)
-            {
-                _finishedBackgroundJobs.Add(done);
-            }
-        }
-    }
+	/// <summary>
+	/// A job that throws is logged and counts as finished.
+	/// </summary>
+	private static bool RunJob(Job job)
+	{
+		try
+		{
+			return job.DoWork();
+		}
+		catch (System.Exception e)
+		{
+			Debug.LogError("JobQueue: job " + job.GetType().Name + " failed: " + e);
+			return true;
+		}
+	}
 }
