@@ -6,9 +6,21 @@ using UnityEngine;
 /// </summary>
 namespace InputInterfaces
 {
-	public interface ITapListener { void OnTap (Vector3 position); }
-	public interface IKeyListener { void OnKeyDown (Keystroke key); }
-	public interface ISwipeListener { void OnSwipe (Vector3 start, Vector3 end, float time); }
+	public interface ITapListener
+	{
+		void OnTap (Vector3 position);
+	}
+
+	public interface IKeyListener
+	{
+		void OnKeyDown (Keystroke key);
+	}
+
+	public interface ISwipeListener
+	{
+		void OnSwipe (Vector3 start, Vector3 end, float time);
+	}
+
 	public interface IDownListener
 	{
 		void OnDown (Vector3 position);
