@@ -114,16 +114,11 @@ namespace UnityEngine
         public bool Equals(Color other) { return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a); }
         public override bool Equals(object other) { return other is Color c && Equals(c); }
         public override int GetHashCode() { return ((Vector4)this).GetHashCode(); }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
-        }
     }
 
     // A colour with one byte per channel, as textures store their pixels.
     [Serializable]
-    public struct Color32 : IEquatable<Color32>
+    public struct Color32
     {
         public byte r;
         public byte g;
@@ -142,15 +137,6 @@ namespace UnityEngine
 
         public static implicit operator Color32(Color c) { return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a)); }
         public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
-
-        public bool Equals(Color32 other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
-        public override bool Equals(object other) { return other is Color32 c && Equals(c); }
-        public override int GetHashCode() { return (r << 24) | (g << 16) | (b << 8) | a; }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0}, {1}, {2}, {3})", r, g, b, a);
-        }
     }
 
     // Colours to and from HTML-style text ("#RRGGBB", "#RGB", "#RRGGBBAA", "#RGBA" or a colour name).

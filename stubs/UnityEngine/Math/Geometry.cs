@@ -19,8 +19,6 @@ namespace UnityEngine
         public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
 
         public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
-
-        public override string ToString() { return "Origin: " + m_Origin + ", Dir: " + m_Direction; }
     }
 
     // The plane of points p with Dot(normal, p) + distance == 0; the normal side is positive.

@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine): Matrix4x4, a 4x4 transform matrix (column vectors, mRowCol).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Matrix4x4 : IEquatable<Matrix4x4>
+    public struct Matrix4x4
     {
         public float m00, m01, m02, m03;
         public float m10, m11, m12, m13;
@@ -148,29 +147,6 @@ namespace UnityEngine
                     m[r, c] = sum;
                 }
             return m;
-        }
-
-        public bool Equals(Matrix4x4 other)
-        {
-            for (int i = 0; i < 16; i++)
-                if (!Get(i).Equals(other.Get(i))) return false;
-            return true;
-        }
-
-        public override bool Equals(object other) { return other is Matrix4x4 m && Equals(m); }
-
-        public override int GetHashCode()
-        {
-            int h = 17;
-            for (int i = 0; i < 16; i++) h = h * 31 + Get(i).GetHashCode();
-            return h;
-        }
-
-        public override string ToString()
-        {
-            var ci = CultureInfo.InvariantCulture;
-            return string.Format(ci, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n{4:F5}\t{5:F5}\t{6:F5}\t{7:F5}\n{8:F5}\t{9:F5}\t{10:F5}\t{11:F5}\n{12:F5}\t{13:F5}\t{14:F5}\t{15:F5}\n",
-                m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33);
         }
     }
 }

@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine): Quaternion, rotations (Euler order Z, then X, then Y).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public float x;
         public float y;
@@ -203,19 +202,6 @@ namespace UnityEngine
             Vector3 q = new Vector3(rotation.x, rotation.y, rotation.z);
             Vector3 t = 2f * Vector3.Cross(q, point);
             return point + rotation.w * t + Vector3.Cross(q, t);
-        }
-
-        // The same rotation within rounding.
-        public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 0.999999f; }
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
-        public bool Equals(Quaternion other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w); }
-        public override bool Equals(object other) { return other is Quaternion q && Equals(q); }
-        public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
         }
     }
 }

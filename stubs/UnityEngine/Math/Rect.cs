@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Rect, a 2D rectangle (x/y is the minimum corner).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -85,10 +84,5 @@ namespace UnityEngine
 
         public override bool Equals(object other) { return other is Rect r && Equals(r); }
         public override int GetHashCode() { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
-        }
     }
 }

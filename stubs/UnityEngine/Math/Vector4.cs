@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Vector4, a 4-component vector (shader parameters, borders).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -36,10 +35,5 @@ namespace UnityEngine
         public bool Equals(Vector4 other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w); }
         public override bool Equals(object other) { return other is Vector4 v && Equals(v); }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2}, {3:F2})", x, y, z, w);
-        }
     }
 }
