@@ -19,7 +19,6 @@ namespace UnityEngine
     {
         Point = 0,
         Bilinear = 1,
-        Trilinear = 2,
     }
 
     public enum TextureWrapMode
@@ -27,7 +26,6 @@ namespace UnityEngine
         Repeat = 0,
         Clamp = 1,
         Mirror = 2,
-        MirrorOnce = 3,
     }
 
     // Size and sampling settings. A texture that holds pixels hands them out through

@@ -7,14 +7,12 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         private Color32[] m_Pixels;
-        private TextureFormat m_Format;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             if (width < 0 || height < 0) throw new ArgumentException("Texture size must not be negative");
-            m_Format = textureFormat;
             Allocate(width, height);
         }
 
@@ -116,7 +114,6 @@ namespace UnityEngine
             if (image == null || image.Data == null) return false;
 
             Allocate(image.Width, image.Height);
-            m_Format = TextureFormat.RGBA32;
             byte[] bytes = image.Data;
             // Image files store the top row first; rows here go bottom up.
             for (int row = 0; row < m_Height; row++)
