@@ -24,7 +24,7 @@ namespace UnityEngine
         internal sealed class Messages
         {
             public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy;
-            public MethodInfo OnApplicationPause, OnApplicationFocus, OnApplicationQuit;
+            public MethodInfo OnApplicationQuit;
         }
 
         internal static Messages MessagesOf(Type type)
@@ -40,8 +40,6 @@ namespace UnityEngine
             m.FixedUpdate = Find(type, "FixedUpdate", Type.EmptyTypes);
             m.OnDisable = Find(type, "OnDisable", Type.EmptyTypes);
             m.OnDestroy = Find(type, "OnDestroy", Type.EmptyTypes);
-            m.OnApplicationPause = Find(type, "OnApplicationPause", new[] { typeof(bool) });
-            m.OnApplicationFocus = Find(type, "OnApplicationFocus", new[] { typeof(bool) });
             m.OnApplicationQuit = Find(type, "OnApplicationQuit", Type.EmptyTypes);
             s_Messages[type] = m;
             return m;
@@ -347,14 +345,6 @@ namespace UnityEngine
         {
             foreach (GameObject go in AllGameObjects())
                 if (!go.m_Destroyed && go.m_Transform.m_Parent == null && go.m_Scene == sceneHandle) DestroyNow(go);
-        }
-
-        internal static List<GameObject> RootObjects(int sceneHandle)
-        {
-            List<GameObject> roots = new List<GameObject>();
-            foreach (GameObject go in AllGameObjects())
-                if (go.m_Transform.m_Parent == null && go.m_Scene == sceneHandle) roots.Add(go);
-            return roots;
         }
 
         /// <summary>Destroys everything and forgets all state (PlayerLoopRunner.Reset).</summary>

@@ -8,21 +8,14 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    [Serializable]
-    public abstract class UnityEventBase
-    {
-        protected abstract void ClearListeners();
-    }
-
     /// <summary>Listeners run in the order they were added; a copy of the list is taken before each call.</summary>
     [Serializable]
-    public class UnityEvent : UnityEventBase
+    public class UnityEvent
     {
         private readonly List<UnityAction> m_Listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { m_Listeners.Add(call); }
         public void RemoveListener(UnityAction call) { m_Listeners.Remove(call); }
-        protected override void ClearListeners() { m_Listeners.Clear(); }
 
         public void Invoke()
         {
@@ -31,12 +24,11 @@ namespace UnityEngine.Events
     }
 
     [Serializable]
-    public class UnityEvent<T0> : UnityEventBase
+    public class UnityEvent<T0>
     {
         private readonly List<UnityAction<T0>> m_Listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { m_Listeners.Add(call); }
-        protected override void ClearListeners() { m_Listeners.Clear(); }
 
         public void Invoke(T0 arg0)
         {
@@ -45,10 +37,9 @@ namespace UnityEngine.Events
     }
 
     [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
+    public class UnityEvent<T0, T1>
     {
         private readonly List<UnityAction<T0, T1>> m_Listeners = new List<UnityAction<T0, T1>>();
-        protected override void ClearListeners() { m_Listeners.Clear(); }
 
         public void Invoke(T0 arg0, T1 arg1)
         {

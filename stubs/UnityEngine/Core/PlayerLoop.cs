@@ -98,11 +98,6 @@ namespace UnityEngine
             SceneManager.RunPendingOperations();
         }
 
-        public static void StepFrames(int n)
-        {
-            for (int i = 0; i < n; i++) Step();
-        }
-
         /// <summary>Destroys every object and clears scenes, time, coroutines, hooks and settings, so a test can boot again.</summary>
         public static void Reset()
         {
@@ -114,18 +109,6 @@ namespace UnityEngine
             PlayerPrefs.Reset();
             FrameStep = 1f / 30f;
             QuitRequested = false;
-        }
-
-        /// <summary>Sends OnApplicationPause(paused) to every enabled script on an active object.</summary>
-        public static void SendApplicationPause(bool paused)
-        {
-            Engine.Broadcast(m => m.OnApplicationPause, false, paused);
-        }
-
-        /// <summary>Sends OnApplicationFocus(focused) to every enabled script on an active object.</summary>
-        public static void SendApplicationFocus(bool focused)
-        {
-            Engine.Broadcast(m => m.OnApplicationFocus, false, focused);
         }
 
         internal static void SendApplicationQuit()

@@ -100,12 +100,6 @@ namespace UnityEngine.SceneManagement
             return d;
         }
 
-        /// <summary>An empty scene, loaded at once (the start program can name its boot scene with it).</summary>
-        public static Scene CreateScene(string sceneName)
-        {
-            return new Scene(NewScene(sceneName, true).Handle);
-        }
-
         public static Scene GetActiveScene() { return new Scene(s_Active); }
 
         public static bool SetActiveScene(Scene scene)
