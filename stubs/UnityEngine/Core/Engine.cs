@@ -113,8 +113,7 @@ namespace UnityEngine
                 return null;
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (needed != null && go.GetComponent(needed) == null) AddComponent(go, needed, deliver);
+                if (go.GetComponent(req.m_Type0) == null) AddComponent(go, req.m_Type0, deliver);
 
             Component c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = go;
