@@ -6,9 +6,7 @@ namespace UnityEngine
     /// <summary>A download that fails at once: there is no network in the stand-in.</summary>
     public class WWW : CustomYieldInstruction
     {
-        private readonly string m_Url;
-
-        public WWW(string url) { m_Url = url; }
+        public WWW(string url) { }
 
         public string error { get { return UnityEngine.Networking.UnityWebRequest.NoNetworkError; } }
 
@@ -22,10 +20,9 @@ namespace UnityEngine.Networking
     {
         internal const string NoNetworkError = "Cannot resolve destination host";
 
-        private readonly string m_Url;
         private AsyncOperation m_Operation;
 
-        private UnityWebRequest(string url) { m_Url = url; }
+        private UnityWebRequest() { }
 
         /// <summary>Seconds before the request gives up; 0 means no limit.</summary>
         public int timeout { get; set; }
@@ -35,7 +32,7 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc)
         {
-            return new UnityWebRequest(uri);
+            return new UnityWebRequest();
         }
 
         /// <summary>Sends the request; it is done at once, with an error.</summary>
