@@ -12,9 +12,7 @@ namespace UnityEngine
 
     public enum ParticleSystemSimulationSpace
     {
-        Local = 0,
-        World = 1,
-        Custom = 2
+        Local = 0
     }
 
     public class ParticleSystem : Component

@@ -103,10 +103,7 @@ namespace UnityEngine
 
     public enum LineTextureMode
     {
-        Stretch = 0,
-        Tile = 1,
-        DistributePerSegment = 2,
-        RepeatPerSegment = 3
+        Tile = 1
     }
 
     public class LineRenderer : Renderer

@@ -3,9 +3,7 @@ namespace UnityEngine
 {
     public enum RenderMode
     {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
+        ScreenSpaceOverlay = 0
     }
 
     public sealed class Canvas : Behaviour

@@ -138,21 +138,17 @@ namespace UnityEngine
     {
         Began = 0,
         Moved = 1,
-        Stationary = 2,
         Ended = 3,
         Canceled = 4
     }
 
     public enum TouchType
     {
-        Direct = 0,
-        Indirect = 1,
-        Stylus = 2
+        Indirect = 1
     }
 
     public enum KeyCode
     {
-        None = 0,
         Escape = 27,
         Space = 32,
         // The letters follow A one after another (A + 1 is B ...), as callers count on.
