@@ -12,24 +12,20 @@ namespace AssetBundles
     /// </summary>
     public static class AssetBundleManager
     {
-        private static string s_sourceDirectory = string.Empty;
-        private static string s_sourceURL = string.Empty;
-
         /// <summary>Seconds a download may take. Kept only: nothing is downloaded.</summary>
         public static int Timeout { get; set; }
 
         /// <summary>The data version the bundles belong to (the cache it would download into).</summary>
         public static string DataVersion { get; set; }
 
+        /// <summary>Does nothing: the bundles are the content folder.</summary>
         public static void SetSourceAssetBundleDirectory(string relativePath)
         {
-            s_sourceDirectory = relativePath ?? string.Empty;
         }
 
-        /// <summary>Kept only: there is no network, so nothing is fetched from it.</summary>
+        /// <summary>Does nothing: there is no network, so nothing is fetched from it.</summary>
         public static void SetSourceAssetBundleURL(string absolutePath)
         {
-            s_sourceURL = absolutePath ?? string.Empty;
         }
 
         /// <summary>

@@ -3,26 +3,11 @@ namespace Firebase.Analytics
 {
     public class Parameter
     {
-        private readonly string m_name;
-        private readonly object m_value;
+        public Parameter(string parameterName, string parameterValue) { }
 
-        public Parameter(string parameterName, string parameterValue)
-        {
-            m_name = parameterName;
-            m_value = parameterValue;
-        }
+        public Parameter(string parameterName, long parameterValue) { }
 
-        public Parameter(string parameterName, long parameterValue)
-        {
-            m_name = parameterName;
-            m_value = parameterValue;
-        }
-
-        public Parameter(string parameterName, double parameterValue)
-        {
-            m_name = parameterName;
-            m_value = parameterValue;
-        }
+        public Parameter(string parameterName, double parameterValue) { }
     }
 
     public static class FirebaseAnalytics

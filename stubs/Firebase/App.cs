@@ -11,8 +11,6 @@ namespace Firebase
         private static readonly object s_lock = new object();
         private static FirebaseApp s_defaultInstance;
 
-        private string m_editorDatabaseUrl;
-
         private FirebaseApp()
         {
         }
@@ -37,10 +35,9 @@ namespace Firebase
             return FirebaseTask<DependencyStatus>.Done(DependencyStatus.Available);
         }
 
-        /// <summary>Kept only: the database is in memory and nothing is sent to this address.</summary>
+        /// <summary>Does nothing: the database is in memory and nothing is sent to an address.</summary>
         public void SetEditorDatabaseUrl(string url)
         {
-            m_editorDatabaseUrl = url;
         }
     }
 }

@@ -79,32 +79,24 @@ namespace UnityEngine.Purchasing
         }
     }
 
-    /// <summary>Store-specific ids of one product: id per store name.</summary>
+    /// <summary>Store-specific ids of one product; the store stand-in uses the product's own id.</summary>
     public class IDs
     {
-        private readonly Dictionary<string, string> m_ids = new Dictionary<string, string>();
-
         public void Add(string id, params string[] stores)
         {
-            foreach (string store in stores)
-            {
-                m_ids[store] = id;
-            }
         }
     }
 
     public class ProductDefinition
     {
-        public ProductDefinition(string id, string storeSpecificId, ProductType type)
+        public ProductDefinition(string id, string storeSpecificId)
         {
             this.id = id;
             this.storeSpecificId = storeSpecificId;
-            this.type = type;
         }
 
         public string id { get; private set; }
         public string storeSpecificId { get; private set; }
-        public ProductType type { get; private set; }
     }
 
     public class ConfigurationBuilder
@@ -128,7 +120,7 @@ namespace UnityEngine.Purchasing
         public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
         {
             products.RemoveWhere(p => p.id == id);
-            products.Add(new ProductDefinition(id, id, type));
+            products.Add(new ProductDefinition(id, id));
             return this;
         }
     }

@@ -27,15 +27,13 @@ namespace Spine
 
     public class TrackEntry
     {
-        internal TrackEntry(int trackIndex, Animation animation, bool loop, float delay)
+        internal TrackEntry(Animation animation, bool loop, float delay)
         {
-            TrackIndex = trackIndex;
             Animation = animation;
             Loop = loop;
             Delay = delay;
         }
 
-        public int TrackIndex { get; private set; }
         public Animation Animation { get; private set; }
         public bool Loop { get; set; }
         public float Delay { get; set; }
@@ -87,7 +85,7 @@ namespace Spine
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
             Queue(trackIndex).Clear();
-            TrackEntry entry = new TrackEntry(trackIndex, new Animation(animationName), loop, 0f);
+            TrackEntry entry = new TrackEntry(new Animation(animationName), loop, 0f);
             m_current[trackIndex] = entry;
             return entry;
         }
@@ -98,7 +96,7 @@ namespace Spine
         /// </summary>
         public TrackEntry AddAnimation(int trackIndex, string animationName, bool loop, float delay)
         {
-            TrackEntry entry = new TrackEntry(trackIndex, new Animation(animationName), loop, delay);
+            TrackEntry entry = new TrackEntry(new Animation(animationName), loop, delay);
             TrackEntry current = GetCurrent(trackIndex);
             if (current == null || (current.Completed && Queue(trackIndex).Count == 0))
             {
@@ -177,17 +175,11 @@ namespace Spine
         }
     }
 
-    /// <summary>A skeleton with no bones loaded: it holds its tint and nothing else.</summary>
+    /// <summary>A skeleton with no bones loaded: nothing is drawn, so a tint has nothing to colour.</summary>
     public class Skeleton
     {
-        private float m_r = 1f, m_g = 1f, m_b = 1f, m_a = 1f;
-
         public void SetColor(UnityEngine.Color color)
         {
-            m_r = color.r;
-            m_g = color.g;
-            m_b = color.b;
-            m_a = color.a;
         }
 
         /// <summary>No bones or slots to put back in their setup pose.</summary>

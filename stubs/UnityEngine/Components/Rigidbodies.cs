@@ -21,7 +21,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         private const float Mass = 1f;
-        private Vector3 m_AngularVelocity;
 
         public Vector3 velocity { get; set; }
         public bool isKinematic { get; set; }
@@ -40,10 +39,9 @@ namespace UnityEngine
             velocity += VelocityDelta(force, mode);
         }
 
+        // Nothing here turns a body, so a torque changes nothing.
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
-            if (isKinematic) return;
-            m_AngularVelocity += VelocityDelta(torque, mode);
         }
 
         // Pushes away from the explosion point, which is lowered by upwardsModifier so bodies are also
