@@ -15,11 +15,6 @@ namespace UnityEngine
         private static readonly int MainTex = Shader.PropertyToID("_MainTex");
         private static readonly int MainColor = Shader.PropertyToID("_Color");
 
-        // For the engine stand-in's asset loading, which makes a blank material.
-        private Material()
-        {
-        }
-
         // A renderer's own copy of a shared material.
         internal Material(Material source)
         {

@@ -19,8 +19,6 @@ namespace UnityEngine
 
         internal bool IsAssetTree { get { return m_Transform.root.m_GameObject.m_IsAsset; } }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, null) { }
 
         public GameObject(string name, params Type[] components)
