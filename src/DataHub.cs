@@ -140,5 +140,6 @@ public class DataHub : GameTools.ManagerBase {
 public delegate void DataWriteDelegate(bool success);
 public delegate void DataLoadDelegate<T>(T data, bool success);
 
-// The debug screens import this namespace for DataHub; DataHub itself stays in the global namespace.
+// The debug screens, the RewardSched files, CreateAPageHUD_Ctrl, ErrorRecovery_Ctrl and ExpandableNav_Ctrl
+// import this namespace for DataHub; DataHub itself stays in the global namespace.
 namespace GameTools.DataHub { }

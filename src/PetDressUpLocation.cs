@@ -742,8 +742,7 @@ public class PetDressUpLocation : LocationController, InputInterfaces.IDragListe
 
             case PetDressUpOnboardingStep.RemoveAccessory:
                 Managers.SoundManager.PlaySound(SoundId.DressUp_Remove);
-                // The remove hint plays a tap sound, but it shows a drag from the centre toward
-                // the left.
+                // The remove hint shows a drag from the centre toward the left.
                 firstPoint = Cam.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, Cam.transform.position.z));
                 secondPoint = Cam.ViewportToWorldPoint(new Vector3(0.25f, 0.5f, Cam.transform.position.z));
                 Managers.OnboardingManager.Play(Cam, new OnboardingGesturePrompt(OnboardingGesture.DRAG, new Vector3[] { firstPoint, secondPoint }, 0.75f, 0.5f));

@@ -57,7 +57,7 @@ public class SubscribeButton : MonoBehaviour
             ProductId = productInfo.ProductId;
 
             SubscriptionPeriod p = EnumUtils.ParseEnum<SubscriptionPeriod>(productInfo.Period, true);
-            // A period that parses as NONE keeps the value set in the inspector.
+            // A period that parses as UNKNOWN, or not at all, keeps the value set in the inspector.
             if (p != SubscriptionPeriod.UNKNOWN)
             {
                 Period = p;
