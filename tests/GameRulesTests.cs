@@ -106,16 +106,17 @@ public class GameRulesTests
         // The schedule starts with a sticker; the only locked one is the rainbow.
         Assert.False(Managers.UnlocksManager.IsUnlocked(InvType.Sticker, "Sticker_Rainbow"));
 
-        AddDust(Managers.RewardManager.GetAmountForSize(CreativityRewardSize.Fill), () => HasPlayerUnlock(InvType.Sticker, "Sticker_Rainbow"));
+        // Ten more than the meter holds: the overflow carries into the next cycle.
+        AddDust(Managers.RewardManager.GetAmountForSize(CreativityRewardSize.Fill) + 10, () => HasPlayerUnlock(InvType.Sticker, "Sticker_Rainbow"));
 
         Assert.True(Managers.UnlocksManager.IsUnlocked(InvType.Sticker, "Sticker_Rainbow"));
         Assert.True(Managers.UnlocksManager.IsNewContent(InvType.Sticker, "Sticker_Rainbow"));
         Assert.Equal(0, SaveUtil.Rewards.LastRewardIndex);
-        Assert.Equal(0, SaveUtil.Rewards.CreativityMeter);
+        Assert.Equal(10, SaveUtil.Rewards.CreativityMeter);
     }
 
     [Fact]
-    public void DustBelowTheThresholdOnlyFillsAndTheOverflowCarriesIntoTheNextCycle()
+    public void DustBelowTheThresholdOnlyFillsTheMeter()
     {
         BootGame("BookBrowser");
         RegisterRewardFillDialog();
@@ -124,9 +125,6 @@ public class GameRulesTests
         Assert.Equal(60, SaveUtil.Rewards.CreativityMeter);
         Assert.Equal(0.6f, Managers.RewardManager.PercentFill, 3);
         Assert.False(Managers.UnlocksManager.IsUnlocked(InvType.Sticker, "Sticker_Rainbow"));
-
-        AddDust(50, () => HasPlayerUnlock(InvType.Sticker, "Sticker_Rainbow"));
-        Assert.Equal(10, SaveUtil.Rewards.CreativityMeter);
     }
 
     [Fact]

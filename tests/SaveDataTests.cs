@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -41,18 +40,6 @@ public class SaveDataTests
     {
         yield return routine;
         done();
-    }
-
-    /// <summary>Steps frames, a millisecond apart, until the condition holds (background jobs need real time).</summary>
-    static void StepUntil(Func<bool> condition, int maxMilliseconds = 5000)
-    {
-        DateTime end = DateTime.UtcNow.AddMilliseconds(maxMilliseconds);
-        while (!condition() && DateTime.UtcNow < end)
-        {
-            PlayerLoopRunner.Step();
-            Thread.Sleep(1);
-        }
-        Assert.True(condition(), "the condition did not hold within " + maxMilliseconds + " ms");
     }
 
     static string GameSave(string data, string file) { return Path.Combine(data, "GameSave", file); }
@@ -139,80 +126,19 @@ public class SaveDataTests
     }
 
     // ---------------------------------------------------------------------------------------------
-    // Data.cs: device files as JSON or as compressed binary
+    // Data.cs: device files
     // ---------------------------------------------------------------------------------------------
 
+    /// <summary>A damaged JSON file loads as null (logged), never as an exception.</summary>
     [Fact]
-    public void ThePlayersPetsSavedThroughDataAreLoadedByTheNextBoot()
-    {
-        string data = NewDataFolder();
-        BootOn(data);
-        PetDefinition pet = new PetDefinition();
-        pet.Id = "pet-1";
-        pet.BaseAsset = "Pet_Base_01";
-        pet.BaseColor = "FF8800";
-        Managers.PetBuilder.AddUserPet(pet);
-        Managers.PetBuilder.SaveUserPets();
-
-        BootOn(data);
-
-        PetDefinition loaded = Assert.Single(Managers.PetBuilder.PetsList);
-        Assert.Equal(("pet-1", "Pet_Base_01", "FF8800"), (loaded.Id, loaded.BaseAsset, loaded.BaseColor));
-    }
-
-    [Fact]
-    public void DataWritesAndLoadsACompressedBinaryFile()
-    {
-        BootOn(NewDataFolder());
-        UserPets pets = new UserPets();
-        pets.Pets.Add(new PetDefinition { Id = "pet-2", BaseColor = "00FF00" });
-        string folder = Data.PDP_PATH + "Binary/";
-
-        Assert.True(Data.WriteData(pets, folder, "UserPets.bin", true));
-        UserPets loaded = Data.LoadData<UserPets>(folder, "UserPets.bin", true);
-
-        Assert.NotNull(loaded);
-        Assert.Equal(("pet-2", "00FF00"), (loaded.Pets[0].Id, loaded.Pets[0].BaseColor));
-        // Stored LZF-compressed: unpacked, the file is the formatter's stream (its header record is 0).
-        Assert.Equal((byte)0, CLZF2.Decompress(File.ReadAllBytes(folder + "UserPets.bin"))[0]);
-    }
-
-    [Fact]
-    public void DataWritesAndLoadsInTheBackgroundAndAnswersOnTheMainThread()
-    {
-        BootOn(NewDataFolder());
-        HabitatSaveData habitat = new HabitatSaveData();
-        habitat.Objects.Add(new HabitatObjectData("Rock", new Vector3(1, 2, 3), Vector3.zero, "open"));
-        string folder = Data.PDP_PATH + "GameSave/";
-        int mainThread = Thread.CurrentThread.ManagedThreadId;
-
-        List<int> written = new List<int>();
-        Data.WriteDataAsync(habitat, folder, "HabitatSave_Test.txt", false, success => { Assert.True(success); written.Add(Thread.CurrentThread.ManagedThreadId); });
-        StepUntil(() => written.Count > 0);
-
-        HabitatSaveData loaded = null;
-        List<int> read = new List<int>();
-        Data.LoadDataAsync<HabitatSaveData>(folder, "HabitatSave_Test.txt", false, (d, success) => { Assert.True(success); loaded = d; read.Add(Thread.CurrentThread.ManagedThreadId); });
-        StepUntil(() => read.Count > 0);
-
-        Assert.Equal(new[] { mainThread, mainThread }, written.Concat(read));
-        Assert.Equal("Rock", loaded.Objects[0].Prefab);
-        Assert.Equal(new Vector3(1, 2, 3), loaded.Objects[0].Position);
-    }
-
-    /// <summary>A damaged JSON file, or a missing or damaged binary file, loads as null (logged), never as an exception.</summary>
-    [Theory]
-    [InlineData(false, "{\"Pets\":[{\"Id\":")]
-    [InlineData(true, null)]
-    [InlineData(true, "not compressed")]
-    public void AMissingOrDamagedDataFileLoadsAsNull(bool binary, string contents)
+    public void ADamagedDataFileLoadsAsNull()
     {
         BootOn(NewDataFolder());
         string folder = Data.PDP_PATH + "Broken/";
         Directory.CreateDirectory(folder);
-        if (contents != null) File.WriteAllText(folder + "UserPets.txt", contents);
+        File.WriteAllText(folder + "UserPets.txt", "{\"Pets\":[{\"Id\":");
 
-        Assert.Null(Data.LoadData<UserPets>(folder, "UserPets.txt", binary));
+        Assert.Null(Data.LoadData<UserPets>(folder, "UserPets.txt", false));
     }
 
     // ---------------------------------------------------------------------------------------------

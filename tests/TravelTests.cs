@@ -62,19 +62,26 @@ public class TravelTests
         Assert.Equal("BookBrowser", Managers.LocationManager.CurrentLocationName);
     }
 
+    static bool Arrived<T>() where T : LocationController
+    {
+        return Boot.CurrentLocation is T && Boot.LocationState(Boot.CurrentLocation) == "Active" && TravelState() == "Ready";
+    }
+
     [Fact]
     public void TravelThereAndBackPassesEveryStateAndCallsTheEndAction()
     {
         BootAt("BookBrowser");
         List<bool> ended = new List<bool>();
 
-        Managers.LocationManager.GoTo("Subscribe", success => ended.Add(success));
-        List<string> there = StepUntil(() => Boot.CurrentLocation is SubscribeLocation && Boot.LocationState(Boot.CurrentLocation) == "Active" && TravelState() == "Ready");
+        // As the maps send a player to a pet game: the location state names the way back.
+        Managers.LocationManager.SetDestinationData("ReturnLocation", Managers.LocationManager.CurrentLocationName);
+        Managers.LocationManager.GoTo("PetWash", success => ended.Add(success));
+        List<string> there = StepUntil(Arrived<PetWashLocation>);
         Assert.Equal(new[] { "Unloading", "Loading", "Finishing", "Ready" }, there);
-        Assert.Equal(new[] { true }, ended);
+        Assert.Equal("BookBrowser", Boot.CurrentLocation.Parent);
 
-        Managers.LocationManager.GoTo("BookBrowser", success => ended.Add(success));
-        List<string> back = StepUntil(() => Boot.CurrentLocation is BookBrowserLocation && Boot.LocationState(Boot.CurrentLocation) == "Active" && TravelState() == "Ready");
+        Managers.LocationManager.GoBack(success => ended.Add(success));
+        List<string> back = StepUntil(Arrived<BookBrowserLocation>);
         Assert.Equal(new[] { "Unloading", "Loading", "Finishing", "Ready" }, back);
         Assert.Equal(new[] { true, true }, ended);
     }
