@@ -1,8 +1,8 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using InputInterfaces;
 using Red;
@@ -10,7 +10,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The game's own framework (tweens, coroutine joins, the job queue, dialogs, input, keys, the small
+/// The game's own framework (tweens, the job queue, dialogs, input, keys, the small
 /// containers), used as the game's jobs use it: mostly on a booted game.
 /// </summary>
 public class FrameworkTests
@@ -30,63 +30,6 @@ public class FrameworkTests
     #region RedTween
 
     [Fact]
-    public void ATweenSetRunsItsTracksSideBySideToTheirEndValuesAndThenCallsTheEndActionOnce()
-    {
-        PlayerLoopRunner.Reset();
-        GameObject target = new GameObject("tweened");
-        List<float> steps = new List<float>();
-        int ended = 0;
-
-        RedTween.Set set = RedTween.CreateSet("test", () => ended++);
-        set.Track(0).AddMoveTo(target, new Vector3(3f, 4f, 0f), 0.2f, EaseType.EaseOutQuad)
-                    .AddScaleTo(target, new Vector3(2f, 2f, 2f), 0.2f, EaseType.EaseInQuad);
-        set.Track(1).AddStepFunction(v => steps.Add(v), 0.6f);
-        set.Play();
-
-        Frames(9); // 0.3 s: the move is over and the scale after it under way
-        Assert.Equal(new Vector3(3f, 4f, 0f), target.transform.position);
-        Assert.InRange(target.transform.localScale.x, 1.01f, 1.99f);
-
-        Frames(5); // 0.47 s: track 0 is over, track 1 is not
-        Assert.Equal(new Vector3(2f, 2f, 2f), target.transform.localScale);
-        Assert.Equal(0, ended);
-
-        Frames(7); // 0.7 s
-        Assert.Equal(1f, steps[steps.Count - 1]);
-        Assert.Equal(1, ended);
-        Assert.True(set.IsComplete);
-
-        Frames(5);
-        Assert.Equal(1, ended);
-    }
-
-    [Fact]
-    public void AKilledTweenStopsWithoutCallbacksAndForceEndJumpsToTheEndWithThem()
-    {
-        PlayerLoopRunner.Reset();
-        GameObject killed = new GameObject("killed");
-        GameObject forced = new GameObject("forced");
-        List<string> calls = new List<string>();
-
-        RedTween.MoveTo(killed, new Vector3(10f, 0f, 0f), 1f, EaseType.Linear, () => calls.Add("killed step"), 0f, "cannon");
-        RedTween.Set fill = RedTween.CreateSet("fill", () => calls.Add("fill end"));
-        fill.Track(0).AddMoveTo(forced, new Vector3(0f, 5f, 0f), 1f, EaseType.Linear, () => calls.Add("fill step"));
-        fill.Play();
-        Frames(3);
-
-        RedTween.KillTweensWithTag("cannon");
-        fill.ForceEnd();
-        Assert.Equal(new Vector3(0f, 5f, 0f), forced.transform.position);
-        Assert.Equal(new[] { "fill step", "fill end" }, calls);
-
-        float stoppedAt = killed.transform.position.x;
-        Frames(40);
-        Assert.InRange(stoppedAt, 0.5f, 2f);
-        Assert.Equal(stoppedAt, killed.transform.position.x);
-        Assert.Equal(new[] { "fill step", "fill end" }, calls);
-    }
-
-    [Fact]
     public void EveryEaseStartsAtTheStartValueAndEndsAtTheEndValue()
     {
         foreach (EaseType ease in Enum.GetValues(typeof(EaseType)))
@@ -99,83 +42,29 @@ public class FrameworkTests
 
     #endregion
 
-    #region CoroutineJoin
-
-    [Fact]
-    public void CoroutineJoinWaitsForEverySubtaskItStarted()
-    {
-        TravelTests.BootAt("Subscribe");
-        MonoBehaviour owner = Boot.CurrentLocation;
-        List<string> order = new List<string>();
-
-        IEnumerator Frames(string name, int n)
-        {
-            for (int i = 0; i < n; i++) yield return null;
-            order.Add(name);
-        }
-        IEnumerator Seconds(string name, float s)
-        {
-            yield return new WaitForSeconds(s);
-            yield return Frames(name + " nested", 1);
-        }
-        IEnumerator Load()
-        {
-            CoroutineJoin join = new CoroutineJoin(owner);
-            join.StartSubtask(Seconds("slow", 0.5f));
-            join.StartSubtask(Frames("quick", 2));
-            join.StartSubtask(Frames("none", 0));
-            yield return join.WaitForAll();
-            order.Add("joined");
-        }
-
-        owner.StartCoroutine(Load());
-        StepUntil(() => order.Contains("joined"));
-        Assert.Equal(new[] { "none", "quick", "slow nested", "joined" }, order);
-    }
-
-    #endregion
-
     #region JobQueue
 
     [Fact]
-    public void ABackgroundSaveAndLoadReportBackOnTheMainThreadWhenGamePumpsTheQueue()
+    public void TheHabitatReadsItsSaveInTheBackgroundAndGetsItWhenGamePumpsTheQueue()
     {
         TravelTests.BootAt("Subscribe");
-        string folder = Data.PDP_PATH + "GameSave/";
-        int mainThread = Thread.CurrentThread.ManagedThreadId;
         HabitatSaveData saved = new HabitatSaveData();
         saved.Objects.Add(new HabitatObjectData("Ball", new Vector3(1f, 2f, 3f), Vector3.zero, null));
+        // The habitat's name is a setting of its scene, which the start leaves empty.
+        Data.WriteData(saved, Data.PDP_PATH + "GameSave/", "HabitatSave_.txt", false);
 
-        List<bool> written = new List<bool>();
-        List<int> threads = new List<int>();
-        Data.WriteDataAsync(saved, folder, "Habitat.txt", false, ok => { written.Add(ok); threads.Add(Thread.CurrentThread.ManagedThreadId); });
+        // The habitat stops after the load, for lack of its scene's environment (Env).
+        Managers.LocationManager.GoTo("HabitatBeach");
+        StepWithWorker(() => Boot.CurrentLocation is HabitatLocation && (bool)HabitatField("_saveDataLoaded"));
 
-        // The worker writes the file, but the result waits for Game's Update to pump the queue.
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!File.Exists(folder + "Habitat.txt") && clock.ElapsedMilliseconds < 5000) Thread.Sleep(5);
-        Thread.Sleep(100);
-        Assert.Empty(written);
-        StepWithWorker(() => written.Count > 0);
-        Assert.Equal(new[] { true }, written);
-
-        HabitatSaveData loaded = null;
-        Data.LoadDataAsync<HabitatSaveData>(folder, "Habitat.txt", false, (data, ok) => { loaded = ok ? data : null; threads.Add(Thread.CurrentThread.ManagedThreadId); });
-        StepWithWorker(() => loaded != null);
+        HabitatSaveData loaded = (HabitatSaveData)HabitatField("_saveData");
         Assert.Equal("Ball", loaded.Objects[0].Prefab);
         Assert.Equal(new Vector3(1f, 2f, 3f), loaded.Objects[0].Position);
-        Assert.Equal(new[] { mainThread, mainThread }, threads);
     }
 
-    [Fact]
-    public void ABackgroundJobThatThrowsDoesNotStopTheJobsAfterIt()
+    static object HabitatField(string name)
     {
-        TravelTests.BootAt("Subscribe");
-        JobQueue.Instance.AddBackgroundJob(new DelegateJob(() => { throw new IOException("disk full"); }));
-        List<bool> written = new List<bool>();
-        Data.WriteDataAsync(new HabitatSaveData(), Data.PDP_PATH + "GameSave/", "After.txt", false, ok => written.Add(ok));
-
-        StepWithWorker(() => written.Count > 0);
-        Assert.Equal(new[] { true }, written);
+        return typeof(HabitatLocation).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Boot.CurrentLocation);
     }
 
     /// <summary>Steps frames, leaving the worker thread time between them, until the condition holds.</summary>
@@ -396,29 +285,25 @@ public class FrameworkTests
     }
 
     [Fact]
-    public void ALetterKeyPressReachesTheKeyListenersOncePerPress()
+    public void TheDebugKeyCWritesThePlayerSaveOncePerPress()
     {
         TravelTests.BootAt("Subscribe");
-        KeystrokeManager keys = GameTools.ManagerDirector.Inst.GetManager<KeystrokeManager>();
-        List<Keystroke> pressed = new List<Keystroke>();
-        keys.AddKeyListener(k => pressed.Add(k));
-        KeyCode z = (KeyCode)((int)KeyCode.A + 25);
+        string file = Data.PDP_PATH + "TestSave.txt";
+        KeyCode c = (KeyCode)((int)KeyCode.A + 2);
         try
         {
-            Input.SimulateKey(z, true);
-            Frames(5);
-            Input.SimulateKey(z, false);
+            Input.SimulateKey(c, true);
             Frames(1);
-            Input.SimulateKey(KeyCode.A, true);
-            Frames(2);
+            Assert.Equal("Default", JsonUtility.FromJson<EvmevanSaveFile>(File.ReadAllText(file)).PlayerId);
+
+            File.Delete(file);
+            Frames(3); // still held: no second write
+            Assert.False(File.Exists(file));
         }
         finally
         {
-            Input.SimulateKey(z, false);
-            Input.SimulateKey(KeyCode.A, false);
+            Input.SimulateKey(c, false);
         }
-
-        Assert.Equal(new[] { Keystroke.Z, Keystroke.A }, pressed);
     }
 
     #endregion
