@@ -3,17 +3,90 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>Boot and travel, through the same boot code as the start program.</summary>
 public class TravelTests
 {
+    static string NewDataFolder()
+    {
+        return Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+    }
+
     internal static Boot BootAt(string location)
     {
-        string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-        Boot boot = Boot.Start(data, location);
+        Boot boot = Boot.Start(NewDataFolder(), location);
         Assert.True(boot.Run(600), boot.Report());
         return boot;
+    }
+
+    /// <summary>
+    /// Boots at the location with the parts its scene gives it in the editor: each empty object
+    /// field of its controller gets a blank object (see GiveParts). Other scenes hold only their root.
+    /// </summary>
+    internal static Boot StartWithSceneParts(string location, string data = null)
+    {
+        Boot boot = Boot.Start(data ?? NewDataFolder(), location);
+        Action<Scene> fill = SceneManager.SceneContents;
+        SceneManager.SceneContents = scene =>
+        {
+            if (scene.name != location)
+            {
+                fill(scene);
+                return;
+            }
+            GameObject root = new GameObject(scene.name);
+            root.SetActive(false);
+            GiveParts(root.AddComponent(Boot.LocationType(scene.name)), 2);
+            root.SetActive(true);
+        };
+        return boot;
+    }
+
+    /// <summary>
+    /// Gives each empty GameObject or component field of the script a blank object of its own, as
+    /// the editor wires one: a child, or for a "...Prefab" field a prefab; the parts' own fields too,
+    /// to the given depth.
+    /// </summary>
+    internal static void GiveParts(Component script, int depth)
+    {
+        foreach (FieldInfo field in script.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            Type type = field.FieldType;
+            bool isObject = type == typeof(GameObject);
+            if (!isObject && (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract)) continue;
+            if ((UnityEngine.Object)field.GetValue(script) != null) continue;
+
+            GameObject part = new GameObject(field.Name, typeof(RectTransform));
+            part.SetActive(false);
+            Component component = isObject ? null : typeof(Transform).IsAssignableFrom(type) ? part.transform : part.AddComponent(type);
+            if (component != null && depth > 1) GiveParts(component, depth - 1);
+            if (field.Name.EndsWith("Prefab")) Resources.RegisterPrefab(script.GetType().Name + "." + field.Name, part);
+            else
+            {
+                part.transform.SetParent(script.transform, false);
+                part.SetActive(true);
+            }
+            field.SetValue(script, isObject ? (object)part : component);
+        }
+    }
+
+    /// <summary>What the game logs while the action runs.</summary>
+    static string Logged(Action action)
+    {
+        StringWriter log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return log.ToString();
     }
 
     static string TravelState()
@@ -39,17 +112,7 @@ public class TravelTests
     [Fact]
     public void BootRunsEveryManagerToTheEndAndTravelsToTheStartLocation()
     {
-        StringWriter log = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(log);
-        try
-        {
-            BootAt("BookBrowser");
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        string log = Logged(() => BootAt("BookBrowser"));
 
         Assert.True(GameTools.ManagerDirector.Inst.AssetDownloadComplete);
         foreach (Type manager in Boot.ManagerOrder)
@@ -57,7 +120,7 @@ public class TravelTests
             GameTools.ManagerBase instance = Array.Find(GameTools.ManagerDirector.Inst.GetComponentsInChildren<GameTools.ManagerBase>(), m => m.GetType() == manager);
             Assert.Equal(GameTools.InitState.Complete, instance.InitState);
             // Game's own OnFullyInitialized is the one that sends the game to its start location.
-            if (manager != typeof(Game)) Assert.Contains(manager.Name + " fully initialized", log.ToString());
+            if (manager != typeof(Game)) Assert.Contains(manager.Name + " fully initialized", log);
         }
         Assert.Equal("BookBrowser", Managers.LocationManager.CurrentLocationName);
     }
@@ -99,5 +162,62 @@ public class TravelTests
 
         StepUntil(() => Boot.CurrentLocation is MoldGalleryLocation && TravelState() == "Ready", 1200);
         Assert.Equal(new[] { "Subscribe", "MoldGallery" }, arrived);
+    }
+
+    [Fact]
+    public void StartingAFreeDrawingInItsBrowserTravelsToColoring()
+    {
+        BootAt("FreeDrawBrowser");
+
+        ((FreeDrawLocation)Boot.CurrentLocation).StartFreeDraw(true, null);
+
+        // Coloring loads; the end action then hands the new page to the scene's Surface, which the
+        // start leaves empty, so the run stops there, before Coloring enters.
+        StepUntil(() => Boot.CurrentLocation is ColoringLocation);
+        Assert.Equal("Coloring", Managers.LocationManager.CurrentLocationName);
+        Assert.Equal("Loading", Boot.LocationState(Boot.CurrentLocation));
+    }
+
+    [Fact]
+    public void TheVideosListTheVideosOfTheDataAndPlayOneFromItsUrl()
+    {
+        // The screen and its dialog with the parts (player, thumbnail prefab, controls) they are wired to.
+        Boot boot = StartWithSceneParts("Videos");
+        GameObject prefab = new GameObject("VideosDialog");
+        prefab.SetActive(false);
+        Videos_Ctrl parts = prefab.AddComponent<Videos_Ctrl>();
+        GiveParts(parts, 2);
+        parts.VideoFrames = new Sprite[1];
+        Resources.RegisterPrefab("VideosDialog", prefab);
+        Assert.True(boot.Run(600), boot.Report());
+
+        StepUntil(() => Managers.DialogManager.GetActiveDialog<Videos_Ctrl>("VideosDialog") != null);
+        Videos_Ctrl dialog = Managers.DialogManager.GetActiveDialog<Videos_Ctrl>("VideosDialog");
+        VideosThumb video = Assert.Single(dialog.VideosContent.GetComponentsInChildren<VideosThumb>());
+        Assert.Same(Managers.DataHub.GetData<VideosData>().Videos[0], video.VidData);
+
+        video.OnClicked();
+        Assert.Equal(dialog.VideosURL + "Video_01_Android.mp4", ((VideosLocation)Boot.CurrentLocation).VidPlayer.url);
+    }
+
+    [Fact]
+    public void ColorPopIgnoresATapWhileItsRoundHasNotStarted()
+    {
+        BootAt("ColorPop");
+        ColorPopLocation game = (ColorPopLocation)Boot.CurrentLocation;
+
+        string log = Logged(() =>
+        {
+            Input.SimulateMouse(new Vector3(100f, 200f, 0f), true);
+            PlayerLoopRunner.Step();
+            Input.SimulateMouse(new Vector3(100f, 200f, 0f), false);
+            PlayerLoopRunner.Step();
+        });
+
+        // The round starts once ColorPopDialog shows, which needs its prefab's vials and objective
+        // modules: the tap reaches the game's tap listeners, which leave it waiting.
+        Assert.DoesNotContain("at ColorPopLocation", log);
+        Assert.False(game.IsPlaying);
+        Assert.Equal("Active", Boot.LocationState(game));
     }
 }
