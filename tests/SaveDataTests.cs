@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -95,6 +96,18 @@ public class SaveDataTests
         Assert.Equal("Default", Managers.SaveManager.CurrentMember);
         EvmevanSaveFile onDevice = JsonUtility.FromJson<EvmevanSaveFile>(File.ReadAllText(GameSave(data, "PlayerSave.txt")));
         Assert.Equal("Default", onDevice.PlayerId);
+    }
+
+    [Fact]
+    public void SigningInWithAnUnknownAddressIsRefusedAndThePlayerStaysAnonymous()
+    {
+        BootOn(NewDataFolder());
+        FirebaseBackendManager backend = Managers.BackendManager;
+        Assert.Equal(AuthenticationType.Anonymous, backend.CurrentAuthType);
+
+        RunToEnd(backend, backend.AutoAuthenticateWithEmail("nobody@example.com", "secret"));
+
+        Assert.Equal(AuthenticationType.Anonymous, backend.CurrentAuthType);
     }
 
     // ---------------------------------------------------------------------------------------------
@@ -202,5 +215,48 @@ public class SaveDataTests
 
         Assert.Empty(Managers.ArtOrganizer.GetArtWorkInfo(false));
         Assert.Empty(Directory.GetFiles(Path.Combine(data, "ColoringSaves"), "*", SearchOption.AllDirectories));
+    }
+
+    [Fact]
+    public void TheBooksComeFromTheDataAndACreatedPageIsListedFirstInBookOne()
+    {
+        BootOn(NewDataFolder());
+        ArtOrganizer art = Managers.ArtOrganizer;
+        Assert.Equal(new[] { "ColoringPage_00", "ColoringPage_01" }, art.GetBook("1").Pages);
+        Assert.Equal(new[] { "ColoringPage_02", "ColoringPage_03" }, art.GetBook("2").Pages);
+        Assert.True(Managers.UnlocksManager.IsUnlocked(InvType.Page, "ColoringPage_02"));
+        Assert.False(Managers.UnlocksManager.IsUnlocked(InvType.Page, "ColoringPage_03"));
+
+        // As CreateAPage saves a drawn page (book 1 takes created pages).
+        string id = ColoringSerialization.GenerateUserCreatedPageId();
+        art.SaveUserColoringPage(id, "userPage", ColoringSerialization.GetUserCreatedPagePath(id), ColoringSerialization.GetUserCreatedPageThumbnailPath(id));
+
+        Assert.Equal(new[] { id, "ColoringPage_00", "ColoringPage_01" }, art.GetBook("1").Pages);
+        Assert.True(art.GetPage(id).UserGenerated);
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // The lab's mold casts, saved with the player's trophies
+    // ---------------------------------------------------------------------------------------------
+
+    [Fact]
+    public void AMoldCastSavedByTheMoldMakerStandsInTheGalleryAfterALaunch()
+    {
+        string data = NewDataFolder();
+        BootOn(data, "MoldMaker");
+        MoldMakerLocation maker = (MoldMakerLocation)Boot.CurrentLocation;
+        // What the mix and mold steps choose with the scene's tank and molds.
+        maker.MoldCastData.MoldId = "Mold_Star";
+        maker.MoldCastData.CastColor = Color.red;
+        string id = maker.MoldCastData.Id;
+
+        typeof(MoldMakerLocation).GetMethod("SaveMoldCast", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(maker, null);
+        for (int i = 0; i < 100 && !File.ReadAllText(GameSave(data, "PlayerSave.txt")).Contains(id); i++) PlayerLoopRunner.Step();
+
+        // The gallery lays its casts out on the shelves of its scene.
+        Boot gallery = TravelTests.StartWithSceneParts("MoldGallery", data);
+        Assert.True(gallery.Run(600), gallery.Report());
+        MoldMakerMoldCast cast = Assert.Single(UnityEngine.Object.FindObjectsOfType<MoldMakerMoldCast>());
+        Assert.Equal((id, "Mold_Star", Color.red), (cast.MoldData.Id, cast.MoldData.MoldId, cast.MoldData.CastColor));
     }
 }
