@@ -355,6 +355,40 @@ public class FrameworkTests
 
     #endregion
 
+    #region GameModeManager
+
+    // A framework part this game does not start: a mode is a prefab the manager makes from its path.
+    static void RegisterGameMode(string name)
+    {
+        GameObject prefab = new GameObject(name);
+        prefab.SetActive(false);
+        prefab.AddComponent<GameTools.GameMode>().DisplayName = name;
+        Resources.RegisterPrefab("Modes/" + name, prefab);
+    }
+
+    [Fact]
+    public void TheGameModeManagerSwitchesToAnotherModeAndBackRetiringEachOldOne()
+    {
+        PlayerLoopRunner.Reset();
+        RegisterGameMode("Draw");
+        RegisterGameMode("Pets");
+        GameTools.GameModeManager modes = new GameObject("GameModes").AddComponent<GameTools.GameModeManager>();
+        List<string> active = new List<string>();
+
+        foreach (string name in new[] { "Draw", "Pets", "Draw" })
+        {
+            GameTools.GameMode old = modes.CurrentGameMode;
+            modes.SwitchToGameMode("Modes/" + name);
+            Frames(1);
+            active.Add(modes.CurrentGameMode.DisplayName + " " + modes.CurrentGameMode.GameModeState);
+            Assert.True(old == null, "the old mode is destroyed");
+        }
+
+        Assert.Equal(new[] { "Draw eActive", "Pets eActive", "Draw eActive" }, active);
+    }
+
+    #endregion
+
     #region Signal
 
     [Fact]

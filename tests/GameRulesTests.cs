@@ -312,4 +312,66 @@ public class GameRulesTests
         Managers.PetBuilder.FindPetIdsForHabitat("Beach", beach);
         Assert.Equal(new[] { pet.Id }, beach);
     }
+
+    // ---------------------------------------------------------------- analytics
+
+    [Fact]
+    public void EarnedRewardsAreCountedInTheSessionSavedOnPauseAndTimesAreBinned()
+    {
+        BootGame("BookBrowser");
+        // As RewardManager tells of each reward it gives.
+        Signal.Send(SignalType.RewardEarned, InvType.Sticker);
+        Signal.Send(SignalType.RewardEarned, InvType.Egg);
+
+        PlayerLoopRunner.SendApplicationPause(true);
+
+        Assert.Equal(2, SaveUtil.Session.RewardCount);
+        Assert.Equal("30-40 seconds", Managers.AnalyticsManager.GetTimeSpentBin(37.4f));
+        Assert.Equal("2-3 minutes", Managers.AnalyticsManager.GetTimeSpentBin(125f));
+    }
+
+    // ---------------------------------------------------------------- colouring a page, photo to page
+
+    class Step : UndoItem
+    {
+        readonly string _name;
+        readonly List<string> _log;
+        public Step(string name, List<string> log) { _name = name; _log = log; }
+        public override void Undo() { _log.Add("undo " + _name); }
+        public override void Redo() { _log.Add("redo " + _name); }
+    }
+
+    [Fact]
+    public void UndoTakesBackTheLastStepRedoReplaysItAndANewStepClearsTheRedo()
+    {
+        UndoManager undo = new UndoManager();
+        List<string> log = new List<string>();
+        undo.AddUndoItem(new Step("a", log));
+        undo.AddUndoItem(new Step("b", log));
+
+        undo.Undo();
+        undo.Undo();
+        undo.Redo();
+        undo.AddUndoItem(new Step("c", log));
+        undo.Redo();   // b's redo went with the new step
+        undo.Undo();
+
+        Assert.Equal(new[] { "undo b", "undo a", "redo a", "undo c" }, log);
+    }
+
+    [Fact]
+    public void TheOutlineOfAPictureRunsBlackAlongItsEdgeOnWhite()
+    {
+        // 12 x 12, black on the left half and white on the right.
+        Color[] picture = new Color[12 * 12];
+        for (int i = 0; i < picture.Length; i++) picture[i] = i % 12 < 6 ? Color.black : Color.white;
+        OutlineProcess outline = new OutlineProcess { SelectedPixel = new IntVec2(-1, -1) };
+
+        outline.Process(new PixelArray(picture, new IntVec2(12, 12)), new EdgeSettings { LowContrastCutOff = 60, BlackPoint = 100 });
+
+        // The two columns beside the edge, less the three rows at each border that the scan skips.
+        for (int x = 0; x < 12; x++)
+            for (int y = 0; y < 12; y++)
+                Assert.Equal((x == 5 || x == 6) && y >= 3 && y <= 8 ? Color.black : Color.white, outline.ResultPixels.Pixels[x, y]);
+    }
 }
