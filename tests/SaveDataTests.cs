@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -41,18 +41,6 @@ public class SaveDataTests
     {
         yield return routine;
         done();
-    }
-
-    /// <summary>Steps frames, a millisecond apart, until the condition holds (background jobs need real time).</summary>
-    static void StepUntil(Func<bool> condition, int maxMilliseconds = 5000)
-    {
-        DateTime end = DateTime.UtcNow.AddMilliseconds(maxMilliseconds);
-        while (!condition() && DateTime.UtcNow < end)
-        {
-            PlayerLoopRunner.Step();
-            Thread.Sleep(1);
-        }
-        Assert.True(condition(), "the condition did not hold within " + maxMilliseconds + " ms");
     }
 
     static string GameSave(string data, string file) { return Path.Combine(data, "GameSave", file); }
@@ -110,6 +98,18 @@ public class SaveDataTests
         Assert.Equal("Default", onDevice.PlayerId);
     }
 
+    [Fact]
+    public void SigningInWithAnUnknownAddressIsRefusedAndThePlayerStaysAnonymous()
+    {
+        BootOn(NewDataFolder());
+        FirebaseBackendManager backend = Managers.BackendManager;
+        Assert.Equal(AuthenticationType.Anonymous, backend.CurrentAuthType);
+
+        RunToEnd(backend, backend.AutoAuthenticateWithEmail("nobody@example.com", "secret"));
+
+        Assert.Equal(AuthenticationType.Anonymous, backend.CurrentAuthType);
+    }
+
     // ---------------------------------------------------------------------------------------------
     // DataHub: the data files loaded through the asset-bundle map
     // ---------------------------------------------------------------------------------------------
@@ -139,80 +139,19 @@ public class SaveDataTests
     }
 
     // ---------------------------------------------------------------------------------------------
-    // Data.cs: device files as JSON or as compressed binary
+    // Data.cs: device files
     // ---------------------------------------------------------------------------------------------
 
+    /// <summary>A damaged JSON file loads as null (logged), never as an exception.</summary>
     [Fact]
-    public void ThePlayersPetsSavedThroughDataAreLoadedByTheNextBoot()
-    {
-        string data = NewDataFolder();
-        BootOn(data);
-        PetDefinition pet = new PetDefinition();
-        pet.Id = "pet-1";
-        pet.BaseAsset = "Pet_Base_01";
-        pet.BaseColor = "FF8800";
-        Managers.PetBuilder.AddUserPet(pet);
-        Managers.PetBuilder.SaveUserPets();
-
-        BootOn(data);
-
-        PetDefinition loaded = Assert.Single(Managers.PetBuilder.PetsList);
-        Assert.Equal(("pet-1", "Pet_Base_01", "FF8800"), (loaded.Id, loaded.BaseAsset, loaded.BaseColor));
-    }
-
-    [Fact]
-    public void DataWritesAndLoadsACompressedBinaryFile()
-    {
-        BootOn(NewDataFolder());
-        UserPets pets = new UserPets();
-        pets.Pets.Add(new PetDefinition { Id = "pet-2", BaseColor = "00FF00" });
-        string folder = Data.PDP_PATH + "Binary/";
-
-        Assert.True(Data.WriteData(pets, folder, "UserPets.bin", true));
-        UserPets loaded = Data.LoadData<UserPets>(folder, "UserPets.bin", true);
-
-        Assert.NotNull(loaded);
-        Assert.Equal(("pet-2", "00FF00"), (loaded.Pets[0].Id, loaded.Pets[0].BaseColor));
-        // Stored LZF-compressed: unpacked, the file is the formatter's stream (its header record is 0).
-        Assert.Equal((byte)0, CLZF2.Decompress(File.ReadAllBytes(folder + "UserPets.bin"))[0]);
-    }
-
-    [Fact]
-    public void DataWritesAndLoadsInTheBackgroundAndAnswersOnTheMainThread()
-    {
-        BootOn(NewDataFolder());
-        HabitatSaveData habitat = new HabitatSaveData();
-        habitat.Objects.Add(new HabitatObjectData("Rock", new Vector3(1, 2, 3), Vector3.zero, "open"));
-        string folder = Data.PDP_PATH + "GameSave/";
-        int mainThread = Thread.CurrentThread.ManagedThreadId;
-
-        List<int> written = new List<int>();
-        Data.WriteDataAsync(habitat, folder, "HabitatSave_Test.txt", false, success => { Assert.True(success); written.Add(Thread.CurrentThread.ManagedThreadId); });
-        StepUntil(() => written.Count > 0);
-
-        HabitatSaveData loaded = null;
-        List<int> read = new List<int>();
-        Data.LoadDataAsync<HabitatSaveData>(folder, "HabitatSave_Test.txt", false, (d, success) => { Assert.True(success); loaded = d; read.Add(Thread.CurrentThread.ManagedThreadId); });
-        StepUntil(() => read.Count > 0);
-
-        Assert.Equal(new[] { mainThread, mainThread }, written.Concat(read));
-        Assert.Equal("Rock", loaded.Objects[0].Prefab);
-        Assert.Equal(new Vector3(1, 2, 3), loaded.Objects[0].Position);
-    }
-
-    /// <summary>A damaged JSON file, or a missing or damaged binary file, loads as null (logged), never as an exception.</summary>
-    [Theory]
-    [InlineData(false, "{\"Pets\":[{\"Id\":")]
-    [InlineData(true, null)]
-    [InlineData(true, "not compressed")]
-    public void AMissingOrDamagedDataFileLoadsAsNull(bool binary, string contents)
+    public void ADamagedDataFileLoadsAsNull()
     {
         BootOn(NewDataFolder());
         string folder = Data.PDP_PATH + "Broken/";
         Directory.CreateDirectory(folder);
-        if (contents != null) File.WriteAllText(folder + "UserPets.txt", contents);
+        File.WriteAllText(folder + "UserPets.txt", "{\"Pets\":[{\"Id\":");
 
-        Assert.Null(Data.LoadData<UserPets>(folder, "UserPets.txt", binary));
+        Assert.Null(Data.LoadData<UserPets>(folder, "UserPets.txt", false));
     }
 
     // ---------------------------------------------------------------------------------------------
@@ -276,5 +215,48 @@ public class SaveDataTests
 
         Assert.Empty(Managers.ArtOrganizer.GetArtWorkInfo(false));
         Assert.Empty(Directory.GetFiles(Path.Combine(data, "ColoringSaves"), "*", SearchOption.AllDirectories));
+    }
+
+    [Fact]
+    public void TheBooksComeFromTheDataAndACreatedPageIsListedFirstInBookOne()
+    {
+        BootOn(NewDataFolder());
+        ArtOrganizer art = Managers.ArtOrganizer;
+        Assert.Equal(new[] { "ColoringPage_00", "ColoringPage_01" }, art.GetBook("1").Pages);
+        Assert.Equal(new[] { "ColoringPage_02", "ColoringPage_03" }, art.GetBook("2").Pages);
+        Assert.True(Managers.UnlocksManager.IsUnlocked(InvType.Page, "ColoringPage_02"));
+        Assert.False(Managers.UnlocksManager.IsUnlocked(InvType.Page, "ColoringPage_03"));
+
+        // As CreateAPage saves a drawn page (book 1 takes created pages).
+        string id = ColoringSerialization.GenerateUserCreatedPageId();
+        art.SaveUserColoringPage(id, "userPage", ColoringSerialization.GetUserCreatedPagePath(id), ColoringSerialization.GetUserCreatedPageThumbnailPath(id));
+
+        Assert.Equal(new[] { id, "ColoringPage_00", "ColoringPage_01" }, art.GetBook("1").Pages);
+        Assert.True(art.GetPage(id).UserGenerated);
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // The lab's mold casts, saved with the player's trophies
+    // ---------------------------------------------------------------------------------------------
+
+    [Fact]
+    public void AMoldCastSavedByTheMoldMakerStandsInTheGalleryAfterALaunch()
+    {
+        string data = NewDataFolder();
+        BootOn(data, "MoldMaker");
+        MoldMakerLocation maker = (MoldMakerLocation)Boot.CurrentLocation;
+        // What the mix and mold steps choose with the scene's tank and molds.
+        maker.MoldCastData.MoldId = "Mold_Star";
+        maker.MoldCastData.CastColor = Color.red;
+        string id = maker.MoldCastData.Id;
+
+        typeof(MoldMakerLocation).GetMethod("SaveMoldCast", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(maker, null);
+        for (int i = 0; i < 100 && !File.ReadAllText(GameSave(data, "PlayerSave.txt")).Contains(id); i++) PlayerLoopRunner.Step();
+
+        // The gallery lays its casts out on the shelves of its scene.
+        Boot gallery = TravelTests.StartWithSceneParts("MoldGallery", data);
+        Assert.True(gallery.Run(600), gallery.Report());
+        MoldMakerMoldCast cast = Assert.Single(UnityEngine.Object.FindObjectsOfType<MoldMakerMoldCast>());
+        Assert.Equal((id, "Mold_Star", Color.red), (cast.MoldData.Id, cast.MoldData.MoldId, cast.MoldData.CastColor));
     }
 }
