@@ -62,7 +62,7 @@ namespace UnityEngine
 
     /// <summary>
     /// A script. The player loop finds its messages (Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate,
-    /// OnDisable, OnDestroy, OnApplicationQuit) by name, public or not, as the engine does.
+    /// OnDisable, OnDestroy, OnApplicationPause/Quit) by name, public or not, as the engine does.
     /// </summary>
     public class MonoBehaviour : Behaviour
     {

@@ -24,7 +24,7 @@ namespace UnityEngine
         internal sealed class Messages
         {
             public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy;
-            public MethodInfo OnApplicationQuit;
+            public MethodInfo OnApplicationPause, OnApplicationQuit;
         }
 
         internal static Messages MessagesOf(Type type)
@@ -40,6 +40,7 @@ namespace UnityEngine
             m.FixedUpdate = Find(type, "FixedUpdate", Type.EmptyTypes);
             m.OnDisable = Find(type, "OnDisable", Type.EmptyTypes);
             m.OnDestroy = Find(type, "OnDestroy", Type.EmptyTypes);
+            m.OnApplicationPause = Find(type, "OnApplicationPause", new[] { typeof(bool) });
             m.OnApplicationQuit = Find(type, "OnApplicationQuit", Type.EmptyTypes);
             s_Messages[type] = m;
             return m;
@@ -346,7 +347,6 @@ namespace UnityEngine
                 if (!go.m_Destroyed && go.m_Transform.m_Parent == null && go.m_Scene == sceneHandle) DestroyNow(go);
         }
 
-        /// <summary>Destroys everything and forgets all state (PlayerLoopRunner.Reset).</summary>
         /// <summary>Resources.RegisterPrefab: takes the object out of the world and marks it active, as a prefab asset is.</summary>
         internal static void MakeAsset(GameObject prefab)
         {
@@ -357,6 +357,7 @@ namespace UnityEngine
             RefreshActivation(prefab);
         }
 
+        /// <summary>Destroys everything and forgets all state (PlayerLoopRunner.Reset).</summary>
         internal static void Reset()
         {
             foreach (GameObject go in s_GameObjects.ToArray())

@@ -111,6 +111,12 @@ namespace UnityEngine
             QuitRequested = false;
         }
 
+        /// <summary>Sends OnApplicationPause(paused) to every enabled script on an active object.</summary>
+        public static void SendApplicationPause(bool paused)
+        {
+            Engine.Broadcast(m => m.OnApplicationPause, false, paused);
+        }
+
         internal static void SendApplicationQuit()
         {
             Engine.Broadcast(m => m.OnApplicationQuit, false);
