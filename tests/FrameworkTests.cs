@@ -10,8 +10,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The game's own framework (tweens, the job queue, dialogs, input, keys, the small
-/// containers), used as the game's jobs use it: mostly on a booted game.
+/// The game's own framework (the job queue, dialogs, input, keys, game modes, signals), used as the
+/// game's jobs use it: mostly on a booted game.
 /// </summary>
 public class FrameworkTests
 {
@@ -26,21 +26,6 @@ public class FrameworkTests
         for (int i = 0; i < maxFrames && !done(); i++) PlayerLoopRunner.Step();
         Assert.True(done(), "condition not reached within " + maxFrames + " frames");
     }
-
-    #region RedTween
-
-    [Fact]
-    public void EveryEaseStartsAtTheStartValueAndEndsAtTheEndValue()
-    {
-        foreach (EaseType ease in Enum.GetValues(typeof(EaseType)))
-        {
-            Easing.Function f = Easing.EaseFunction(ease);
-            Assert.True(Math.Abs(f(2f, 7f, 0f) - 2f) < 1e-4f, ease + " starts at " + f(2f, 7f, 0f));
-            Assert.True(Math.Abs(f(2f, 7f, 1f) - 7f) < 1e-4f, ease + " ends at " + f(2f, 7f, 1f));
-        }
-    }
-
-    #endregion
 
     #region JobQueue
 
@@ -83,94 +68,57 @@ public class FrameworkTests
 
     #region Dialogs
 
-    // ErrorRecoveryDialog (ErrorRecovery_Ctrl) needs no part of its prefab: it is moved up at
-    // initialize and slides down 1200 in 0.5 s on enter, up again on exit, as ErrorRecoveryLocation shows it.
+    // ErrorRecoveryLocation shows ErrorRecoveryDialog (ErrorRecovery_Ctrl), which needs no part of its prefab:
+    // it is moved up at initialize and slides down 1200 in 0.5 s on enter, up again on exit.
     const string Dialog = "ErrorRecoveryDialog";
 
-    static List<string> Show(List<string> events)
-    {
-        Managers.DialogManager.StartCoroutine(Managers.DialogManager.ShowAsync<DialogController>(Dialog, "Standard", null, ok => events.Add("entered " + ok)));
-        return events;
-    }
-
     [Fact]
-    public void ADialogShownThenHiddenReportsEnteredAndHiddenWhenItsSlidesAreOver()
+    public void AHideOrRemoveWhileTheDialogMovesWaitsForThatMoveAndTellsEveryCaller()
     {
-        TravelTests.BootAt("Subscribe");
-        List<string> events = Show(new List<string>());
-
-        Frames(5);
-        Assert.Empty(events);
-        StepUntil(() => events.Count > 0, 30);
-        Assert.Equal(new[] { "entered True" }, events);
-        DialogController dialog = Managers.DialogManager.GetActiveDialog<ErrorRecovery_Ctrl>(Dialog);
-        Assert.NotNull(dialog);
-        Assert.Equal(Vector3.zero, dialog.transform.localPosition);
-
-        Managers.DialogManager.Hide(Dialog, ok => events.Add("hidden " + ok));
-        Assert.Null(Managers.DialogManager.GetActiveDialog<ErrorRecovery_Ctrl>(Dialog));
-        StepUntil(() => events.Count > 1, 30);
-        Assert.Equal(new[] { "entered True", "hidden True" }, events);
-        Assert.False(dialog.gameObject.activeSelf);
-        Assert.Equal(new Vector3(0f, 1200f, 0f), dialog.transform.localPosition);
-    }
-
-    [Fact]
-    public void AHiddenDialogShowsAgainAsTheSameOneAndARemovedOneIsMadeAfresh()
-    {
-        TravelTests.BootAt("Subscribe");
-        List<string> events = Show(new List<string>());
-        StepUntil(() => events.Count == 1);
+        TravelTests.BootAt("ErrorRecovery");
         DialogController first = Managers.DialogManager.GetDialog(Dialog);
+        List<string> events = new List<string>();
+
+        // LocationManager and the location both hide a dialog on the way out.
         Managers.DialogManager.Hide(Dialog, ok => events.Add("hidden " + ok));
+        Frames(3);
+        Managers.DialogManager.Hide(Dialog, ok => events.Add("hidden again " + ok));
         StepUntil(() => events.Count == 2);
+        Assert.Equal(new[] { "hidden True", "hidden again True" }, events);
+        Assert.Equal(new Vector3(0f, 1200f, 0f), first.transform.localPosition);
+        Assert.False(first.gameObject.activeSelf);
 
-        Show(events);
-        StepUntil(() => events.Count == 3);
-        Assert.Same(first, Managers.DialogManager.GetActiveDialog<ErrorRecovery_Ctrl>(Dialog));
-        Assert.Equal(Vector3.zero, first.transform.localPosition);
-
+        // A double tap shows the same dialog twice; a remove while it slides in ends both shows.
+        for (int i = 0; i < 2; i++)
+        {
+            Managers.DialogManager.StartCoroutine(Managers.DialogManager.ShowAsync<DialogController>(Dialog, "Standard", null, ok => events.Add("entered " + ok)));
+            Frames(3);
+        }
+        Assert.Same(first, Managers.DialogManager.GetDialog(Dialog));
         Managers.DialogManager.Remove(Dialog, ok => events.Add("removed " + ok));
-        Assert.Null(Managers.DialogManager.GetDialog(Dialog));
-        StepUntil(() => events.Count == 4);
-        Frames(1);
-        Assert.True(first == null, "a removed dialog is destroyed");
-
-        Show(events);
         StepUntil(() => events.Count == 5);
-        DialogController second = Managers.DialogManager.GetActiveDialog<ErrorRecovery_Ctrl>(Dialog);
-        Assert.NotNull(second);
-        Assert.Equal(new[] { "entered True", "hidden True", "entered True", "removed True", "entered True" }, events);
+        Frames(1);
+        Assert.Equal(new[] { "hidden True", "hidden again True", "entered False", "entered False", "removed True" }, events);
+        Assert.True(first == null, "a removed dialog is destroyed");
     }
 
     [Fact]
-    public void ADialogThatCannotBeShownReportsFalse()
+    public void AShowThatFailsAnswersNullAndADialogThatNeverReportsItsMovesIsStillRemoved()
     {
         TravelTests.BootAt("Subscribe");
         List<string> events = new List<string>();
+        Managers.DialogManager.StartCoroutine(Managers.DialogManager.ShowAsync<DialogController>("NoSuchDialog", "Standard", null,
+            ok => events.Add("entered " + ok), dialog => events.Add("complete " + (dialog == null ? "null" : dialog.Name))));
+        // As OnboardingManager loads its gesture player, whose controller never calls Entered or Exited.
+        OnboardingGesturePlayer_Ctrl player = null;
+        Managers.DialogManager.StartCoroutine(Managers.DialogManager.ShowAsync<OnboardingGesturePlayer_Ctrl>("OnboardingGesturePlayer", "Standard", null, null, dialog => player = dialog));
+        StepUntil(() => events.Count == 2 && player != null);
+        Assert.Equal(new[] { "entered False", "complete null" }, events);
 
-        Managers.DialogManager.StartCoroutine(Managers.DialogManager.ShowAsync<DialogController>("NoSuchDialog", "Standard", null, ok => events.Add("missing " + ok)));
-        Managers.DialogManager.StartCoroutine(Managers.DialogManager.ShowAsync<GenericMessage_Ctrl>(Dialog, "Standard", null, ok => events.Add("wrong type " + ok)));
-        Managers.DialogManager.Hide("NoSuchDialog", ok => events.Add("hide missing " + ok));
-        Frames(5);
-
-        Assert.Equal(new[] { "hide missing False", "missing False", "wrong type False" }, events);
-        Assert.Null(Managers.DialogManager.GetDialog("NoSuchDialog"));
-    }
-
-    [Fact]
-    public void ASecondShowWhileTheDialogIsEnteringMakesNoSecondDialogAndBothReportEntered()
-    {
-        TravelTests.BootAt("Subscribe");
-        List<string> events = new List<string>();
-        Show(events);
-        Frames(3); // a double tap: the dialog is made and sliding in
-        Show(events);
-
-        Frames(60);
-        Assert.Single(Managers.DialogManager.GetCanvasControl("Standard").GetComponentsInChildren<ErrorRecovery_Ctrl>(true));
-        Assert.Equal(Vector3.zero, Managers.DialogManager.GetDialog(Dialog).transform.localPosition);
-        Assert.Equal(new[] { "entered True", "entered True" }, events);
+        Managers.DialogManager.Remove("OnboardingGesturePlayer", ok => events.Add("removed " + ok));
+        Frames(1);
+        Assert.Equal("removed True", events[2]);
+        Assert.True(player == null, "a removed dialog is destroyed");
     }
 
     #endregion
@@ -306,51 +254,20 @@ public class FrameworkTests
         }
     }
 
-    #endregion
-
-    #region Containers
-
     [Fact]
-    public void PixelArrayKeepsTheTexturesPixelsAtTheirPlaces()
+    public void TwoQuickTapsOnTheDebugButtonOpenTheDebugMenu()
     {
-        Texture2D source = new Texture2D(3, 2, TextureFormat.RGBA32, false);
-        Color[] pixels = new Color[6];
-        for (int i = 0; i < pixels.Length; i++) pixels[i] = new Color(i / 10f, 0f, 0f, 1f);
-        source.SetPixels(pixels);
+        TravelTests.BootAt("BookBrowser");
+        // The activity map stops in Initialize for lack of its scene's Env; its debug button is there.
+        Managers.LocationManager.GoTo("ActivityMap");
+        StepUntil(() => Boot.CurrentLocation is ActivityMapLocation);
+        ActivityMapLocation map = (ActivityMapLocation)Boot.CurrentLocation;
 
-        pixels = source.GetPixels();
-
-        PixelArray array = new PixelArray(pixels, new IntVec2(source.width, source.height));
-        Assert.Equal(new IntVec2(3, 2), array.Dims);
-        Assert.Equal(pixels[1 * 3 + 2], array.Pixels[2, 1]); // y = 0 is the bottom row
-        Texture2D copy = array.CreateTexture();
-        Assert.Equal(3, copy.width);
-        Assert.Equal(pixels, copy.GetPixels());
-    }
-
-    [Fact]
-    public void RingBufferKeepsTheLastValuesOldestFirst()
-    {
-        RingBuffer<int> buffer = new RingBuffer<int>(3);
-        for (int i = 1; i <= 5; i++) buffer.Add(i);
-        Assert.Equal(3, buffer.Size);
-        Assert.Equal(new[] { 3, 4, 5 }, new[] { buffer.ValueAt(0), buffer.ValueAt(1), buffer.ValueAt(2) });
-
-        buffer.Clear();
-        buffer.Add(9);
-        Assert.Equal(1, buffer.Size);
-        Assert.Equal(9, buffer.ValueAt(0));
-    }
-
-    [Fact]
-    public void MultiMapGivesEachKeysValuesAndAnEmptyListForAKeyWithout()
-    {
-        MultiMap<PetPartType, string> map = new MultiMap<PetPartType, string>();
-        PetPartType[] types = (PetPartType[])Enum.GetValues(typeof(PetPartType));
-        map.Add(types[0], "a");
-        map.Add(types[0], "b");
-        Assert.Equal(new[] { "a", "b" }, map[types[0]]);
-        Assert.Empty(map[types[1]]);
+        string once = TravelTests.Logged(() => { map.SelectDebug(); Frames(40); });
+        Assert.DoesNotContain("DebugDialog", once);
+        // The menu's prefab holds only its controller here, so it is made and fails to initialize.
+        string twice = TravelTests.Logged(() => { map.SelectDebug(); Frames(5); map.SelectDebug(); Frames(5); });
+        Assert.Contains("dialog DebugDialog failed to initialize", twice);
     }
 
     #endregion

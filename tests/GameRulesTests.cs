@@ -11,21 +11,11 @@ using Xunit;
 /// </summary>
 public class GameRulesTests
 {
-    const int Threshold = 100;
-
-    /// <summary>
-    /// Boots at the location with the boot scene's reward settings (the meter's size and the egg icon),
-    /// which the managers read before their asset load. A data folder given again is a relaunch.
-    /// </summary>
+    /// <summary>Boots at the location; a data folder given again is a relaunch.</summary>
     static string BootGame(string location, string data = null)
     {
-        data = data ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-        Boot boot = Boot.Start(data, location);
-        RewardManager rewards = boot.Root.GetComponent<RewardManager>();
-        rewards.FillThreshold = Threshold;
-        rewards.EggSprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
-        Assert.True(boot.Run(600), boot.Report());
-        return data;
+        TravelTests.BootAt(location, data);
+        return Application.persistentDataPath;
     }
 
     static void StepUntil(Func<bool> done, int maxFrames = 900)
@@ -113,6 +103,9 @@ public class GameRulesTests
         Assert.True(Managers.UnlocksManager.IsNewContent(InvType.Sticker, "Sticker_Rainbow"));
         Assert.Equal(0, SaveUtil.Rewards.LastRewardIndex);
         Assert.Equal(10, SaveUtil.Rewards.CreativityMeter);
+
+        // Next in the queue is the schedule's stamp, whose icon is found as "Stamp_" and its asset.
+        Assert.Contains("Stamp: Stamp_Paw", TravelTests.Logged(Managers.RewardManager.PrintNextReward));
     }
 
     [Fact]
@@ -139,7 +132,7 @@ public class GameRulesTests
         int eggs = SaveUtil.Rewards.Eggs;
         string unlocks = Managers.UnlocksManager.PrintUnlocks();
 
-        AddDust(Threshold, () => SaveUtil.Rewards.Eggs > eggs);
+        AddDust(Managers.RewardManager.FillThreshold, () => SaveUtil.Rewards.Eggs > eggs);
 
         Assert.Equal(eggs + 1, Managers.RewardManager.NewEggs);
         Assert.True(Managers.UnlocksManager.HasNewContent(new List<InvType> { InvType.Egg }));
@@ -311,6 +304,18 @@ public class GameRulesTests
         List<string> beach = new List<string>();
         Managers.PetBuilder.FindPetIdsForHabitat("Beach", beach);
         Assert.Equal(new[] { pet.Id }, beach);
+    }
+
+    // ---------------------------------------------------------------- sound
+
+    [Fact]
+    public void ASoundPlaysOnASourceOfThePool()
+    {
+        BootGame("BookBrowser");
+        string id = Managers.SoundManager.PlaySound(SoundId.General_Button_Press);
+        Assert.StartsWith("General_Button_Press_", id);
+        // Its clip is a blank placeholder: it is on a source of the pool, and over at once.
+        Assert.Contains(Managers.SoundManager.GetComponentsInChildren<AudioSource>(), source => source.clip != null);
     }
 
     // ---------------------------------------------------------------- analytics

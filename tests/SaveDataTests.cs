@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Firebase.Database;
 using UnityEngine;
 using Xunit;
 
@@ -14,20 +15,6 @@ using Xunit;
 /// </summary>
 public class SaveDataTests
 {
-    static string NewDataFolder()
-    {
-        string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(data);
-        return data;
-    }
-
-    /// <summary>Boots the game on the given data folder, as the start program does.</summary>
-    static void BootOn(string data, string location = "BookBrowser")
-    {
-        Boot boot = Boot.Start(data, location);
-        Assert.True(boot.Run(600), boot.Report());
-    }
-
     /// <summary>Runs a coroutine of the game on a host object, stepping frames until it ends.</summary>
     static void RunToEnd(MonoBehaviour host, IEnumerator routine, int maxFrames = 300)
     {
@@ -52,8 +39,8 @@ public class SaveDataTests
     [Fact]
     public void ThePlayerSaveWrittenAtBootIsFoundAgainByASecondBoot()
     {
-        string data = NewDataFolder();
-        BootOn(data);
+        string data = TravelTests.NewDataFolder();
+        TravelTests.BootAt("BookBrowser", data);
         Assert.True(File.Exists(GameSave(data, "PlayerSave.txt")));
         Assert.True(File.Exists(GameSave(data, "Admin.txt")));
 
@@ -64,19 +51,31 @@ public class SaveDataTests
         RunToEnd(Managers.SaveManager, Managers.SaveManager.SavePlayerData());
         Assert.False(Managers.SaveManager.SaveFile.IsDirty);
 
-        BootOn(data);
+        TravelTests.BootAt("BookBrowser", data);
         Assert.Equal("Default", Managers.SaveManager.CurrentMember);
         Assert.Equal("Ann", Managers.SaveManager.SaveFile.PlayerName);
     }
 
     [Fact]
+    public void ThePlayersSaveInTheCloudIsReadBackOnANewDevice()
+    {
+        TravelTests.BootAt("BookBrowser");
+        Managers.UnlocksManager.UnlockItem("Sticker_Rainbow", InvType.Sticker);
+        RunToEnd(Managers.BackendManager, Managers.BackendManager.WritePlayerData(null));
+
+        // The same player, still signed in, on a device with no save of its own.
+        TravelTests.BootAt("BookBrowser", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
+        Assert.True(Managers.UnlocksManager.IsUnlocked(InvType.Sticker, "Sticker_Rainbow"));
+    }
+
+    [Fact]
     public void ANewPlayerSaveTakesTheLastActiveMemberOfTheParentAccount()
     {
-        string data = NewDataFolder();
+        string data = TravelTests.NewDataFolder();
         Directory.CreateDirectory(Path.Combine(data, "GameSave"));
         File.WriteAllText(GameSave(data, "Admin.txt"), "{\"m_lastActiveMember\":\"Kid\"}");
 
-        BootOn(data);
+        TravelTests.BootAt("BookBrowser", data);
 
         Assert.Equal("Kid", Managers.SaveManager.CurrentMember);
         Assert.Contains("\"PlayerId\":\"Kid\"", File.ReadAllText(GameSave(data, "PlayerSave.txt")));
@@ -87,11 +86,11 @@ public class SaveDataTests
     [InlineData("PlayerSave.txt", "{\"PlayerName\":\"Ann\"}")]
     public void AnIdLessSaveFileIsReplacedAndTheGameBoots(string file, string contents)
     {
-        string data = NewDataFolder();
+        string data = TravelTests.NewDataFolder();
         Directory.CreateDirectory(Path.Combine(data, "GameSave"));
         File.WriteAllText(GameSave(data, file), contents);
 
-        BootOn(data);
+        TravelTests.BootAt("BookBrowser", data);
 
         Assert.Equal("Default", Managers.SaveManager.CurrentMember);
         EvmevanSaveFile onDevice = JsonUtility.FromJson<EvmevanSaveFile>(File.ReadAllText(GameSave(data, "PlayerSave.txt")));
@@ -101,13 +100,44 @@ public class SaveDataTests
     [Fact]
     public void SigningInWithAnUnknownAddressIsRefusedAndThePlayerStaysAnonymous()
     {
-        BootOn(NewDataFolder());
+        TravelTests.BootAt("BookBrowser");
         FirebaseBackendManager backend = Managers.BackendManager;
         Assert.Equal(AuthenticationType.Anonymous, backend.CurrentAuthType);
 
         RunToEnd(backend, backend.AutoAuthenticateWithEmail("nobody@example.com", "secret"));
 
         Assert.Equal(AuthenticationType.Anonymous, backend.CurrentAuthType);
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // Remote content: the data version that the server names for this app version
+    // ---------------------------------------------------------------------------------------------
+
+    /// <summary>Boots with the boot scene's RemoteManager in remote mode, where the data version is compared.</summary>
+    static void BootInRemoteMode(string data)
+    {
+        Boot boot = Boot.Start(data, "BookBrowser");
+        boot.Root.GetComponent<RemoteManager>().RemoteMode = RemoteUpdateMode.RemoteMode;
+        Assert.True(boot.Run(600), boot.Report());
+        for (int i = 0; i < 100 && Managers.RemoteManager.RemoteSettingsStatus == RemoteStatus.Fetching; i++) PlayerLoopRunner.Step();
+    }
+
+    [Fact]
+    public void ANewDataVersionOnTheServerMarksTheDataOutOfDateAndTheNextCheckRunsTheUpdate()
+    {
+        string data = TravelTests.NewDataFolder();
+        BootInRemoteMode(data);
+        Assert.Equal(RemoteStatus.UpToDate, Managers.RemoteManager.RemoteSettingsStatus);
+
+        FirebaseDatabase.DefaultInstance.RootReference.Child("GLOBAL/DATA_VERSIONS/ANDROID/" + Application.version.Replace('.', '_')).SetRawJsonValueAsync("\"7\"");
+        BootInRemoteMode(data);
+        Assert.Equal(RemoteStatus.OutOfDate, Managers.RemoteManager.RemoteSettingsStatus);
+        Assert.Equal("7", Managers.RemoteManager.RemoteData.PendingDataVersion);
+
+        // As LocationManager.CheckForUpdates runs it; with no connection here nothing is switched.
+        AssetUpdateStatus? result = null;
+        RunToEnd(Managers.RemoteManager, Managers.RemoteManager.BeginAssetUpdateFlow(status => result = status));
+        Assert.Equal(AssetUpdateStatus.FailedButRecovered, result);
     }
 
     // ---------------------------------------------------------------------------------------------
@@ -127,7 +157,7 @@ public class SaveDataTests
     [Fact]
     public void DataHubHoldsEveryDataFileAfterBoot()
     {
-        BootOn(NewDataFolder());
+        TravelTests.BootAt("BookBrowser");
 
         foreach (Type type in DataFiles)
         {
@@ -146,7 +176,7 @@ public class SaveDataTests
     [Fact]
     public void ADamagedDataFileLoadsAsNull()
     {
-        BootOn(NewDataFolder());
+        TravelTests.BootAt("BookBrowser");
         string folder = Data.PDP_PATH + "Broken/";
         Directory.CreateDirectory(folder);
         File.WriteAllText(folder + "UserPets.txt", "{\"Pets\":[{\"Id\":");
@@ -167,14 +197,14 @@ public class SaveDataTests
         if (withThumbnail)
         {
             Texture2D thumb = new Texture2D(4, 3);
-            File.WriteAllBytes(Path.Combine(folder, id + "_thumb.jpg"), thumb.EncodeToJPG());
+            File.WriteAllBytes(Path.Combine(folder, id + "_thumb.jpg"), thumb.EncodeToJPG(75));
         }
     }
 
     [Fact]
     public void TheArtworkSavedOnTheDeviceIsListedOldestFirstAtBoot()
     {
-        string data = NewDataFolder();
+        string data = TravelTests.NewDataFolder();
         string saves = Path.Combine(data, "ColoringSaves");
         string freeDraw = Path.Combine(saves, "FreeDraw");
         DateTime now = DateTime.UtcNow;
@@ -185,7 +215,7 @@ public class SaveDataTests
         WriteArt(saves, "ColoringPage_01", now.AddMinutes(-3), false);
         WriteArt(freeDraw, "fd_nothumb", now.AddMinutes(-2), false);
 
-        BootOn(data);
+        TravelTests.BootAt("BookBrowser", data);
 
         LinkedList<ArtWorkSaveInfo> art = Managers.ArtOrganizer.GetArtWorkInfo(false);
         Assert.Equal(new[] { "fd_old", "ColoringPage_00", "fd_new" }, art.Select(a => a.PageId));
@@ -198,8 +228,8 @@ public class SaveDataTests
     [Fact]
     public void ANewSaveJoinsTheHistoryAndARemovalDeletesItsFiles()
     {
-        string data = NewDataFolder();
-        BootOn(data);
+        string data = TravelTests.NewDataFolder();
+        TravelTests.BootAt("BookBrowser", data);
         string freeDraw = Path.Combine(data, "ColoringSaves", "FreeDraw");
         string id = ColoringSerialization.GenerateFreeDrawId();
         WriteArt(freeDraw, id, DateTime.UtcNow, true);
@@ -220,7 +250,7 @@ public class SaveDataTests
     [Fact]
     public void TheBooksComeFromTheDataAndACreatedPageIsListedFirstInBookOne()
     {
-        BootOn(NewDataFolder());
+        TravelTests.BootAt("BookBrowser");
         ArtOrganizer art = Managers.ArtOrganizer;
         Assert.Equal(new[] { "ColoringPage_00", "ColoringPage_01" }, art.GetBook("1").Pages);
         Assert.Equal(new[] { "ColoringPage_02", "ColoringPage_03" }, art.GetBook("2").Pages);
@@ -242,8 +272,8 @@ public class SaveDataTests
     [Fact]
     public void AMoldCastSavedByTheMoldMakerStandsInTheGalleryAfterALaunch()
     {
-        string data = NewDataFolder();
-        BootOn(data, "MoldMaker");
+        string data = TravelTests.NewDataFolder();
+        TravelTests.BootAt("MoldMaker", data);
         MoldMakerLocation maker = (MoldMakerLocation)Boot.CurrentLocation;
         // What the mix and mold steps choose with the scene's tank and molds.
         maker.MoldCastData.MoldId = "Mold_Star";

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Firebase.Auth;
+using Firebase.Database;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -9,14 +11,23 @@ using Xunit;
 /// <summary>Boot and travel, through the same boot code as the start program.</summary>
 public class TravelTests
 {
-    static string NewDataFolder()
+    /// <summary>
+    /// The data folder of a new device, whose player is new too: signed out, with nothing on the game's
+    /// server (the server stand-in and its signed-in user last from one boot to the next).
+    /// </summary>
+    internal static string NewDataFolder()
     {
-        return Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        FirebaseAuth.DefaultInstance.SignOut();
+        FirebaseDatabase.DefaultInstance.RootReference.SetRawJsonValueAsync("null");
+        string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(data);
+        return data;
     }
 
-    internal static Boot BootAt(string location)
+    /// <summary>Boots as the start does and travels to the location; a data folder given again is a relaunch.</summary>
+    internal static Boot BootAt(string location, string data = null)
     {
-        Boot boot = Boot.Start(NewDataFolder(), location);
+        Boot boot = Boot.Start(data ?? NewDataFolder(), location);
         Assert.True(boot.Run(600), boot.Report());
         return boot;
     }
@@ -73,7 +84,7 @@ public class TravelTests
     }
 
     /// <summary>What the game logs while the action runs.</summary>
-    static string Logged(Action action)
+    internal static string Logged(Action action)
     {
         StringWriter log = new StringWriter();
         TextWriter console = Console.Out;
@@ -113,6 +124,8 @@ public class TravelTests
     public void BootRunsEveryManagerToTheEndAndTravelsToTheStartLocation()
     {
         string log = Logged(() => BootAt("BookBrowser"));
+        // No manager throws on the way (a throw in a coroutine is logged, and the boot goes on).
+        Assert.DoesNotContain("Exception", log.Substring(0, log.IndexOf("Game Fully Initialized")));
 
         Assert.True(GameTools.ManagerDirector.Inst.AssetDownloadComplete);
         foreach (Type manager in Boot.ManagerOrder)
@@ -165,6 +178,19 @@ public class TravelTests
     }
 
     [Fact]
+    public void TheErrorScreenShowsItsDialogAndItsRetryChecksStrictlyAndTravelsOn()
+    {
+        BootAt("ErrorRecovery");
+        ErrorRecovery_Ctrl dialog = Managers.DialogManager.GetActiveDialog<ErrorRecovery_Ctrl>("ErrorRecoveryDialog");
+        Assert.True(dialog.IsEntered);
+        Assert.Equal(Vector3.zero, dialog.transform.localPosition);
+
+        dialog.OnRetry();
+        Assert.Equal(ReloadAssetsMode.CheckAndUpdateStrict, Managers.LocationManager.ReloadAssetsMode);
+        StepUntil(() => Boot.CurrentLocation is InitialSetupLocation && Boot.LocationState(Boot.CurrentLocation) == "Active");
+    }
+
+    [Fact]
     public void StartingAFreeDrawingInItsBrowserTravelsToColoring()
     {
         BootAt("FreeDrawBrowser");
@@ -205,6 +231,9 @@ public class TravelTests
     {
         BootAt("ColorPop");
         ColorPopLocation game = (ColorPopLocation)Boot.CurrentLocation;
+        // ColorPopDialog cannot show without its prefab's vials and objective modules, and the round then
+        // stops on the scene's collector.
+        for (int i = 0; i < 3; i++) PlayerLoopRunner.Step();
 
         string log = Logged(() =>
         {
@@ -214,8 +243,7 @@ public class TravelTests
             PlayerLoopRunner.Step();
         });
 
-        // The round starts once ColorPopDialog shows, which needs its prefab's vials and objective
-        // modules: the tap reaches the game's tap listeners, which leave it waiting.
+        // The tap reaches the game's tap listeners, which leave it waiting.
         Assert.DoesNotContain("at ColorPopLocation", log);
         Assert.False(game.IsPlaying);
         Assert.Equal("Active", Boot.LocationState(game));

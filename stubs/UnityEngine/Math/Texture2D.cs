@@ -138,8 +138,6 @@ namespace UnityEngine
             }
         }
 
-        public byte[] EncodeToJPG() { return EncodeToJPG(75); }
-
         // quality 1..100; JPG has no alpha, so transparency is dropped.
         public byte[] EncodeToJPG(int quality)
         {
