@@ -185,6 +185,54 @@ public class SaveDataTests
     }
 
     // ---------------------------------------------------------------------------------------------
+    // ColoringSerialization: a coloring saved from its drawing surface and loaded into another
+    // ---------------------------------------------------------------------------------------------
+
+    /// <summary>A drawing surface with the parts its scene wires (TravelTests.GiveParts) and the crayon as its brush.</summary>
+    static SurfaceManager NewSurface()
+    {
+        GameObject surface = new GameObject("Surface", typeof(RectTransform));
+        surface.SetActive(false);
+        SurfaceManager manager = surface.AddComponent<SurfaceManager>();
+        TravelTests.GiveParts(manager, 3);
+        surface.SetActive(true);
+        manager.Coloring.DefaultBrush = Managers.Inventory.GetItem<BrushItem>(InvType.Brush, "Crayon");
+        manager.Initialize();
+        return manager;
+    }
+
+    /// <summary>Saves the surface's coloring and gives back the JSON of the compressed save file.</summary>
+    static string Save(SurfaceManager surface, string id)
+    {
+        string path = null;
+        ColoringSerialization.Serialize(surface, id, (ok, savePath, thumbnailPath) => path = savePath);
+        for (int i = 0; i < 30 && path == null; i++) PlayerLoopRunner.Step();
+        using (StreamReader reader = new StreamReader(new ICSharpCode.SharpZipLib.GZip.GZipInputStream(File.OpenRead(path))))
+            return reader.ReadToEnd();
+    }
+
+    [Fact]
+    public void AColoringSavedFromItsSurfaceLoadsIntoAnotherStrokeForStroke()
+    {
+        TravelTests.BootAt("BookBrowser");
+        RunToEnd(Managers.Inventory, Managers.Inventory.LoadType(InvType.Brush));
+        SurfaceManager drawn = NewSurface();
+        drawn.Coloring.StartStroke(new Vector3(1f, 1f, 0f));
+        drawn.Coloring.AddToStroke(new Vector3(5f, 5f, 0f));
+        drawn.Coloring.EndingStroke(new Vector3(9f, 9f, 0f));
+        for (int i = 0; i < 10 && drawn.Coloring.StrokeStarted(); i++) PlayerLoopRunner.Step();
+        string saved = Save(drawn, "Drawn");
+        Assert.Contains("\"StrokePoints\":[{\"x\":1.0,\"y\":1.0},{\"x\":5.0,\"y\":5.0},{\"x\":9.0,\"y\":9.0}]", saved);
+
+        SurfaceManager loaded = NewSurface();
+        bool? found = null;
+        ColoringSerialization.Deserialize(loaded, "Drawn", ok => found = ok);
+        for (int i = 0; i < 30 && found == null; i++) PlayerLoopRunner.Step();
+        Assert.True(found);
+        Assert.Equal(saved, Save(loaded, "Loaded"));
+    }
+
+    // ---------------------------------------------------------------------------------------------
     // ArtOrganizer: the artwork save history built from the coloring save files
     // ---------------------------------------------------------------------------------------------
 

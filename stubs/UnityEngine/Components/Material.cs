@@ -15,6 +15,11 @@ namespace UnityEngine
         private static readonly int MainTex = Shader.PropertyToID("_MainTex");
         private static readonly int MainColor = Shader.PropertyToID("_Color");
 
+        // A blank material (Resources' placeholder for material art).
+        internal Material()
+        {
+        }
+
         // A renderer's own copy of a shared material.
         internal Material(Material source)
         {

@@ -31,7 +31,7 @@ namespace UnityEngine
     /// <summary>
     /// Reads assets from the content folder ContentRoot (stand-in only): a TextAsset from PATH.json, .txt or
     /// .bytes; a ScriptableObject from PATH.json; a Texture2D or Sprite from PATH.png. Art that is asked for as Texture2D or Sprite but has no file
-    /// is a blank placeholder; a missing TextAsset is null. GameObject prefabs are only what the start program
+    /// is a blank placeholder, and so is every Material; a missing TextAsset is null. GameObject prefabs are only what the start program
     /// handed in with RegisterPrefab (stand-in only). The same path and type give the same object each time.
     /// </summary>
     public static class Resources
@@ -106,6 +106,12 @@ namespace UnityEngine
                 JsonUtility.FromJsonOverwrite(File.ReadAllText(baseName + ".json"), asset);
                 asset.name = shortName;
                 return asset;
+            }
+
+            // A material is art with no file here: always a blank placeholder.
+            if (type == typeof(Material))
+            {
+                return new Material { name = shortName };
             }
 
             bool wantsTexture = type.IsAssignableFrom(typeof(Texture2D));
