@@ -67,10 +67,10 @@ public class ActivityMapLocation : LocationController
 		// sector.
 		float sectorFloat = campPos / (StationGap * 0.5f) + StationGap * 0.25f;
 		_currentSector = 0;
-		int sector = Mathf.Max(Mathf.FloorToInt(sectorFloat), 0);
+		int sector = Mathf.Clamp(Mathf.FloorToInt(sectorFloat), 0, 8);
 		// If the sector is above 8, OnUpdate returns early without changing _currentSector, so
-		// this loop would never end.
-		while(_currentSector != sector)
+		// the target is capped at 8 and the loop stops once it is reached or passed.
+		while(_currentSector < sector)
 		{
 			_lastCamPos += StationGap * 0.5f;
 			OnUpdate();
