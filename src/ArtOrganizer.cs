@@ -444,6 +444,10 @@ public class ArtOrganizer : ManagerBase
         {
           maxSaves.AddBefore(curNode, petPortraitsList[i]);
         }
+        else if (added == false)
+        {
+          maxSaves.AddLast(petPortraitsList[i]);
+        }
       }
     }
 
