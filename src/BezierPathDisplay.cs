@@ -431,6 +431,10 @@ public class BezierPathDisplay : MonoBehaviour
                 // points, 10 points are shown, never fewer than the minimum.
                 _animatePointsCount = Mathf.Clamp(Mathf.RoundToInt(((float)_pathPoints.Count) * lerp), _minAnimatePoints, _pathPoints.Count);
             }
+            else
+            {
+                UpdateLine(_animatePoints, Style.LineWidth, Style.LineColor);
+            }
         }
         else
         {
