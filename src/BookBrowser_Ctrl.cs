@@ -135,8 +135,8 @@ public class BookBrowser_Ctrl : DialogController
                 }
 
                 PageScrollData data = new PageScrollData(_books[i].Id, book.Pages[j]);
-                // New is set when IsNewContent returns false.
-                if (!Managers.UnlocksManager.IsNewContent(InvType.Page, book.Pages[j])) data.New = true;
+                // New is set when IsNewContent returns true.
+                if (Managers.UnlocksManager.IsNewContent(InvType.Page, book.Pages[j])) data.New = true;
 
                 pages.Add(data);
                 pagesInGroup.Add(data);
