@@ -114,9 +114,11 @@ public class BrushContext
                 if (StrokeMaterialInstance.HasProperty("_PatternTex"))
                 {
                     // When the stroke material takes the pattern, it is cleared from the brush
-                    // material so it is not applied twice. BrushMaterialInstance is not
-                    // null-checked on this line.
-                    BrushMaterialInstance.SetTexture("_PatternTex", null);
+                    // material so it is not applied twice, when a brush material exists.
+                    if (BrushMaterialInstance != null)
+                    {
+                        BrushMaterialInstance.SetTexture("_PatternTex", null);
+                    }
                     StrokeMaterialInstance.SetTexture("_PatternTex", brush.Pattern);
                     StrokeMaterialInstance.SetTextureScale("_PatternTex", new Vector2(patternScale, patternScale));
                 }
