@@ -35,6 +35,10 @@ public class CameraShakeUtil : MonoBehaviour, ITapListener, IDownListener
 
     private float _scaleFactor = 1;
 
+    private Vector3 _shakeHome;
+
+    private RedTween.Set _shakeSet;
+
 
 
     /// <summary>
@@ -148,7 +152,8 @@ public class CameraShakeUtil : MonoBehaviour, ITapListener, IDownListener
 
 
     /// <summary>
-    /// Builds a "Shake" tween set from the camera's position at call time. Each step lasts 0.1 /
+    /// Builds a "Shake" tween set from the camera's position at call time; a shake of this one still
+    /// running is stopped and its start position used instead. Each step lasts 0.1 /
     /// Frequency seconds, and the step count is Duration / step, rounded up. For example, Frequency
     /// 2 gives 0.05 s steps and Duration 1 gives 20 steps. Every branch ends back at the start
     /// position.
@@ -157,12 +162,20 @@ public class CameraShakeUtil : MonoBehaviour, ITapListener, IDownListener
     {
         Debug.Log("Shake it");
 
+        if (_shakeSet != null && _shakeSet.IsPlaying)
+        {
+            _shakeSet.Kill();
+            CameraToShake.transform.position = _shakeHome;
+        }
+
         RedTween.Set set = RedTween.CreateSet("Shake");
+        _shakeSet = set;
 
         float seg = 0.1f / Frequency;
         int shakes = Mathf.CeilToInt(Durration / seg);
 
         Vector3 pos = CameraToShake.transform.position;
+        _shakeHome = pos;
         Vector3 offsetA = new Vector3(UnityEngine.Random.Range(0.5f, 1), UnityEngine.Random.Range(0.5f, 1), 0) * _scaleFactor * Intensity;
         Vector3 offsetB = new Vector3(UnityEngine.Random.Range(-0.5f, -1), UnityEngine.Random.Range(-0.5f, -1), 0) * _scaleFactor * Intensity;
 
