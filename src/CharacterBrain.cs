@@ -22,6 +22,8 @@ public class CharacterBrain : MonoBehaviour
 	InvestigateInfo _investigateInfo = null;
 
 	CharacterAction _currentAction;
+	int _actionChangeId;
+	bool _actionPending;
 
 	bool _enabled = true;
 
@@ -200,6 +202,9 @@ public class CharacterBrain : MonoBehaviour
 				float thisWait = Mathf.Clamp(waitTime - (Time.time - _lastChangeTime), 0, waitTime);
 				yield return new WaitForSeconds(thisWait);
 			}
+
+			// always let at least one frame pass between thinks
+			yield return null;
 		}
 	}
 
@@ -217,17 +222,21 @@ public class CharacterBrain : MonoBehaviour
 			return;
 		}
 
-		// tell current action that we're done
-		if (_currentAction != null)
+		// tell current action that we're done (unless a pending change already ended it)
+		if (_currentAction != null && !_actionPending)
 		{
 			_currentAction.End();
 		}
+
+		_actionChangeId++;
+		int changeId = _actionChangeId;
 
 		// prepare new action
 		action.SetTarget(target);
 
 		if (immediate)
 		{
+			_actionPending = false;
 			SetActionInternal(action);
 		}
 		else
@@ -237,8 +246,15 @@ public class CharacterBrain : MonoBehaviour
 
 			// The old action has already ended, but it stays _currentAction and keeps getting
 			// UpdateAction until this callback runs.
+			_actionPending = true;
 			WaitAndDoCallback(changeWait, () =>
 			{
+				// a later SetAction replaces this pending change
+				if (changeId != _actionChangeId)
+				{
+					return;
+				}
+				_actionPending = false;
 				SetActionInternal(action);
 			});
 		}
