@@ -322,9 +322,10 @@ public class ColorBotsLocation : LocationController, IDragListener
 
         List<Sprite> patterns = new List<Sprite>(Patterns);
         // The trailing null entry stands for "no pattern"; GetRandomColorPattern relies on it
-        // being the last index. Load appends it every call, so each Load grows the array by one
-        // more null.
-        patterns.Add(null);
+        // being the last index. Load appends it only when it is not already there, so a reload
+        // keeps the array the same length.
+        if(patterns.Count == 0 || patterns[patterns.Count - 1] != null)
+            patterns.Add(null);
         Patterns = patterns.ToArray();
 
         _bucketsSpawnPool = new SpawnPool();
