@@ -12,6 +12,7 @@ public class ColorBotsObjective : DialogModule
     public GameObject FXPrefab;
     Red.RedTween.Set _anim;
     GameObject _fxSpawn;
+    Coroutine _playFX;
 
     [Header("Settings:")]
     public float AnimateScaleTo = 1.2f;
@@ -41,10 +42,16 @@ public class ColorBotsObjective : DialogModule
     {
         if (completed)
         {
-            StartCoroutine(PlayFX());
+            _playFX = StartCoroutine(PlayFX());
         }
         else
         {
+            if (_playFX != null)
+            {
+                StopCoroutine(_playFX);
+                _playFX = null;
+            }
+
             Objective.gameObject.SetActive(true);
             Completed.gameObject.SetActive(false);
 
