@@ -74,11 +74,15 @@ public class ColorBotsTimer : MonoBehaviour
                 yield return new WaitForEndOfFrame();
             }
         }
+        IEnumerator current = _timer;
         if (OnComplete != null)
         {
             OnComplete();
         }
-        StopTimer();
+        if (_timer == current)
+        {
+            StopTimer();
+        }
     }
 
     private void AnimateToPercent(float percent)
