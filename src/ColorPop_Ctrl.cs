@@ -52,9 +52,12 @@ public class ColorPop_Ctrl : DialogController {
     }
 
     /// <summary>
-    /// Assumes Load created objectives; with _objectives null this throws.
+    /// Does nothing when Load created no objectives.
     /// </summary>
     private void Unload() {
+        if (_objectives == null) {
+            return;
+        }
         for (int i = 0; i < _objectives.Length; i++) {
             this.DestroyModule(_objectives[i]);
         }
