@@ -54,10 +54,11 @@ public class ColoringBook_ScrollMod : InfiniteScrollModule
     }
 
     /// <summary>
-    /// Assumes the book was found in SetData; a missing book leaves _book null here.
+    /// A missing book leaves _book null here, so the tap is ignored.
     /// </summary>
     public override void Select()
     {
+        if (_book == null) return;
         Debug.Log("Book: " + _book.Name + " Selected");
         Managers.DialogManager.GetDialog<BookBrowser_Ctrl>("BookBrowserDialog").SelectBook(_book);
 
