@@ -115,6 +115,7 @@ public class ColoringLocation : LocationController, ISurfaceManagerReference, ID
 		_checkingForOpenTools = false;
 		_undoRedoPressed = false;
 		_pressed = false;
+		_coloringTime = 0;
 		StartOnboardingDelayPrompt(10, ColoringOnboardingStep.Draw);
 	}
 	
@@ -150,6 +151,8 @@ public class ColoringLocation : LocationController, ISurfaceManagerReference, ID
 			Managers.LocationManager.SetDestinationData(DataName.SelectedPage, _page.Id);
 			Managers.LocationManager.SetDestinationData(DataName.SelectedBook, Managers.ArtOrganizer.GetBookId(_page.Id));
 		}
+		_isColoringPage = false;
+		_page = null;
 
 		// Sessions of 15 seconds or less earn nothing, but the reward step must still report done
 		// or Exited never fires.
@@ -210,8 +213,7 @@ public class ColoringLocation : LocationController, ISurfaceManagerReference, ID
 
 	void Update()
     {
-        // Counts from scene start and is never reset in this class, so the reward covers total
-        // accumulated time.
+        // Reset on each Enter, so the reward covers the time accumulated since entering.
         _coloringTime += Time.deltaTime;
     }
 
