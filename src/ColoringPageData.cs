@@ -18,7 +18,7 @@ public class ColoringPageData : BaseData
     public List<string> Tags;
 
     /// <summary>
-    /// The day argument is ignored; ReleaseDay stays 0 and Features starts with only None.
+    /// ReleaseDay is taken from the day argument and Features starts with only None.
     /// </summary>
     public ColoringPageData(string id, string name, string thumb, string asset, float day)
     {
@@ -26,6 +26,7 @@ public class ColoringPageData : BaseData
         Name = name;
         PageThumb = thumb;
         PageAsset = asset;
+        ReleaseDay = (int)day;
 
         Features = new List<int>();
         Features.Add((int)ColoringPageFeature.None);
