@@ -71,6 +71,7 @@ public class ColoringPagePreview_Ctrl : DialogController {
 		
 		if(page.UserGenerated) {
 			sprite = Managers.ArtOrganizer.CreateSpriteFromFile(page.Thumb);
+			NewThumb.sprite = sprite;
 		}
 		else {
 			StartCoroutine( Managers.AssetBundleHelperManager.LoadAssetAsyncFromMap<Texture2D>(page.Thumb, false, 
