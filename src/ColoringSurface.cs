@@ -385,7 +385,16 @@ public class ColoringSurface : BaseSurface, IStrokeHandler
     public void SetBrush(BrushItem brush)
     {
         CurrentBrushContext.Brush.ApplyItem(brush);
+        if (CurrentBrushContext.BrushMaterialInstance != null)
+        {
+            UnityEngine.Object.Destroy(CurrentBrushContext.BrushMaterialInstance);
+        }
         CurrentBrushContext.BrushMaterialInstance = UnityEngine.Object.Instantiate(brush.BrushMaterial);
+
+        if (CurrentBrushContext.StrokeMaterialInstance != null)
+        {
+            UnityEngine.Object.Destroy(CurrentBrushContext.StrokeMaterialInstance);
+        }
 
         if (brush.StrokeMaterial != null)
         {
