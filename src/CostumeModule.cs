@@ -177,7 +177,9 @@ public class CostumeModule : InfiniteScrollModule
             DefaultSelectAnim();
         }
 
-        Badge.Hide(false);
+        if (Badge != null) {
+            Badge.Hide(false);
+        }
 
         // Marks the accessory as used, unlike Remove.
         Managers.UnlocksManager.UseUnlockable(InvType.AccessoryUI, Data.Id);
