@@ -48,6 +48,7 @@ public class CrayonSortBox : MonoBehaviour
     public bool IsCompleting = false;
 
     private RedTween.Set _animIncorrectX;
+    private Vector3 _incorrectXRestPos;
     private RedTween.Set _animBox;
     private List<RedTween.Set> _animCrayons = new List<RedTween.Set>();
    
@@ -256,6 +257,16 @@ public class CrayonSortBox : MonoBehaviour
 
     private void ShakeIncorrectX()
     {
+        if (_animIncorrectX != null)
+        {
+            _animIncorrectX.Kill();
+            IncorrectX.transform.localPosition = _incorrectXRestPos;
+        }
+        else
+        {
+            _incorrectXRestPos = IncorrectX.transform.localPosition;
+        }
+
         _animIncorrectX = RedTween.CreateSet("Shake");
 
         // One step lasts 0.1 / frequency seconds; with the defaults, 0.05 s steps over 0.5 s give
