@@ -28,6 +28,7 @@ public class CrayonSortObjective : DialogModule
 
     private Red.RedTween.Set _anim;
     private GameObject _fxSpawn;
+    private Coroutine _fxRoutine;
 
     protected override void Initialize()
     {
@@ -51,10 +52,16 @@ public class CrayonSortObjective : DialogModule
         if ( completed )
         {
             // The coroutine stops if this object is disabled, which can leave the effect showing.
-            StartCoroutine( PlayFX() );
+            _fxRoutine = StartCoroutine( PlayFX() );
         }
         else
         {
+            if ( _fxRoutine != null )
+            {
+                StopCoroutine( _fxRoutine );
+                _fxRoutine = null;
+            }
+
             Objective.gameObject.SetActive( true );
             Completed.gameObject.SetActive( false );
 
