@@ -174,7 +174,7 @@ public class CreateAPageHUD_Ctrl : DialogController
 		RedTween.Set set = RedTween.CreateSet("deactivate");
 		set.Track().AddScaleTo(btn, Vector3.one, 0.1f, EaseType.EaseOutQuad);
 		set.Track().AddScaleTo(btn, Vector3.one * 0.2f, 0.06f, EaseType.EaseOutQuad);
-		set.SetEndAction(()=> {btn.SetActive(false);});
+		set.SetEndAction(()=> {btn.SetActive(false); btn.transform.localScale = Vector3.one;});
 		set.Play();
 	}
 }
