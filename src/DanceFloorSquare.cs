@@ -48,10 +48,14 @@ public class DanceFloorSquare : MonoBehaviour {
         _color = c;
         _on = true;
 
+        if( _fadeAnim != null ) {
+            _fadeAnim.Kill();
+            _fadeAnim = null;
+        }
+
         gameObject.SetActive( true );
 
-        // A new fade replaces the reference without killing a running one, so both may drive Fade
-        // until they end.
+        // A new fade replaces and stops a running one, so only one drives Fade at a time.
         _fadeAnim = RedTween.CreateSet( "fade", null );
         _fadeAnim.Track( 0 ).AddStepFunction( Fade, 0.2f );
         _fadeAnim.SetEndAction( () => {
@@ -66,6 +70,11 @@ public class DanceFloorSquare : MonoBehaviour {
         }
 
         _on = false;
+
+        if( _fadeAnim != null ) {
+            _fadeAnim.Kill();
+            _fadeAnim = null;
+        }
 
         _fadeAnim = RedTween.CreateSet( "fade", null );
         _fadeAnim.Track( 0 ).AddStepFunction( Fade, 0.1f );
