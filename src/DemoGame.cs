@@ -75,8 +75,11 @@ public class DemoGame : MonoBehaviour, InputInterfaces.IDownListener, InputInter
     public void OnDown(Vector3 position)
     {
         Debug.Log("Touch Detected: " + position);
-        // This relies on _page having been assigned elsewhere. Nothing in this class sets it.
-        _page.SelectPoint(position);
+        // Nothing sets _page, so it can be null.
+        if (_page != null)
+        {
+            _page.SelectPoint(position);
+        }
     }
 
     public void OnDragStart(Vector3 position)
@@ -93,8 +96,11 @@ public class DemoGame : MonoBehaviour, InputInterfaces.IDownListener, InputInter
 
     public void OnUp(Vector3 position)
     {
-        // This relies on TB having been assigned elsewhere. Nothing in this class sets it.
-        TB.EndDraw(position);
+        // Nothing sets TB, so it can be null.
+        if (TB != null)
+        {
+            TB.EndDraw(position);
+        }
     }
 
     public void OnKeyDown(Keystroke key)
