@@ -379,6 +379,7 @@ public class DeviceCamera : MonoBehaviour
 		// re-detected for this stream.
 		mCameraWidth  = 0;
 		mCameraHeight = 0;
+		mTextureIsValid = false;
 
         _isPaused = false;
         _isOpen = true;
