@@ -129,7 +129,7 @@ public class DragIntercept : MonoBehaviour
 			Quaternion targetRot = TargetPlatform.rotation;
 			_objectAnim.Track(2, trackWait: true).AddStepFunction(delegate(float value)
 			{
-				if (_obj.MoveTarget != null)
+				if (_obj != null && _obj.MoveTarget != null)
 				{
 					_obj.MoveTarget.transform.rotation = Quaternion.Slerp(originalRot, targetRot, value);
 				}
