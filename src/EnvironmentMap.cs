@@ -710,7 +710,7 @@ public class EnvironmentMap :
 		Signal.Send<ReactInfo>(SignalType.TriggerReaction, playerReact);
 
 		// Behaviour is turned off after 1 second so the reaction toward the camera can play first.
-		RedTween.Wait(1, () => { pet.SetBehaviorEnabled(false); }); 
+		RedTween.Wait(1, () => { if (_focusedPet == pet) { pet.SetBehaviorEnabled(false); } }); 
 
 		ActivityDialog.Expand(); 
 	}
@@ -875,6 +875,7 @@ public class EnvironmentMap :
 				_currentInterceptor.Parent.ShadowManager.ToggleDropTarget(false);
 			}
 			_droppedObject.EnableColliders();
+			_currentInterceptor = null;
 			return;
 		}
 
@@ -1060,6 +1061,10 @@ public class EnvironmentMap :
 
 		_currentInterceptor = intercept;
 
+		if (_dragAnim != null)
+		{
+			_dragAnim.Kill();
+		}
 		_dragAnim = RedTween.CreateSet("snapToIntercept");
 		_dragAnim.Track(0)
 			.AddMoveTo(_currentObject.MoveTarget, endTarget, 0.25f, EaseType.EaseOutQuint);
@@ -1095,6 +1100,10 @@ public class EnvironmentMap :
 
 		Vector3 endTarget = stack.Obj.MoveTarget.transform.position + new Vector3(0f, _dragFloat, 0f);
 
+		if (_dragAnim != null)
+		{
+			_dragAnim.Kill();
+		}
 		_dragAnim = RedTween.CreateSet("snapToStack");
 		_dragAnim.Track(0)
 			.AddMoveTo(_currentObject.MoveTarget, endTarget, 0.25f, EaseType.EaseOutQuint);
@@ -1216,7 +1225,7 @@ public class EnvironmentMap :
 
 		Vector3 dest = GetClosestPointOnNavMesh(adjustedXZ);
 
-		if (obj != null)
+		if (obj != null && drop)
 		{
 			// May move dest to the top of a matching stack and attach obj to that stack, so
 			// calling this changes stack state as well as returning a point.
@@ -1502,7 +1511,10 @@ public class EnvironmentMap :
 			Debug.Log("Remove from Interceptor");
 			if (_currentInterceptor != null)
 			{
-				_currentInterceptor.Parent.ShadowManager.ToggleDropTarget(false);
+				if (_currentInterceptor.Parent != null)
+				{
+					_currentInterceptor.Parent.ShadowManager.ToggleDropTarget(false);
+				}
 				_currentInterceptor = null;
 			}
 			_currentObject.ShadowManager.FadeShadow(true, 0.15f, true);
@@ -1552,9 +1564,9 @@ public class EnvironmentMap :
 			HabitatStackable current = obj.StackComponent.Hat;
 			while (current != null)
 			{
-				// Targets are picked around each stacked item's own position, but use obj for
+				// Targets are picked around each stacked item's own position, using that item for
 				// collision extents.
-				var dest = PickDropTarget(obj, current.transform.position, 2f);
+				var dest = PickDropTarget(current.Obj, current.transform.position, 2f);
 
 				EnvObject o = current.Obj;
 				if (instant)
@@ -1719,7 +1731,7 @@ public class EnvironmentMap :
 	{		
 		// Any pick-up or snap tween is killed before the drop, so its end action does not run on
 		// the dropped object.
-		if (_dragAnim != null)
+		if (_dragAnim != null && _currentInteraction == InteractType.Drag)
 		{
 			_dragAnim.Kill();
 		}
