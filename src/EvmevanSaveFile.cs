@@ -91,7 +91,7 @@ public class EvmevanSaveFile {
 
         // Only local changes mark the file dirty. Changes owed to the server are reported through
         // serverChanged instead.
-        _dirty = localChanged;
+        _dirty = _dirty || localChanged;
     }
 
     public void MarkDirty()
