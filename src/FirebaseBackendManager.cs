@@ -408,8 +408,16 @@ public class FirebaseBackendManager : BackendManager
 		};
 		InternalAuthenticateWithEmail (email, pass, response);
 
+		float processTime = 0.0f;
 		while(status == StatusCode.eWorking)
 		{
+			processTime += Time.deltaTime;
+			if (processTime >= kTimeOut)
+			{
+				status = StatusCode.eCanceled;
+				Debug.Log ("Auto Authenticate WithEmail: Server Timed Out!");
+			}
+
 			yield return null;
 		}
 
@@ -966,8 +974,9 @@ public class FirebaseBackendManager : BackendManager
 				}
 
 				// Firebase user has been created.
-				Debug.LogFormat ("User signed in successfully: {0} ({1})", m_user.DisplayName, m_user.UserId);
-				response(StatusCode.eSuccess, "User signed in successfully: " + m_user.DisplayName + " - " + m_user.UserId);
+				FirebaseUser newUser = task.Result;
+				Debug.LogFormat ("User signed in successfully: {0} ({1})", newUser.DisplayName, newUser.UserId);
+				response(StatusCode.eSuccess, "User signed in successfully: " + newUser.DisplayName + " - " + newUser.UserId);
 			});
 	}
 
@@ -1007,7 +1016,8 @@ public class FirebaseBackendManager : BackendManager
 				}
 
 				// Firebase user has been created.
-				response(StatusCode.eSuccess, "Email User signed in successfully: " + m_user.DisplayName + ", " + m_user.UserId);
+				FirebaseUser newUser = task.Result;
+				response(StatusCode.eSuccess, "Email User signed in successfully: " + newUser.DisplayName + ", " + newUser.UserId);
 			});
 	}
 
@@ -1050,7 +1060,7 @@ public class FirebaseBackendManager : BackendManager
 						return;
 					}
 
-					response(StatusCode.eSuccess, "New User Account was Created Successfully. UserId: " + m_user.UserId);
+					response(StatusCode.eSuccess, "New User Account was Created Successfully. UserId: " + user.UserId);
 
 				});
 		}
