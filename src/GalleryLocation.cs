@@ -609,6 +609,8 @@ public class GalleryLocation: LocationController
             StartCoroutine(Managers.DialogManager.ShowAsync<DialogController>("NavigationDialog"));
             StartCoroutine(Managers.DialogManager.ShowAsync<DialogController>("QuickNavDialog"));
             ColoringUI.SetActive(false);
+            SurfaceMgr.MainCamera.gameObject.SetActive(false);
+            Env.ToggleEnableInputs(true);
             return;
         }
         StartCoroutine(Managers.DialogManager.ShowAsync<DialogController>("ArtWorkViewDialog"));
