@@ -110,6 +110,11 @@ public class HabitatSpout : Touchable {
     }
 
     public void DragOff(bool isPet) {
+        if (_objTween != null) {
+            _objTween.Kill();
+            _objTween = null;
+        }
+
         _obj = null;
         _ready = true;
         _occupied = false;
@@ -131,7 +136,9 @@ public class HabitatSpout : Touchable {
         _ready = false;
         _occupied = true;
         _obj = character.gameObject;
-        _pet.DragEnvObject.ShadowManager.FadeShadow(false, 0.2f);
+        if (_pet.DragEnvObject != null) {
+            _pet.DragEnvObject.ShadowManager.FadeShadow(false, 0.2f);
+        }
 
         // Attaches the pet's drag object to the spout's intercept unless it is already held there,
         // so engaging and dragging share one holder.
@@ -165,6 +172,11 @@ public class HabitatSpout : Touchable {
 
         _hopOffEndAction = endAction;
         if (immediate) {
+            if (_objTween != null) {
+                _objTween.Kill();
+                _objTween = null;
+            }
+
             EndHopOff();
         } else {
             if (_on) {
@@ -238,7 +250,9 @@ public class HabitatSpout : Touchable {
     /// </summary>
     void EndHopOff() {
         _occupied = false;
-        _pet.DragEnvObject.ShadowManager.FadeShadow(true, 0.2f);
+        if (_pet.DragEnvObject != null) {
+            _pet.DragEnvObject.ShadowManager.FadeShadow(true, 0.2f);
+        }
         _pet = null;
         _obj = null;
         if (_hopOffEndAction != null) {
