@@ -319,7 +319,7 @@ public class HabitatSpout : Touchable {
     }
 
     public void TurnOn(Action onAction = null) {
-        // Turns off every spout that is on, this one included, before starting this one.
+        // Turns off every other spout that is on before starting this one.
         _control.TurnOnSpout(this);
 
         _ready = false;

@@ -44,7 +44,7 @@ public class HabitatSpouts : EnvObject {
 
     public void TurnOnSpout(HabitatSpout spout) {
         for (int i = 0; i < Spouts.Count; i++) {
-            if (Spouts[i].IsOn) {
+            if (Spouts[i] != spout && Spouts[i].IsOn) {
                 Spouts[i].TurnOff(false);
             }
         }
