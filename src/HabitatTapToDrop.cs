@@ -193,10 +193,10 @@ public class HabitatTapToDrop : Touchable {
             var newObj = _map.SpawnObject (Spawner, Droppables [index], Vector3.zero, DropPoints [i].transform);
             // Counted before the null check, so failed spawns still count.
             _drops++;
-            // A failed spawn stops filling the remaining points, but the 0.55 s ready timer below
-            // is never scheduled either.
+            // A failed spawn stops filling the remaining points; the 0.55 s ready timer below is
+            // still scheduled.
             if (newObj == null) {
-                return;
+                break;
             }
             newObj.ShadowManager.Initialize ();
             newObj.ShadowManager.FadeShadow (false, 0.01f);
