@@ -43,6 +43,7 @@ public class IceCreamBG : MonoBehaviour
         // exactly one is left, so high-chance entries tend to survive.
         while (ObjList.Count != 1)
         {
+          int countBefore = ObjList.Count;
           IceCreamBGObj[] MyObjList = ObjList.ToArray();
 
           // remove objs based on spawn chance
@@ -57,6 +58,12 @@ public class IceCreamBG : MonoBehaviour
                 break;
               }
             }
+          }
+
+          // if every candidate survived this pass, drop one at random so the loop always ends
+          if (ObjList.Count == countBefore)
+          {
+            ObjList.RemoveAt(Random.Range(0, ObjList.Count));
           }
         }
 
