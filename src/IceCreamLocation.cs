@@ -376,7 +376,7 @@ public class IceCreamLocation : LocationController, InputInterfaces.IDownListene
 		// Backdating the last spawn time with a zero wait lets the first scoop spawn on the first
 		// pass of PlayGame, after StartSpawnDelay.
 		_lastScoopTime = Time.time - 1000.0f;
-		_nextScoopTime = Time.time;
+		_nextScoopTime = 0.0f;
 
 		_lastToppingTime = Time.time;
 		// The first topping waits the longest interval in the range. Later toppings use random
