@@ -13,6 +13,8 @@ public class IceCreamMessAnim : MonoBehaviour
   private bool _checkForOnScreen = false;
   private Camera _envCam;
   private bool _playing = false;
+  private bool _posShifted = false;
+  private Vector3 _savedPos;
 
   /// <summary>
   /// Clears the flavor, speed and active state so a pooled instance starts fresh on its next spawn.
@@ -21,6 +23,12 @@ public class IceCreamMessAnim : MonoBehaviour
   {
     SpineAnimator.SetInteger("Flavor", -1);
     SpineAnimator.speed = 1;
+
+    if (_posShifted)
+    {
+      SpineAnimator.transform.localPosition = _savedPos;
+      _posShifted = false;
+    }
 
     SpineAnimator.gameObject.SetActive(false);
 
@@ -64,6 +72,8 @@ public class IceCreamMessAnim : MonoBehaviour
     SpineAnimator.speed = instant?10:1;
 
     Vector3 pos = SpineAnimator.transform.localPosition;
+    _savedPos = pos;
+    _posShifted = true;
     // Pushes the animator 100 units left while it activates and the flavor is chosen. It goes back
     // to the saved position one frame later.
     SpineAnimator.transform.localPosition += new Vector3(-100, 0, 0);
@@ -77,6 +87,7 @@ public class IceCreamMessAnim : MonoBehaviour
     yield return new WaitForEndOfFrame();
 
     SpineAnimator.transform.localPosition = pos;
+    _posShifted = false;
 
     if (!instant)
     {
