@@ -50,9 +50,12 @@ public class ImageCapturer
     {
         Texture2D image = CaptureImage(camera, destWidth, destHeight);
         byte[] data = image.EncodeToPNG();
+        Object.Destroy(image);
 
         // Creates any missing folders so WriteAllBytes does not fail on a new path.
-        Directory.CreateDirectory(Path.GetDirectoryName(destPath));
+        string dir = Path.GetDirectoryName(destPath);
+        if (!string.IsNullOrEmpty(dir))
+            Directory.CreateDirectory(dir);
         File.WriteAllBytes(destPath, data);
     }
 
@@ -60,8 +63,11 @@ public class ImageCapturer
     {
         Texture2D image = CaptureImage(camera, destWidth, destHeight);
         byte[] data = image.EncodeToJPG(jpgQuality);
+        Object.Destroy(image);
 
-        Directory.CreateDirectory(Path.GetDirectoryName(destPath));
+        string dir = Path.GetDirectoryName(destPath);
+        if (!string.IsNullOrEmpty(dir))
+            Directory.CreateDirectory(dir);
         File.WriteAllBytes(destPath, data);
     }
 }
