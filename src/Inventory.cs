@@ -493,9 +493,10 @@ public class Inventory:ManagerBase
         foreach (InventoryKey key in removeKeyList)
         {
             StickerItem item = _inventory[key] as StickerItem;
-            // This unloads by item.Name, while the load used stickerData.Asset and Asset +
-            // "_Icon". Only the asset under the name Name gets released here.
+            // This unloads by item.Name and Name + "_Icon", the names the load used
+            // (stickerData.Asset and Asset + "_Icon").
             Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Name);
+            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Name + "_Icon");
             _inventory.Remove(key);
         }
     }
@@ -687,10 +688,9 @@ public class Inventory:ManagerBase
         foreach (InventoryKey invKey in removeList)
         {
             StampItem item = _inventory[invKey] as StampItem;
-            // The name passed here is "Stamp_" plus item.Name, which matches the name
-            // GetStampThumbName builds from the asset. The load itself used stampData.Asset
-            // without that prefix.
-            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>("Stamp_" + item.Name);
+            // The name passed here is item.Name, the asset name the load used without any
+            // prefix.
+            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Name);
             _inventory.Remove(invKey);
         }
     }
@@ -960,8 +960,8 @@ public class Inventory:ManagerBase
         {
             AccessoryUIItem item = _inventory[key] as AccessoryUIItem;
             // Only the icon texture is released here. Icon must not be null at this point, or
-            // reading its name throws.
-            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.name);
+            // reading its texture throws.
+            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.texture.name);
             _inventory.Remove(key);
         }
     }
@@ -999,10 +999,13 @@ public class Inventory:ManagerBase
         foreach (InventoryKey key in removeKeyList)
         {
             InstrumentItem item = _inventory[key] as InstrumentItem;
-            // The icon, audio and prefab are all released without null checks. If any of them
-            // failed to load, this line or the next ones throw and the key stays in the inventory.
-            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.name);
-            Managers.AssetBundleHelperManager.UnloadAssetFromMap<AudioItem>(item.InstrumentAudio.name);
+            // The icon and prefab are released without null checks. If either failed to load,
+            // this line or the next ones throw and the key stays in the inventory.
+            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.texture.name);
+            if (item.InstrumentAudio != null)
+            {
+                Managers.AssetBundleHelperManager.UnloadAssetFromMap<AudioItem>(item.InstrumentAudio.name);
+            }
             Managers.AssetBundleHelperManager.UnloadAssetFromMap<GameObject>(item.InstrumentPrefab.name);
             _inventory.Remove(key);
         }
@@ -1063,7 +1066,7 @@ public class Inventory:ManagerBase
         foreach (InventoryKey key in removeKeyList)
         {
             PetTreatItem item = _inventory[key] as PetTreatItem;
-            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.name);
+            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.texture.name);
             Managers.AssetBundleHelperManager.UnloadAssetFromMap<GameObject>(item.TreatPrefab.name);
             _inventory.Remove(key);
         }
@@ -1137,16 +1140,24 @@ public class Inventory:ManagerBase
         foreach (InventoryKey key in removeKeyList)
         {
             PetTreatFlavorItem item = _inventory[key] as PetTreatFlavorItem;
-            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.name);
-            // Icon2 is the only flavor asset checked for null here. The others are assumed to be
-            // loaded.
+            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.texture.name);
+            // Icon is assumed to be loaded. The other flavor assets are checked for null.
             if (item.Icon2 != null)
             {
-                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon2.name);
+                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon2.texture.name);
             }
-            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Background.name);
-            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.TreatTexture.name);
-            Managers.AssetBundleHelperManager.UnloadAssetFromMap<GameObject>(item.EffectsPrefab.name);
+            if (item.Background != null)
+            {
+                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Background.texture.name);
+            }
+            if (item.TreatTexture != null)
+            {
+                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.TreatTexture.name);
+            }
+            if (item.EffectsPrefab != null)
+            {
+                Managers.AssetBundleHelperManager.UnloadAssetFromMap<GameObject>(item.EffectsPrefab.name);
+            }
             _inventory.Remove(key);
         }
     }
@@ -1183,7 +1194,7 @@ public class Inventory:ManagerBase
         foreach (InventoryKey key in removeKeyList)
         {
             PetActivityItem item = _inventory[key] as PetActivityItem;
-            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.name);
+            Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.texture.name);
             _inventory.Remove(key);
         }
     }
@@ -1300,19 +1311,19 @@ public class Inventory:ManagerBase
             MoldItem item = _inventory[key] as MoldItem;
             if (item.Icon)
             {
-                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.name);
+                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Icon.texture.name);
             }
             if (item.Shape)
             {
-                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Shape.name);
+                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Shape.texture.name);
             }
             if (item.ShapeBlur)
             {
-                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.ShapeBlur.name);
+                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.ShapeBlur.texture.name);
             }
             if (item.Shading)
             {
-                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Shading.name);
+                Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(item.Shading.texture.name);
             }
             _inventory.Remove(key);
         }
