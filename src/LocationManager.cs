@@ -259,6 +259,7 @@ public class LocationManager : GameTools.ManagerBase  // Singleton instance in M
         if (!_currentTransition.TransitionSuccess)
         {
             GoTo(_currentTransition.FromLocation);
+            StartCoroutine(FinishingCoroutine());
             return;
         }
 
@@ -691,6 +692,7 @@ public class LocationManager : GameTools.ManagerBase  // Singleton instance in M
             Debug.LogError("Scene Unload Failed: " + _currentTransition.FromLocation);
 
             GoTo(_currentTransition.FromLocation);
+            _state.SetState("Ready");
             yield break;
         }
 
@@ -761,7 +763,7 @@ public class LocationManager : GameTools.ManagerBase  // Singleton instance in M
 
         // This only logs the progress, as 0 to 100 percent. It assumes the operation for the
         // current state is not null.
-        if (_state.CurrentState == "Loading")
+        if (_state.CurrentState != "Unloading")
         {
             progress = _currentTransition.AsyncLoad.progress * 100f;
             Debug.Log("Scene " + _currentTransition.Destination + " - Loading Progress: " + progress + "%");
