@@ -27,13 +27,14 @@ public class MiniGameAnalytics : MonoBehaviour
     }
 
     /// <summary>
-    /// Restarts the play timer; counters are not reset here, so they carry over from any earlier
-    /// session on this object.
+    /// Restarts the play timer and resets the counters for a new session on this object.
     /// </summary>
     public void Init(LocationController location)
     {
         _location = location;
         _startTime = Time.time;
+        _roundsCompleted = 0;
+        _creativityRewarded = 0f;
 
         AddListeners();
     }
