@@ -156,16 +156,19 @@ public class MoldGalleryLocation : LocationController, InputInterfaces.IDragList
                 newPos.y = _dragShelfEdges.y - (clampDelta2 * threshold2);
             }
 
+            _lastDragShelfDelta = newPos - ShelfCollider.transform.position;
             ShelfCollider.transform.position = newPos;
-            _lastDragShelfDelta = delta;
         }
     }
     public void OnDragEnd(Vector3 position)
     {
+        if (!_draggingShelf)
+        {
+            return;
+        }
         _draggingShelf = false;
-        Vector3 newPos = ShelfCollider.transform.localPosition;
-        // Adds a fling from the last frame's screen delta, scaled down. This mixes a screen-space
-        // delta into a local position.
+        Vector3 newPos = ShelfCollider.transform.position;
+        // Adds a fling from the last frame's world-space movement, scaled down.
         newPos.y += _lastDragShelfDelta.y * ShelfStopDragEase;
 
         // Unlike during the drag, the release target is hard-clamped to the edges before easing
@@ -179,6 +182,10 @@ public class MoldGalleryLocation : LocationController, InputInterfaces.IDragList
             newPos.y = _dragShelfEdges.y;
         }
 
+        if (ShelfCollider.transform.parent != null)
+        {
+            newPos = ShelfCollider.transform.parent.InverseTransformPoint(newPos);
+        }
         AnimateEaseShelf(newPos);
     }
 
@@ -594,6 +601,7 @@ public class MoldGalleryLocation : LocationController, InputInterfaces.IDragList
     }
     private void AnimateEaseShelf(Vector3 position)
     {
+        StopAnimatingShelf();
         _animateShelf = RedTween.LocalMoveTo(ShelfCollider.gameObject, position, ShelfAnimateTime, ShelfAnimateEase);
     }
 
