@@ -299,12 +299,30 @@ public class MoldMakerBelt : MonoBehaviour
     public void AddItem( GameObject item )
     {
         item.transform.SetParent( Content, false );
-        // Items are laid out left to right by insertion order, so a later RemoveItem leaves gaps
-        // in both position and index.
+        // Items are laid out left to right by insertion order; RemoveItem lays the remaining
+        // items out again.
         item.transform.localPosition = new Vector3( Spacing * _items.Count, 0, 0 );
 
         _items.Add( item );
 
+        FitToItems();
+    }
+
+    public void RemoveItem( GameObject item )
+    {
+        _items.Remove( item );
+
+        for ( int i = 0; i < _items.Count; i++ )
+        {
+            _items[i].transform.localPosition = new Vector3( Spacing * i, 0, 0 );
+        }
+
+        FitToItems();
+    }
+
+    /// <summary>Sizes the collider and the drag limits to the items on the belt.</summary>
+    void FitToItems()
+    {
         Vector3 size = ColliderRef.size;
         // The collider covers every item plus BeltColliderExtend on each side, centred on the row
         // of items.
@@ -318,11 +336,6 @@ public class MoldMakerBelt : MonoBehaviour
         float sizeX = ( _items.Count - 1 ) * Spacing;
         // Drag limits run from DragBeltEdge on one side to the last item's offset on the other.
         _dragBeltEdges = new Vector2( DragBeltEdge, -sizeX );
-    }
-
-    public void RemoveItem( GameObject item )
-    {
-        _items.Remove( item );
     }
 
     private void LateUpdate()
