@@ -164,6 +164,7 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
     private float _tankShakeDelta;
     private float _shakePercent;
     private float _lastShakeSFXTime;
+    private bool _shakeCompleting;
     #endregion
 
     #region MOLD:
@@ -544,6 +545,8 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
     private void StartGame()
     {
         Tank.Setup(this);
+
+        _currentStepIndex = -1;
 
         if (Application.isEditor && EditorStartStep != MoldMakerGameStep.MIX)
         {
@@ -1176,6 +1179,7 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
 
         // Progress starts from zero on each entry to SHAKE.
         _shakePercent = _tankShakeDelta = 0;
+        _shakeCompleting = false;
 
         _dialog.RestartButton.gameObject.SetActive(false);
         _dialog.ToggleDoneButton(false);
@@ -1284,8 +1288,9 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
 
         // The step advances only on release, and only when the bar is effectively full. Anything
         // below 0.99 waits for another drag.
-        if (_dialog.CurrentProgress >= 0.99f)
+        if (_dialog.CurrentProgress >= 0.99f && !_shakeCompleting)
         {
+            _shakeCompleting = true;
             StartCoroutine(OnShakeComplete());
         }
     }
