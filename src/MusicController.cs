@@ -85,6 +85,8 @@ public class MusicController : MonoBehaviour
 
     void PlayMusic(AudioClip c, float fadeIn)
     {
+        Terminate();
+
         Source.clip = c;
         Source.loop = true;
         Source.Play();
@@ -111,8 +113,8 @@ public class MusicController : MonoBehaviour
         }
         else
         {
-            // Any tween still held in _fadeTween is replaced, not killed, so an earlier fade keeps
-            // running.
+            Terminate();
+
             _fadeTween = RedTween.CreateSet("FadeIn", null);
             _fadeTween.Track(0).AddStepFunction(FadeOut, fadeOut, EaseType.EaseInQuad);
             _fadeTween.SetEndAction(() =>
