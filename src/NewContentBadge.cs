@@ -59,6 +59,7 @@ public class NewContentBadge : MonoBehaviour
 
     public void Pop()
     {
+        _showing = true;
         Badge.SetActive(true);
         Badge.transform.localScale = Vector3.zero;
         RedTween.ScaleTo(Badge.gameObject, Vector3.one, 0.65f, EaseType.EaseOutElastic, null, 0, "BadgePop");
