@@ -252,7 +252,7 @@ public class OnboardingGesturePlayer_Ctrl : DialogController {
         Camera cam = CameraRef != null ? CameraRef : Camera.main;
 
         Vector3 viewportPos = cam.WorldToViewportPoint(position);
-        Vector3 screenPos = CanvasRef.worldCamera.ViewportToScreenPoint(viewportPos);
+        Vector3 screenPos = CanvasRef.renderMode == RenderMode.ScreenSpaceOverlay ? new Vector3(viewportPos.x * Screen.width, viewportPos.y * Screen.height, viewportPos.z) : CanvasRef.worldCamera.ViewportToScreenPoint(viewportPos);
         Vector2 localPos = Vector2.zero;
         // Screen-space overlay canvases must be given a null camera for this conversion.
         RectTransformUtility.ScreenPointToLocalPointInRectangle(RectRef, screenPos, CanvasRef.renderMode == RenderMode.ScreenSpaceOverlay ? null : CanvasRef.worldCamera, out localPos);
