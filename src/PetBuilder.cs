@@ -497,9 +497,8 @@ public class PetBuilder : ManagerBase
 				continue;
 			}
 
-			// Cached entries are keyed by Id, but this check uses AccessoryId, so they only skip
-			// when both match.
-			if (_loadedAccessories.ContainsKey(accData.AccessoryId))
+			// Cached entries are keyed by Id, so already loaded accessories are skipped.
+			if (_loadedAccessories.ContainsKey(accData.Id))
 			{
 				continue;
 			}
@@ -528,7 +527,7 @@ public class PetBuilder : ManagerBase
 	{
 		AccessoryItem accessoryItem = null;
 
-		// The cache is keyed by accessory Id, while the search below matches on AccessoryId.
+		// The cache is keyed by accessory Id, and the search below matches on Id as well.
 		if (_loadedAccessories.TryGetValue(accessoryId, out accessoryItem))
 		{
 			if (callback != null)
@@ -549,7 +548,7 @@ public class PetBuilder : ManagerBase
 					continue;
 				}
 
-				if (accData.AccessoryId != accessoryId)
+				if (accData.Id != accessoryId)
 				{
 					continue;
 				}
@@ -579,7 +578,7 @@ public class PetBuilder : ManagerBase
 					}
 				}));
 
-				// Only the first data entry with a matching AccessoryId is loaded.
+				// Only the first data entry with a matching Id is loaded.
 				return;
 			}
 		}
