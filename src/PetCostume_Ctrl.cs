@@ -24,8 +24,8 @@ public class PetCostume_Ctrl : DialogController
 
         Scroll.SetSpacing(410);
 
-        // The first unlocked item is preselected, so an empty unlock list throws here.
-        _selectedSticker = _items[0];
+        // The first unlocked item is preselected; nothing is preselected when the unlock list is empty.
+        _selectedSticker = _items.Length > 0 ? _items[0] : null;
         GroupItems();
         Scroll.SetGroupedItems(_groupedItems, this, "Costume_Swatch", "CostumeDividerModule", _selectedSticker);
 
