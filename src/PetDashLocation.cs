@@ -65,8 +65,9 @@ public class PetDashLocation : LocationController
         // Now build new pet, sans-animations.
         GameObject newPetInstance = Managers.PetBuilder.InstantiatePet(definition, this.transform);
         // Built under this transform, then reparented without keeping world position, so it takes
-        // the player's local placement. Dereferenced before the null check below.
-        newPetInstance.transform.SetParent(_dashPlayer.transform, false);
+        // the player's local placement.
+        if (newPetInstance != null)
+            newPetInstance.transform.SetParent(_dashPlayer.transform, false);
 
         // If success, swap animator for game animator within the Normal Pet.
         if (newPetInstance != null && dashAnimator != null)
