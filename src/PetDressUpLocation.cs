@@ -244,7 +244,7 @@ public class PetDressUpLocation : LocationController, InputInterfaces.IDragListe
     /// </summary>
     public IEnumerator SnapScreenshot(System.Action onComplete)
     {
-        if (string.IsNullOrEmpty(_petId) == true)
+        if (string.IsNullOrEmpty(_petId) == true || _pet == null)
         {
             onComplete?.Invoke();
             yield break;
