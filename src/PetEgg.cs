@@ -25,6 +25,7 @@ public class PetEgg : MonoBehaviour
     private RedTween.Set _eggAnim;
     private int _taps;
     private Vector3 _anchorPos;
+    private bool _anchorSaved;
 
     public Color BaseColor { get { return _color; } }
     public bool Hatched { get; private set; }
@@ -146,6 +147,7 @@ public class PetEgg : MonoBehaviour
         // The jump offset is taken from the anchor's current position; ResetEgg later returns the
         // anchor here.
         _anchorPos = EggAnchor.transform.position;
+        _anchorSaved = true;
         _eggAnim = RedTween.CreateSet("EggAnim");
         //squash and stretch
         _eggAnim.Track().AddScaleTo(EggContainer.transform.parent.gameObject, new Vector3(1.15f, 0.8f, 1), 0.2f, EaseType.EaseInQuad);
@@ -179,13 +181,16 @@ public class PetEgg : MonoBehaviour
 
     /// <summary>
     /// Rest pose is unit scale, a 10 degree tilt and the anchor position saved by the last Wiggle.
-    /// Called before any Wiggle, the anchor moves to the default Vector3.
+    /// Called before any Wiggle, the anchor stays where it is.
     /// </summary>
     public void ResetEgg()
     {
         EggContainer.transform.parent.localScale = Vector3.one;
         EggContainer.transform.parent.eulerAngles = new Vector3(0, 0, 10);
-        EggAnchor.transform.position = _anchorPos;
+        if (_anchorSaved)
+        {
+            EggAnchor.transform.position = _anchorPos;
+        }
     }
 
     /// <summary>
