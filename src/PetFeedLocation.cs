@@ -1006,7 +1006,7 @@ public class PetFeedLocation : LocationController, InputInterfaces.IDownListener
             List<PetTreat> containedTreats = new List<PetTreat>(containedTreatSet);
             foreach (PetTreat treat in containedTreats)
             {
-                if (treat != null)
+                if (treat != null && !(_dragging && treat == _treat))
                 {
                     gotTreat = true;
                     EatTreat(treat);
