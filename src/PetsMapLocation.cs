@@ -54,11 +54,12 @@ public class PetsMapLocation : LocationController
     public void InitForPet()
     {
         PetDefinition definition = Managers.PetBuilder.GetUserPet(_activePetId);
-        // An unknown pet id aborts before the flag is set, so the map falls back to the normal
+        // An unknown pet id clears the flag and aborts, so the map falls back to the normal
         // lobby.
         if(definition == null)
         {
             Debug.LogErrorFormat("No pet definition found for petId = {0}!", _activePetId);
+            _petHome = false;
             return;
         }
         _petHome = true;
