@@ -288,10 +288,16 @@ public class PhotoSurface : MonoBehaviour
         // Both intermediates are released and rebuilt on every live pass so that they always match
         // the current preview texture.
         if (_intermediateRenderTexture != null)
+        {
             _intermediateRenderTexture.Release();
+            Destroy(_intermediateRenderTexture);
+        }
 
         if (_intermediateRenderTexture2 != null)
+        {
             _intermediateRenderTexture2.Release();
+            Destroy(_intermediateRenderTexture2);
+        }
 
         _intermediateRenderTexture = new RenderTexture(_previewRenderTexture);
         _intermediateRenderTexture2 = new RenderTexture(_previewRenderTexture);
@@ -962,6 +968,12 @@ namespace Prototype
             Touch[] touches = Input.touches;
             for (int i = 0; i < touches.Length; ++i)
             {
+                // A touch over UI is skipped unless it carries a stroke begun on the canvas, which still ends.
+                if (!_pointerDown && UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject(touches[i].fingerId))
+                {
+                    continue;
+                }
+
                 if (touches[i].phase == TouchPhase.Began)
                 {
                     HandleBeginDrag(touches[i].position);
