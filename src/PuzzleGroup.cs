@@ -35,11 +35,11 @@ public class PuzzleGroup : MonoBehaviour
     float finalScale = 1;
     float iconScale = Image.transform.localScale.x;
 
-    // Wider images shrink as 2 - w/ImageWidth and narrower ones grow as ImageWidth/w. Example with
-    // 1082: 1623 gives 0.5 and 541 gives 2.
+    // Wider images shrink and narrower ones grow as ImageWidth/w. Example with
+    // 1082: 2164 gives 0.5 and 541 gives 2.
     if (image.texture.width > ImageWidth)
     {
-      finalScale = 2 - ((float)image.texture.width / (float)ImageWidth);
+      finalScale = (float)ImageWidth / (float)image.texture.width;
     }
     else
     {
