@@ -34,7 +34,7 @@ public class RemoteData
         try
         {
             RemoteData data = JsonUtility.FromJson<RemoteData>(loadData);
-            return data;
+            return data ?? Create();
         }
         catch
         {
