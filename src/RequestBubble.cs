@@ -10,6 +10,8 @@ public class RequestBubble : MonoBehaviour
 {
 	private const string TweenTag = "RequestBubbleTween";
 
+	private string InstanceTweenTag { get { return TweenTag + GetInstanceID(); } }
+
 	public Transform Target;
 	public SpriteRenderer BubbleRenderer;
 	public SpriteRenderer IconRenderer;
@@ -29,14 +31,14 @@ public class RequestBubble : MonoBehaviour
 
 	private void Start()
 	{
-		_currPos = transform.position;
+		// Start runs after Init, so with a target _currPos stays the unoffset point, as in Init.
+		_currPos = Target != null ? Target.position : transform.position;
 	}
 
 	private void OnDestroy()
 	{
-		// All bubble tweens share one tag, so destroying any bubble also stops tweens started by
-		// other bubbles.
-		RedTween.KillTweensWithTag(TweenTag);
+		// Each bubble tags its tweens with its own instance id, so only this bubble's tweens stop.
+		RedTween.KillTweensWithTag(InstanceTweenTag);
 	}
 
 	private void LateUpdate()
@@ -78,7 +80,7 @@ public class RequestBubble : MonoBehaviour
 		transform.localScale = Vector2.one * _baseScale;
 		transform.position = Target.position;
 		transform.position += CalcOffset();
-		_currPos = transform.position;
+		_currPos = Target.position;
 		_iconBaseScale = IconRenderer.transform.localScale;
 	}
 
@@ -88,7 +90,7 @@ public class RequestBubble : MonoBehaviour
 		// Starts from zero so the tracks grow it to 1.2x, settle at 0.9x, then rest at the base
 		// scale (0.25 + 0.15 + 0.1 seconds after the delay).
 		transform.localScale = Vector3.zero;
-		RedTween.Set sequence = RedTween.CreateSet(TweenTag);
+		RedTween.Set sequence = RedTween.CreateSet(InstanceTweenTag);
 		sequence.Track().AddWait(delay, () => Managers.SoundManager.PlaySound(SoundId.Pet_RequestBubble));
 		sequence.Track().AddScaleTo(gameObject, Vector3.one * _baseScale * 1.2f, 0.25f, EaseType.EaseOutQuad);
 		sequence.Track().AddScaleTo(gameObject, Vector3.one * _baseScale * 0.9f, 0.15f, EaseType.EaseInOutQuad);
@@ -98,7 +100,7 @@ public class RequestBubble : MonoBehaviour
 
 	public void HideBubble(float delay)
 	{
-		RedTween.Set sequence = RedTween.CreateSet(TweenTag);
+		RedTween.Set sequence = RedTween.CreateSet(InstanceTweenTag);
 		sequence.Track().AddWait(delay, () => Managers.SoundManager.PlaySound(SoundId.Pet_RequestBubbleDone));
 		sequence.Track().AddScaleTo(gameObject, Vector3.one * _baseScale * 1.2f, 0.15f, EaseType.EaseOutQuad);
 		sequence.Track().AddScaleTo(gameObject, Vector3.zero, 0.15f, EaseType.EaseInOutQuad);
@@ -114,7 +116,7 @@ public class RequestBubble : MonoBehaviour
 		// Bounces the icon's parent from a fixed unit scale, not the recorded icon base scale.
 		Vector3 iconBaseScale = Vector3.one;
 		iconObject.transform.localPosition = new Vector3(0f, 0.1f, 0f);
-		RedTween.Set sequence = RedTween.CreateSet(TweenTag);
+		RedTween.Set sequence = RedTween.CreateSet(InstanceTweenTag);
 		sequence.Track().AddLocalMoveTo(iconObject, new Vector3(0f, -0.1f, 0f), 0.25f * iconBounceSpeed, EaseType.EaseOutQuart);
 		sequence.Track().AddLocalMoveTo(iconObject, new Vector3(0f, 0f, 0f), 0.75f * iconBounceSpeed, EaseType.EaseInOutQuart);
 		// Track 1 runs alongside the move track: the parent doubles in x and y while it dips, then
