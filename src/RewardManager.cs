@@ -286,7 +286,8 @@ public class RewardManager : ManagerBase
         PrintNextReward();
 
         var dialog = Managers.DialogManager.GetDialog<RewardFill_Ctrl>("RewardFillDialog");
-        dialog.GiveReward(r);
+        if (dialog != null)
+            dialog.GiveReward(r);
 
         if (r.Type == InvType.Egg)
         {
@@ -308,6 +309,9 @@ public class RewardManager : ManagerBase
         AnalyticsLogReward(AnalyticsStrings.REWARD_EARNED, r.Type);
 
         Signal.Send(SignalType.RewardEarned, r.Type);
+
+        if (dialog == null)
+            FinishGiveReward(true);
     }
 
     public void FinishGiveReward(bool contin)
