@@ -12,15 +12,19 @@ public class RewardSched_Ctrl : DialogController
 
 	RewardSchedule _rewards;
 	int _lastAwarded;
+	bool _fillWasShown;
 
 	protected override void OnEnter ()
 	{
+		_fillWasShown = Managers.DialogManager.GetActiveDialog<RewardFill_Ctrl>("RewardFillDialog") != null;
 		Managers.DialogManager.Hide("RewardFillDialog");
 		Entered();
 	}
 
 	protected override void OnExit ()
 	{
+		if (_fillWasShown)
+			Managers.DialogManager.StartCoroutine(Managers.DialogManager.ShowAsync<RewardFill_Ctrl>("RewardFillDialog", "Perspective"));
 		Exited();
 	}
 
