@@ -980,7 +980,7 @@ public class RoboLogicLocation : LocationController, InputInterfaces.IDownListen
                     {
                         case RoboLogicInputDirection.Up:
                             row--;
-                            i = row;
+                            i = row - 1;
                             changedRow = true;
                             break;
                         case RoboLogicInputDirection.Down:
