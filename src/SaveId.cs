@@ -16,8 +16,8 @@ public class SaveId
 	
 	public SaveId(string stringId)
 	{
-		// The hash comes from the runtime's string hash and is saved to file, so reloaded ids
-		// compare by the stored value.
+		// The hash comes from the runtime's string hash and is saved to file; Load recomputes it
+		// from the string, so reloaded ids compare by the value of the current run.
 		mIdHash = stringId.GetHashCode();
 		mIdString = stringId;
 	}
@@ -88,5 +88,6 @@ public class SaveId
         reader.Read(string_bytes, 0, string_length);
 
         mIdString = System.Text.Encoding.UTF8.GetString(string_bytes);
+        mIdHash = mIdString.GetHashCode();
     }
 }
