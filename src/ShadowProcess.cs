@@ -29,6 +29,7 @@ public class ShadowProcess : BaseImageProcess
 		_levelsAdjusted = new Color[Width, Height];
 
 		Posterize();
+		AnalyzeLevelsDistribution();
 		AdjustShadowLevels();
 		// Highlights are only built when requested; otherwise Highlights keeps its previous value
 		// or null.
@@ -98,6 +99,7 @@ public class ShadowProcess : BaseImageProcess
 			{
 				// Values 0 - 1
 				float gray = Original.Pixels[x,y].grayscale;
+				_desaturated[x, y] = new Color(gray, gray, gray, 1f);
 				// Zero levels gives an infinite step; gray then floors to 0 and every pixel
 				// becomes black.
 				int _grayInt = Mathf.FloorToInt(gray / posterDivStep);
