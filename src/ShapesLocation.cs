@@ -155,6 +155,7 @@ public class ShapesLocation : LocationController, InputInterfaces.ITapListener, 
                 if (tapShape.ShapeColor == _pickShape)
                 {
                     // Correct :D
+                    tapShape.ColliderRef.enabled = false;
                     tapShape.OnCorrect ();
                     OnRequestMatch (tapShape);
 
@@ -592,7 +593,7 @@ public class ShapesLocation : LocationController, InputInterfaces.ITapListener, 
         List<ShapeColorSetting> colors = new List<ShapeColorSetting> ();
         var retry = true;
         // Re-rolls until no two choices share both shape and colour. With answerSameShapeAsRequest
-        // and too few colours, this loop may never finish.
+        // and too few unused colours, decoys draw from the full palette.
         while (retry)
         {
             picked = new List<ShapesType> ();
@@ -612,7 +613,7 @@ public class ShapesLocation : LocationController, InputInterfaces.ITapListener, 
                 }
                 // Decoy colours are not removed from the unused list, so only answer colours are
                 // used up.
-                colors.Add (new ShapeColorSetting (randomShape, GetRandomColor (true, false)));
+                colors.Add (new ShapeColorSetting (randomShape, GetRandomColor (!answerSameShapeAsRequest || _unusedColors.Count >= ShapeChoicesCount - 1, false)));
             }
 
             //  Check color variety
