@@ -67,7 +67,7 @@ public class ShutterControl : MonoBehaviour
 		{
 			int track = i + 1;
 			// Track 0 rotates the container; each shutter gets its own track so all move together.
-			_anim.Track(track).AddUIMoveBy(Shutters[i], new Vector3(0f, 1000f, 0f), 0.35f, EaseType.EaseInQuad);		
+			_anim.Track(track).AddUIMoveBy(Shutters[i], new Vector3(0f, 1000f - Shutters[i].anchoredPosition.y, 0f), 0.35f, EaseType.EaseInQuad);		
 		}
 
 		_anim.SetEndAction(() =>
@@ -103,9 +103,8 @@ public class ShutterControl : MonoBehaviour
 		for (int i = 0; i < Shutters.Count; i++)
 		{
 			int track = i + 1;
-			// Moving by -1000 reverses Open's +1000, so positions stay correct only if each move
-			// runs to completion.
-			_anim.Track(track).AddUIMoveBy(Shutters[i], new Vector3(0f, -1000f, 0f), 0.35f, EaseType.EaseOutQuad);		
+			// Moves back down to 0 from wherever a killed move left the shutter.
+			_anim.Track(track).AddUIMoveBy(Shutters[i], new Vector3(0f, -Shutters[i].anchoredPosition.y, 0f), 0.35f, EaseType.EaseOutQuad);		
 		}
 
 		_anim.SetEndAction(() =>
