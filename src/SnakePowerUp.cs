@@ -342,9 +342,8 @@ public class SnakePowerUp : MonoBehaviour
                 yield return new WaitForSeconds(3.5f + Random.value * 1f);
             }
             
-            // Reverse pass ends at index 1; the forward pass then heads from index 1 to 1 again
-            // before moving on.
-            for (int i = _path.Length -1 ; i > 0; i--)
+            // Reverse pass ends at index 0, where the forward pass starts again.
+            for (int i = _path.Length - 2 ; i >= 0; i--)
             {
                 if (!Collected)
                     _angle.TargetValue = AngleBetween(Mathf.Abs((i + 1) % length), i);
