@@ -53,8 +53,8 @@ public class Sticker : MonoBehaviour
         
         // Width over height, e.g. a 200x100 sprite gives 2.
         aspect = s.Sticker.rect.size.x / s.Sticker.rect.size.y;
-        // Note this sets height as size times aspect. SetScale computes width from height instead.
-        StickerRect.sizeDelta = new Vector2(startSize, startSize * aspect);
+        // Height is the start size and width follows from the aspect, as in SetScale.
+        StickerRect.sizeDelta = new Vector2(startSize * aspect, startSize);
         
         SetScales();
         UpdateCollider();
@@ -166,7 +166,7 @@ public class StickerController : MonoBehaviour
         //Init Sizing/Rotation Stuff
         _startDrag = localPos;
         _startSize = CurrentSticker.StickerRect.sizeDelta;
-        _startAngle = CurrentSticker.StickerRect.localEulerAngles.z;
+        _startAngle = RotationRect.localEulerAngles.z;
         _startStickerAngles = Vector3.zero;
         if (CurrentSticker != null)
         {
@@ -312,11 +312,13 @@ public class StickerController : MonoBehaviour
         var minScale = 70;
         if (newWidth >= newHeight && newHeight < minScale)
         {
-            newScaled = new Vector2(minScale / newHeight * newWidth, minScale);
+            var ratio = newHeight > 0 ? newWidth / newHeight : _startSize.x / _startSize.y;
+            newScaled = new Vector2(minScale * ratio, minScale);
         }
         else if (newWidth < newHeight && newWidth < minScale)
         {
-            newScaled = new Vector2(minScale, minScale / newWidth * newHeight);
+            var ratio = newWidth > 0 ? newHeight / newWidth : _startSize.y / _startSize.x;
+            newScaled = new Vector2(minScale, minScale * ratio);
         }
         
         ScaleRect.sizeDelta = newScaled;
