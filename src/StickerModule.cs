@@ -135,15 +135,16 @@ public class StickerModule : InfiniteScrollModule
     }
 
     /// <summary>
-    /// Reparents the icon with its world position kept, then runs move and scale on two tracks at
-    /// the same time.
+    /// Reparents a copy of the icon with its world position kept, then runs move and scale on two
+    /// tracks at the same time.
     /// </summary>
     private void AnimateStickerOut()
     {
-        Fill.transform.SetParent(Parent.transform, true);
+        Image flyer = Instantiate(Fill, Fill.transform.parent, false);
+        flyer.transform.SetParent(Parent.transform, true);
         Signal.Send(SignalType.DragSticker, Data);
 
-        var rect = Fill.gameObject.GetComponent<RectTransform>();
+        var rect = flyer.gameObject.GetComponent<RectTransform>();
         // The move cancels the icon's anchored position and adds 200 upward, split into two
         // half-moves of 0.3 s each.
         Vector3 move = rect.anchoredPosition * -1;
@@ -151,17 +152,16 @@ public class StickerModule : InfiniteScrollModule
         var set = Red.RedTween.CreateSet("thing");
         set.Track().AddUIMoveBy(rect, move * .5f, .3f, Red.EaseType.EaseInQuad);
         set.Track().AddUIMoveBy(rect, move * .5f, .3f, Red.EaseType.EaseOutQuart);
-        set.Track(1).AddScaleTo(Fill.gameObject, 2.5f, .3f, Red.EaseType.EaseOutQuad);
-        set.Track(1).AddScaleTo(Fill.gameObject, 1f, .3f, Red.EaseType.EaseInQuart);
+        set.Track(1).AddScaleTo(flyer.gameObject, 2.5f, .3f, Red.EaseType.EaseOutQuad);
+        set.Track(1).AddScaleTo(flyer.gameObject, 1f, .3f, Red.EaseType.EaseInQuart);
 
-        // The icon object is destroyed once the flight ends, so this module shows no fill after a
-        // tap.
+        // The copy is destroyed once the flight ends; this module keeps its own fill.
         set.SetEndAction(() =>
         {
             Managers.Game.Surface.Stickers.DrawSticker();
             Signal.Send(SignalType.SelectSticker, Data, Vector2.zero);
 
-            Destroy(Fill.gameObject);
+            Destroy(flyer.gameObject);
         });
         set.Play();
     }
