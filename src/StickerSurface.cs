@@ -307,8 +307,8 @@ public class StickerSurface : BaseSurface, ISurfaceInputHandler
 		newSticker.InitSticker ( stickerItem, guid, scale.x);
 		newSticker.StickerControls.SetActive (false);
 		SetStickerTransform ( newSticker, pos, eulerAngles, scale);
-		// The sibling index is set while other stickers may still be missing, so a later sibling
-		// can move this one out of its saved position.
+		// The sibling index is set while other stickers may still be missing; Deserialize sets it
+		// again once all are placed.
 		SetStickerOrderIndex ( newSticker, orderIndex);
 
 		_stickers.Add (newSticker);
@@ -439,9 +439,9 @@ public class StickerSurface : BaseSurface, ISurfaceInputHandler
 		// aspect ratio. Only the first matching rule applies, so both limits are never applied at
 		// once.
 		if (finalX >= finalY && finalY < minSize )
-			final = new Vector2 ( minSize / finalY * finalX, minSize);
+			final = new Vector2 ( minSize * (finalY > 0 ? finalX / finalY : _startSize.x / _startSize.y), minSize);
 		else if (finalX < finalY && finalX < minSize )
-			final = new Vector2 ( minSize , minSize / finalX * finalY);
+			final = new Vector2 ( minSize , minSize * (finalX > 0 ? finalY / finalX : _startSize.y / _startSize.x));
 		else if (finalY >= finalX && finalY > maxSize)
 			final = new Vector2 ( maxSize / finalY * finalX, maxSize);
 		else if (finalY < finalX && finalX > maxSize )
@@ -464,6 +464,7 @@ public class StickerSurface : BaseSurface, ISurfaceInputHandler
 		float newAngle = _currentSticker.HandleContainer.localEulerAngles.z + closestRotation;
 		
 		_handleAnim = RedTween.CreateSet("Anim");
+		var animSticker = _currentSticker;
 		
 		_handleAnim.Track( 0, true).AddLocalRotateTo ( _currentSticker.HandleContainer.gameObject, new Vector3(0f,0f,newAngle), 0.12f, EaseType.EaseOutCubic);
 		
@@ -471,7 +472,7 @@ public class StickerSurface : BaseSurface, ISurfaceInputHandler
 		{
 			// At the end of the tween the handle is reset to −45° in world space, whatever angle
 			// it was tweened to.
-			_currentSticker.HandleContainer.eulerAngles = new Vector3(0f,0f, -45f);
+			animSticker.HandleContainer.eulerAngles = new Vector3(0f,0f, -45f);
 			_handleAnim = null;	
 		});
 		
@@ -608,6 +609,9 @@ public class StickerSurface : BaseSurface, ISurfaceInputHandler
 	
 	public void OnPinchStart( Vector3 firstPosition, Vector3 secondPosition)
 	{
+		if ( _currentSticker == null)
+			return;
+
 		_pinch1 = firstPosition;
 		_pinch2 = secondPosition;
 		
@@ -619,8 +623,6 @@ public class StickerSurface : BaseSurface, ISurfaceInputHandler
 			_pinchAngle = 360f - _pinchAngle;
 		}
 
-		// _currentSticker must not be null here, because it is read straight after the signal is
-		// sent.
 		Signal.Send (SignalType.TransformStickerStart, _currentSticker);
 
 		_startSize = _currentSticker.StickerRect.sizeDelta;
@@ -663,9 +665,13 @@ public class StickerSurface : BaseSurface, ISurfaceInputHandler
 	{
 		Debug.LogWarning("PinchEnd on Stickers");
 
+		if( !_state.Is ( State.Pinching) )
+			return;
+
 		_state.SetState ( State.Active);
 
 		StickerTransformEnd ();
+		StickerTranslateEnd ( _currentSticker);
 	}
 
 	// Utility methods
@@ -731,6 +737,15 @@ public class StickerSurface : BaseSurface, ISurfaceInputHandler
 		{
 			CreateStickerInPlace ( stickerInstance.StickerItemId, stickerInstance.StickerGuid,
 				stickerInstance.Pos, stickerInstance.EulerAngles, stickerInstance.Scale, stickerInstance.OrderIndex);
+		}
+
+		var ordered = new List<StickerInstance> ( data.Stickers);
+		ordered.Sort ( (a, b) => a.OrderIndex.CompareTo (b.OrderIndex));
+		foreach( StickerInstance stickerInstance in ordered)
+		{
+			var placed = FindStickerByGuid ( stickerInstance.StickerGuid);
+			if (placed != null)
+				SetStickerOrderIndex ( placed, stickerInstance.OrderIndex);
 		}
 
 		yield return null;
