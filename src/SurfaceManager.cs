@@ -723,7 +723,7 @@ public class SurfaceManager : MonoBehaviour, IDownListener, IUpListener, IUpdate
 
         if (Stickers.SurfaceState != StickerSurface.State.Rest)
         {
-            Stickers.SurfaceInputHandler.OnPinchStart(firstPosition, secondPosition);
+            Stickers.SurfaceInputHandler.OnPinchEnd(firstPosition, secondPosition);
         }
         else
         {
