@@ -318,7 +318,8 @@ public class TitleSplashLocation : LocationController
             _downloadTryAgain = true;
 
             // check for a second time since there can be new assets added if key is blocked
-            StartCoroutine(BeginLoadingProcesss());
+            _download = BeginLoadingProcesss();
+            StartCoroutine(_download);
 
             return;
         }
