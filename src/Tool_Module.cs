@@ -93,9 +93,13 @@ public class Tool_Module : InfiniteScrollModule
         _tool = Instantiate(Data.Prefab, ToolContainer);
         ToolTint = _tool.transform.GetChild(0).gameObject.GetComponent<Image>();
         Type = Data.Type;
-        // Relies on _hud, which Initialize sets; when the HUD was not found, this call
-        // dereferences null.
-        SetColor(_hud.SelectedColor);
+        // Initialize may not have found the HUD, so look it up again and fall back to the
+        // stored colour when it is still missing.
+        if (_hud == null)
+        {
+            _hud = Managers.DialogManager.GetDialog<ColoringHud_Ctrl>("ColoringHud");
+        }
+        SetColor(_hud != null ? _hud.SelectedColor : _color);
 
         if (Type == ToolType.Stamp)
         {
