@@ -53,9 +53,9 @@ public class TouchPulse_Ctrl : DialogController
             return;
         
         // pos is in screen pixels; it is made a 0..1 viewport point, then mapped through the
-        // canvas camera.
+        // canvas camera when there is one.
         Vector2 vp = new Vector2(pos.x / Screen.width, pos.y / Screen.height);
-        Vector2 pixel = _canvas.worldCamera.ViewportToScreenPoint(vp);
+        Vector2 pixel = _canvas.worldCamera != null ? (Vector2)_canvas.worldCamera.ViewportToScreenPoint(vp) : pos;
 
         Vector2 local = Vector2.zero;
         // Overlay canvases need a null camera for this conversion.
