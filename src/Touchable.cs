@@ -46,6 +46,8 @@ public class Touchable : MonoBehaviour
 
     private Vector3 _position;
     private ActivateType _type;
+    private Vector3 _bounceScale;
+    private int _bounceCount;
 
     public Vector3 TouchPosition
     {
@@ -144,9 +146,15 @@ public class Touchable : MonoBehaviour
 
         if (Bounce && BounceObj != null)
         {
-            // Scales are relative to the scale at tap time, so a tap during a bounce compounds
-            // from the mid-bounce scale.
-            Vector3 scale = BounceObj.transform.localScale;
+            // Scales are relative to the scale before the first running bounce, so a tap during
+            // a bounce returns to the same resting scale.
+            if (_bounceCount <= 0)
+            {
+                _bounceScale = BounceObj.transform.localScale;
+                _bounceCount = 0;
+            }
+            _bounceCount++;
+            Vector3 scale = _bounceScale;
 
             RedTween.Set set = RedTween.CreateSet("bounce");
             set.Track().AddScaleTo(BounceObj, scale * 0.75f, 0.05f, EaseType.EaseOutQuad, 
@@ -156,7 +164,11 @@ public class Touchable : MonoBehaviour
             });
             set.Track().AddScaleTo(BounceObj, scale * 1.2f, 0.15f, EaseType.EaseOutQuad);
             set.Track().AddScaleTo(BounceObj, scale * 0.9f, 0.1f, EaseType.EaseOutQuad);
-            set.Track().AddScaleTo(BounceObj, scale * 1f, 0.05f, EaseType.EaseOutQuad);
+            set.Track().AddScaleTo(BounceObj, scale * 1f, 0.05f, EaseType.EaseOutQuad,
+                ()=>
+            {
+                _bounceCount--;
+            });
             set.Play();
         }
         else
