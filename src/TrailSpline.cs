@@ -140,7 +140,7 @@ public class TrailSpline
         {
             TrailPoint point = _buffer[index];
             if (distance <= 0)
-                return Vector3.Lerp(point.Point, prevPoint.Point, (-distance) / point.Distance);
+                return Vector3.Lerp(point.Point, prevPoint.Point, (-distance) / prevPoint.Distance);
             
             distance -= point.Distance;
             prevPoint = point;
