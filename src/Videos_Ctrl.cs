@@ -231,10 +231,10 @@ public class Videos_Ctrl : DialogController
     {
         for (int i = 0; i < _videos.Count; ++i)
         {
-            if (_videos[i])
+            if (_videos[i] && _videos[i].Thumbnail.texture != null)
             {
-                // Unloads by texture name, so each thumb's Thumbnail must have a texture assigned
-                // by this point.
+                // Unloads by texture name, so thumbs whose Thumbnail has no texture assigned are
+                // skipped.
                 Managers.AssetBundleHelperManager.UnloadAssetFromMap<Texture2D>(_videos[i].Thumbnail.texture.name);
             }
         }
