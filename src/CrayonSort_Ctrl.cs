@@ -49,9 +49,12 @@ public class CrayonSort_Ctrl : DialogController {
     }
 
     /// <summary>
-    /// Requires objectives to exist; a null array throws here.
+    /// Does nothing when Load made no objectives.
     /// </summary>
     private void Unload() {
+        if (_objectives == null) {
+            return;
+        }
         for (int i = 0; i < _objectives.Length; i++) {
             this.DestroyModule(_objectives[i]);
         }
