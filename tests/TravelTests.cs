@@ -34,9 +34,10 @@ public class TravelTests
 
     /// <summary>
     /// Boots at the location with the parts its scene gives it in the editor: each empty object
-    /// field of its controller gets a blank object (see GiveParts). Other scenes hold only their root.
+    /// field of its controller gets a blank object (see GiveParts), then the given settings of its
+    /// inspector. Other scenes hold only their root.
     /// </summary>
-    internal static Boot StartWithSceneParts(string location, string data = null)
+    internal static Boot StartWithSceneParts(string location, string data = null, Action<Component> settings = null)
     {
         Boot boot = Boot.Start(data ?? NewDataFolder(), location);
         Action<Scene> fill = SceneManager.SceneContents;
@@ -49,7 +50,9 @@ public class TravelTests
             }
             GameObject root = new GameObject(scene.name);
             root.SetActive(false);
-            GiveParts(root.AddComponent(Boot.LocationType(scene.name)), 2);
+            Component controller = root.AddComponent(Boot.LocationType(scene.name));
+            GiveParts(controller, 2);
+            if (settings != null) settings(controller);
             root.SetActive(true);
         };
         return boot;
@@ -247,5 +250,14 @@ public class TravelTests
         Assert.DoesNotContain("at ColorPopLocation", log);
         Assert.False(game.IsPlaying);
         Assert.Equal("Active", Boot.LocationState(game));
+    }
+
+    [Fact]
+    public void TheActivityMapOpensWithItsCameraAtTheLeftStation()
+    {
+        // A station gap of 4 puts the left station in sector 1, which the stepping from the left
+        // station passes over.
+        Boot boot = StartWithSceneParts("ActivityMap", null, map => ((ActivityMapLocation)map).StationGap = 4f);
+        Assert.True(boot.Run(600), boot.Report());
     }
 }
