@@ -274,6 +274,22 @@ public class SaveDataTests
     }
 
     [Fact]
+    public void APetPortraitIsListedWhenNoOtherArtworkIsSaved()
+    {
+        TravelTests.BootAt("BookBrowser");
+        PetDefinition pet = Managers.PetBuilder.GenerateRandomPet();
+        Managers.PetBuilder.AddUserPet(pet);
+        // Where the hatchery and the dress-up screen save a pet's portrait.
+        string portraits = Path.Combine(Data.PDP_PATH, "PetPortraits");
+        Directory.CreateDirectory(portraits);
+        File.WriteAllBytes(Path.Combine(portraits, pet.Id + ".png"), new Texture2D(4, 3).EncodeToPNG());
+
+        ArtWorkSaveInfo portrait = Assert.Single(Managers.ArtOrganizer.GetArtWorkInfo());
+        Assert.Equal(pet.Id, portrait.PageId);
+        Assert.Equal(ArtType.PetPhoto, portrait.Type);
+    }
+
+    [Fact]
     public void ANewSaveJoinsTheHistoryAndARemovalDeletesItsFiles()
     {
         string data = TravelTests.NewDataFolder();
