@@ -270,6 +270,37 @@ public class FrameworkTests
         Assert.Contains("dialog DebugDialog failed to initialize", twice);
     }
 
+    [Fact]
+    public void ATapDuringACameraShakeShakesAgainAndLeavesTheCameraWhereItStood()
+    {
+        TravelTests.BootAt("Subscribe");
+        GameObject camera = new GameObject("ShakenCamera", typeof(Camera));
+        CameraShakeUtil shake = camera.AddComponent<CameraShakeUtil>();
+        shake.ActivateOn = CameraShakeUtil.ShakeActivateType.AnyTap;
+        shake.Intensity = 1f;
+        shake.Frequency = 1f;
+        shake.Durration = 1f;
+        Frames(1);
+        try
+        {
+            for (int tap = 0; tap < 2; tap++)
+            {
+                Input.SimulateMouse(new Vector3(100f, 200f, 0f), true);
+                Frames(2);
+                Input.SimulateMouse(new Vector3(100f, 200f, 0f), false);
+                Frames(2);
+            }
+        }
+        finally
+        {
+            Input.SimulateMouse(Vector3.zero, false);
+        }
+        Assert.NotEqual(Vector3.zero, camera.transform.position);
+
+        Frames(60);
+        Assert.Equal(Vector3.zero, camera.transform.position);
+    }
+
     #endregion
 
     #region GameModeManager
