@@ -306,6 +306,20 @@ public class GameRulesTests
         Assert.Equal(new[] { pet.Id }, beach);
     }
 
+    [Fact]
+    public void APetWhoseBrainHasNoWaitRangeThinksWithoutFreezingTheGame()
+    {
+        BootGame("BookBrowser");
+        GameObject pet = new GameObject("Pet");
+        Character character = pet.AddComponent<Character>();
+        character.Brain = pet.AddComponent<CharacterBrain>();
+        TravelTests.GiveParts(character, 2);
+
+        // The brain starts thinking 0.1 s after its Start, and then again each frame.
+        int start = Time.frameCount;
+        StepUntil(() => Time.frameCount > start + 30);
+    }
+
     // ---------------------------------------------------------------- sound
 
     [Fact]
