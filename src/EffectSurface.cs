@@ -529,6 +529,11 @@ public class EffectSurface : BaseSurface, IStrokeHandler
 
         CurrentBrushContext.Brush.ApplyItem(eBrush);
 
+        if (CurrentBrushContext.BrushMaterialInstance != null)
+        {
+            Destroy(CurrentBrushContext.BrushMaterialInstance);
+        }
+
         // Instantiate New Material Instance.  Needed for proper blending of "Scale" brushes
         CurrentBrushContext.BrushMaterialInstance = eBrush.BrushMaterial != null ? Instantiate(eBrush.BrushMaterial) : null;
 
