@@ -361,6 +361,7 @@ public class ColoringHud_Ctrl : DialogController
         set.SetEndAction(() =>
         {
             RedoBtn.SetActive(false);
+            RedoBtn.transform.localScale = Vector3.one;
         });
 
         set.Play();
