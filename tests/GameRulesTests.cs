@@ -320,6 +320,22 @@ public class GameRulesTests
         StepUntil(() => Time.frameCount > start + 30);
     }
 
+    [Fact]
+    public void APetPickedUpWhileItLandsOnASpotLeavesTheOtherAnimationsRunning()
+    {
+        BootGame("BookBrowser");
+        PetDrag pet = new GameObject("Pet").AddComponent<PetDrag>();
+        DragIntercept spot = new GameObject("Spot").AddComponent<DragIntercept>();
+        spot.TargetPlatform = new GameObject("Platform").transform;
+        spot.InterceptObject(pet);
+        PlayerLoopRunner.Step();
+
+        spot.ReleaseObject();
+        bool waited = false;
+        Red.RedTween.Wait(0.1f, () => waited = true);
+        StepUntil(() => waited, 30);
+    }
+
     // ---------------------------------------------------------------- sound
 
     [Fact]
