@@ -57,6 +57,23 @@ public class SaveDataTests
     }
 
     [Fact]
+    public void AChangeMarkedBeforeACloudSyncIsStillWrittenAfterIt()
+    {
+        string data = TravelTests.NewDataFolder();
+        TravelTests.BootAt("BookBrowser", data);
+        RunToEnd(Managers.BackendManager, Managers.BackendManager.WritePlayerData(null));
+
+        // The cloud copy brings no change of its own, so the merge must keep the pending one.
+        Managers.SaveManager.SaveFile.PlayerName = "Ann";
+        Managers.SaveManager.SaveFile.MarkDirty();
+        RunToEnd(Managers.SaveManager, Managers.SaveManager.SyncFirebasePlayerData(false));
+        RunToEnd(Managers.SaveManager, Managers.SaveManager.SavePlayerData());
+
+        TravelTests.BootAt("BookBrowser", data);
+        Assert.Equal("Ann", Managers.SaveManager.SaveFile.PlayerName);
+    }
+
+    [Fact]
     public void ThePlayersSaveInTheCloudIsReadBackOnANewDevice()
     {
         TravelTests.BootAt("BookBrowser");
