@@ -339,6 +339,12 @@ public class InfiniteScroll : MonoBehaviour
 	/// </summary>
 	public void SetGroupedItems(BaseData[][] items, DialogController ctrl, string module, string divider, BaseData selected = null)
 	{
+		if(items.Length == 0)
+		{
+			Debug.LogError("There are no items to fill the scroll");
+			return;
+		}
+
 		_moduleName = module;
 		_dividerName = divider;
 		_controller = ctrl;
