@@ -260,4 +260,63 @@ public class TravelTests
         Boot boot = StartWithSceneParts("ActivityMap", null, map => ((ActivityMapLocation)map).StationGap = 4f);
         Assert.True(boot.Run(600), boot.Report());
     }
+
+    [Fact]
+    public void LeavingTheDressUpWhoseSavedPetCouldNotBeBuiltTravelsOn()
+    {
+        Boot boot = StartWithSceneParts("PetDressUp");
+        Assert.True(boot.Run(600), boot.Report());
+        LocationController first = Boot.CurrentLocation;
+        PetDefinition pet = Managers.PetBuilder.GenerateRandomPet();
+        Managers.PetBuilder.AddUserPet(pet);
+
+        // As a habitat sends its pet: the pet's model is not in the content folder, so none is built.
+        Managers.LocationManager.SetDestinationData("PetId", pet.Id);
+        Managers.LocationManager.GoTo("PetDressUp");
+        StepUntil(() => Boot.CurrentLocation != first && Arrived<PetDressUpLocation>());
+
+        Managers.LocationManager.GoTo("BookBrowser");
+        StepUntil(Arrived<BookBrowserLocation>);
+    }
+
+    [Fact]
+    public void PetDashStartsWhenItsSavedPetCannotBeBuilt()
+    {
+        string data = NewDataFolder();
+        BootAt("BookBrowser", data);
+        Managers.PetBuilder.AddUserPet(Managers.PetBuilder.GenerateRandomPet());
+
+        // The dash scene with its player; the pet's model is not in the content folder.
+        Boot boot = Boot.Start(data, "PetDash");
+        Action<Scene> fill = SceneManager.SceneContents;
+        SceneManager.SceneContents = scene =>
+        {
+            if (scene.name != "PetDash")
+            {
+                fill(scene);
+                return;
+            }
+            GameObject root = new GameObject(scene.name);
+            root.SetActive(false);
+            PetDashLocation dash = root.AddComponent<PetDashLocation>();
+            typeof(PetDashLocation).GetField("_dashPlayer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dash, new GameObject("DashPlayer").AddComponent<DashPlayer>());
+            root.SetActive(true);
+        };
+        Assert.True(boot.Run(600), boot.Report());
+    }
+
+    [Fact]
+    public void TheMoldMakerBeginsAtTheMixStep()
+    {
+        Boot boot = StartWithSceneParts("MoldMaker");
+        GameObject prefab = new GameObject("MoldMakerDialog");
+        prefab.SetActive(false);
+        GiveParts(prefab.AddComponent<MoldMaker_Ctrl>(), 2);
+        Resources.RegisterPrefab("MoldMakerDialog", prefab);
+        Assert.True(boot.Run(600), boot.Report());
+
+        MoldMakerLocation maker = (MoldMakerLocation)Boot.CurrentLocation;
+        StepUntil(() => Managers.DialogManager.GetActiveDialog<MoldMaker_Ctrl>("MoldMakerDialog") != null);
+        Assert.Equal(MoldMakerGameStep.MIX, maker.CurrentStep);
+    }
 }
