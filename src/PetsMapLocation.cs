@@ -67,19 +67,21 @@ public class PetsMapLocation : LocationController
         DisableNavigation = true;
         
         GameObject pet = Managers.PetBuilder.InstantiatePet(definition, this.PetTarget, null);
-        
-        var character = pet.GetComponent<Character>();
-        
-        // The pet is placed at the target's origin with no rotation, shown four times larger.
-        pet.transform.localScale = Vector3.one * 4;
-        pet.transform.localPosition = Vector3.zero;
-        pet.transform.localEulerAngles = Vector3.zero;
-        
-        if(character != null)
+        if(pet != null)
         {
-            character.SetBehaviorEnabled(false);
-            character.DragEnvObject.ShadowManager.Sprite.sortingOrder = 110;
-            character.DragEnvObject.ShadowManager.Sprite.color = new Color(0.04f, 0.14f, 0.03f, 0.3f);
+            var character = pet.GetComponent<Character>();
+            
+            // The pet is placed at the target's origin with no rotation, shown four times larger.
+            pet.transform.localScale = Vector3.one * 4;
+            pet.transform.localPosition = Vector3.zero;
+            pet.transform.localEulerAngles = Vector3.zero;
+            
+            if(character != null)
+            {
+                character.SetBehaviorEnabled(false);
+                character.DragEnvObject.ShadowManager.Sprite.sortingOrder = 110;
+                character.DragEnvObject.ShadowManager.Sprite.color = new Color(0.04f, 0.14f, 0.03f, 0.3f);
+            }
         }
         
         // Shifts the zones sideways to make room for the pet platform; the hatchery is hidden
