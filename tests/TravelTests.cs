@@ -280,6 +280,22 @@ public class TravelTests
     }
 
     [Fact]
+    public void ThePetsMapChoosingAHomeForAPetThatCannotBeBuiltStillEnters()
+    {
+        Boot boot = StartWithSceneParts("PetsMap");
+        Assert.True(boot.Run(600), boot.Report());
+        LocationController first = Boot.CurrentLocation;
+        PetDefinition pet = Managers.PetBuilder.GenerateRandomPet();
+        Managers.PetBuilder.AddUserPet(pet);
+
+        // As the hatchery sends a new pet to choose its home; the pet's model is not in the content folder.
+        Managers.LocationManager.SetDestinationData("ChooseHome", true);
+        Managers.LocationManager.SetDestinationData("PetId", pet.Id);
+        Managers.LocationManager.GoTo("PetsMap");
+        StepUntil(() => Boot.CurrentLocation != first && Arrived<PetsMapLocation>());
+    }
+
+    [Fact]
     public void PetDashStartsWhenItsSavedPetCannotBeBuilt()
     {
         string data = NewDataFolder();
