@@ -252,6 +252,20 @@ public class TravelTests
         Assert.Equal("Active", Boot.LocationState(game));
     }
 
+    /// <summary>
+    /// Boots at the location with its scene's parts, saves a new pet, whose model is not in the content
+    /// folder so that it is never built, and names it in the location state; returns that first visit.
+    /// </summary>
+    static LocationController VisitWithAPetThatIsNotBuilt(string location)
+    {
+        Boot boot = StartWithSceneParts(location);
+        Assert.True(boot.Run(600), boot.Report());
+        PetDefinition pet = Managers.PetBuilder.GenerateRandomPet();
+        Managers.PetBuilder.AddUserPet(pet);
+        Managers.LocationManager.SetDestinationData("PetId", pet.Id);
+        return Boot.CurrentLocation;
+    }
+
     [Fact]
     public void TheActivityMapOpensWithItsCameraAtTheLeftStation()
     {
@@ -264,14 +278,9 @@ public class TravelTests
     [Fact]
     public void LeavingTheDressUpWhoseSavedPetCouldNotBeBuiltTravelsOn()
     {
-        Boot boot = StartWithSceneParts("PetDressUp");
-        Assert.True(boot.Run(600), boot.Report());
-        LocationController first = Boot.CurrentLocation;
-        PetDefinition pet = Managers.PetBuilder.GenerateRandomPet();
-        Managers.PetBuilder.AddUserPet(pet);
+        LocationController first = VisitWithAPetThatIsNotBuilt("PetDressUp");
 
-        // As a habitat sends its pet: the pet's model is not in the content folder, so none is built.
-        Managers.LocationManager.SetDestinationData("PetId", pet.Id);
+        // As a habitat sends its pet to dress up.
         Managers.LocationManager.GoTo("PetDressUp");
         StepUntil(() => Boot.CurrentLocation != first && Arrived<PetDressUpLocation>());
 
@@ -282,15 +291,10 @@ public class TravelTests
     [Fact]
     public void ThePetsMapChoosingAHomeForAPetThatCannotBeBuiltStillEnters()
     {
-        Boot boot = StartWithSceneParts("PetsMap");
-        Assert.True(boot.Run(600), boot.Report());
-        LocationController first = Boot.CurrentLocation;
-        PetDefinition pet = Managers.PetBuilder.GenerateRandomPet();
-        Managers.PetBuilder.AddUserPet(pet);
+        LocationController first = VisitWithAPetThatIsNotBuilt("PetsMap");
 
-        // As the hatchery sends a new pet to choose its home; the pet's model is not in the content folder.
+        // As the hatchery sends a new pet to choose its home.
         Managers.LocationManager.SetDestinationData("ChooseHome", true);
-        Managers.LocationManager.SetDestinationData("PetId", pet.Id);
         Managers.LocationManager.GoTo("PetsMap");
         StepUntil(() => Boot.CurrentLocation != first && Arrived<PetsMapLocation>());
     }
