@@ -157,6 +157,17 @@ public class SaveDataTests
         Assert.Equal(AssetUpdateStatus.FailedButRecovered, result);
     }
 
+    [Fact]
+    public void AnEmptyRemoteDataFileGivesTheDefaultVersionsAndTheGameBoots()
+    {
+        string data = TravelTests.NewDataFolder();
+        File.WriteAllText(Path.Combine(data, "remotedata.json"), "");
+
+        TravelTests.BootAt("BookBrowser", data);
+
+        Assert.Equal("1.0.0", Managers.RemoteManager.RemoteData.DataVersion);
+    }
+
     // ---------------------------------------------------------------------------------------------
     // DataHub: the data files loaded through the asset-bundle map
     // ---------------------------------------------------------------------------------------------
