@@ -159,6 +159,24 @@ public class GameRulesTests
     }
 
     [Fact]
+    public void AFillPastTheThresholdAfterTheMeterDialogIsGoneStillGivesTheReward()
+    {
+        BootGame("BookBrowser");
+        RegisterRewardFillDialog();
+        CreativityFillReturnType? result = null;
+        Managers.RewardManager.AddCreativityDust(Managers.RewardManager.FillThreshold, type => result = type);
+        StepUntil(() => Managers.DialogManager.GetDialog<RewardFill_Ctrl>("RewardFillDialog") is RewardFill_Ctrl fill && fill.IsEntered);
+
+        // The meter is removed before its particles start, as when the player leaves the screen.
+        Managers.DialogManager.Remove("RewardFillDialog");
+        StepUntil(() => result != null);
+
+        Assert.Equal(CreativityFillReturnType.RewardContinue, result);
+        Assert.True(Managers.UnlocksManager.IsUnlocked(InvType.Sticker, "Sticker_Rainbow"));
+        Assert.Equal(CreativityFillReturnType.FillMeter, AddDust(20));
+    }
+
+    [Fact]
     public void DustIsRefusedAndTheMeterKeptWhenTheMeterDialogCannotOpen()
     {
         // The boot's RewardFillDialog holds only its controller, so it fails to initialize.
