@@ -230,6 +230,25 @@ public class TravelTests
     }
 
     [Fact]
+    public void LeavingTheVideosWhoseThumbnailDidNotLoadTravelsOn()
+    {
+        Boot boot = StartWithSceneParts("Videos");
+        GameObject prefab = new GameObject("VideosDialog");
+        prefab.SetActive(false);
+        GiveParts(prefab.AddComponent<Videos_Ctrl>(), 2);
+        prefab.GetComponent<Videos_Ctrl>().VideoFrames = new Sprite[1];
+        Resources.RegisterPrefab("VideosDialog", prefab);
+        Assert.True(boot.Run(600), boot.Report());
+        StepUntil(() => Managers.DialogManager.GetActiveDialog<Videos_Ctrl>("VideosDialog") != null);
+        // The data's thumbnail is in no bundle, so the thumb keeps no texture.
+        Assert.Null(Assert.Single(Managers.DialogManager.GetActiveDialog<Videos_Ctrl>("VideosDialog").VideosContent.GetComponentsInChildren<VideosThumb>()).Thumbnail.texture);
+
+        Managers.LocationManager.GoTo("Subscribe");
+
+        StepUntil(() => Boot.CurrentLocation is SubscribeLocation && Boot.LocationState(Boot.CurrentLocation) == "Active");
+    }
+
+    [Fact]
     public void ColorPopIgnoresATapWhileItsRoundHasNotStarted()
     {
         BootAt("ColorPop");
