@@ -427,4 +427,14 @@ public class GameRulesTests
             for (int y = 0; y < 12; y++)
                 Assert.Equal((x == 5 || x == 6) && y >= 3 && y <= 8 ? Color.black : Color.white, outline.ResultPixels.Pixels[x, y]);
     }
+
+    [Fact]
+    public void ATrailingPointLiesItsDistanceBackAlongTheTrail()
+    {
+        TrailSpline trail = new TrailSpline(100f, 1f);
+        foreach (float x in new[] { 0f, 4f, 10f, 12f }) trail.HandleCurrentPosition(new Vector3(x, 0f, 0f));
+
+        // 5 back from 12 is 2 along the last segment and 3 into the 6 long one before it.
+        Assert.Equal(7f, trail.GetTrailingPoint(5f).x, 3);
+    }
 }
