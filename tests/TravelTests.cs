@@ -86,6 +86,20 @@ public class TravelTests
         }
     }
 
+    /// <summary>
+    /// Hands the engine the dialog prefab of that name: its root object with the controller given its
+    /// parts (see GiveParts).
+    /// </summary>
+    internal static T DialogWithParts<T>(string name) where T : Component
+    {
+        GameObject prefab = new GameObject(name);
+        prefab.SetActive(false);
+        T ctrl = prefab.AddComponent<T>();
+        GiveParts(ctrl, 2);
+        Resources.RegisterPrefab(name, prefab);
+        return ctrl;
+    }
+
     /// <summary>What the game logs while the action runs.</summary>
     internal static string Logged(Action action)
     {
@@ -212,12 +226,7 @@ public class TravelTests
     {
         // The screen and its dialog with the parts (player, thumbnail prefab, controls) they are wired to.
         Boot boot = StartWithSceneParts("Videos");
-        GameObject prefab = new GameObject("VideosDialog");
-        prefab.SetActive(false);
-        Videos_Ctrl parts = prefab.AddComponent<Videos_Ctrl>();
-        GiveParts(parts, 2);
-        parts.VideoFrames = new Sprite[1];
-        Resources.RegisterPrefab("VideosDialog", prefab);
+        DialogWithParts<Videos_Ctrl>("VideosDialog").VideoFrames = new Sprite[1];
         Assert.True(boot.Run(600), boot.Report());
 
         StepUntil(() => Managers.DialogManager.GetActiveDialog<Videos_Ctrl>("VideosDialog") != null);
@@ -233,11 +242,7 @@ public class TravelTests
     public void LeavingTheVideosWhoseThumbnailDidNotLoadTravelsOn()
     {
         Boot boot = StartWithSceneParts("Videos");
-        GameObject prefab = new GameObject("VideosDialog");
-        prefab.SetActive(false);
-        GiveParts(prefab.AddComponent<Videos_Ctrl>(), 2);
-        prefab.GetComponent<Videos_Ctrl>().VideoFrames = new Sprite[1];
-        Resources.RegisterPrefab("VideosDialog", prefab);
+        DialogWithParts<Videos_Ctrl>("VideosDialog").VideoFrames = new Sprite[1];
         Assert.True(boot.Run(600), boot.Report());
         StepUntil(() => Managers.DialogManager.GetActiveDialog<Videos_Ctrl>("VideosDialog") != null);
         // The data's thumbnail is in no bundle, so the thumb keeps no texture.
@@ -348,10 +353,7 @@ public class TravelTests
     public void TheMoldMakerBeginsAtTheMixStep()
     {
         Boot boot = StartWithSceneParts("MoldMaker");
-        GameObject prefab = new GameObject("MoldMakerDialog");
-        prefab.SetActive(false);
-        GiveParts(prefab.AddComponent<MoldMaker_Ctrl>(), 2);
-        Resources.RegisterPrefab("MoldMakerDialog", prefab);
+        DialogWithParts<MoldMaker_Ctrl>("MoldMakerDialog");
         Assert.True(boot.Run(600), boot.Report());
 
         MoldMakerLocation maker = (MoldMakerLocation)Boot.CurrentLocation;
