@@ -32,9 +32,9 @@ public class ColoringCloud : MonoBehaviour
 			return;
 		}
 		// Unscaled time keeps clouds drifting while timeScale is 0.
-		float num = Time.unscaledDeltaTime * _speed;
-		base.transform.localPosition += new Vector3(num, 0f, 0f);
-		_currentDist += num;
+		float step = Time.unscaledDeltaTime * _speed;
+		base.transform.localPosition += new Vector3(step, 0f, 0f);
+		_currentDist += step;
 		// The sign of the target picks the comparison. The cloud is destroyed once the travelled
 		// distance reaches the target in either direction.
 		if (!(_targetDist > 0f))

@@ -111,29 +111,29 @@ public class Coloring_EnvironmentMap : EnvironmentMap
 
 	private void SpawnCloud(float xPos, float targetPos, bool reset)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(Cloud, Background);
+		GameObject cloudObject = UnityEngine.Object.Instantiate(Cloud, Background);
 		if (_upperDecker)
 		{
-			gameObject.transform.localPosition = new Vector3(xPos, 3.5f, 0f);
+			cloudObject.transform.localPosition = new Vector3(xPos, 3.5f, 0f);
 		}
 		else
 		{
-			gameObject.transform.localPosition = new Vector3(xPos, 1.5f, 0f);
+			cloudObject.transform.localPosition = new Vector3(xPos, 1.5f, 0f);
 		}
 		// Heights alternate between 1.5 and 3.5 across spawns.
 		_upperDecker = !_upperDecker;
-		gameObject.transform.localScale = new Vector3(UnityEngine.Random.Range(2.5f, 4f), UnityEngine.Random.Range(0.75f, 1.5f), 1f);
-		ColoringCloud component = gameObject.GetComponent<ColoringCloud>();
-		if (component == null)
+		cloudObject.transform.localScale = new Vector3(UnityEngine.Random.Range(2.5f, 4f), UnityEngine.Random.Range(0.75f, 1.5f), 1f);
+		ColoringCloud cloud = cloudObject.GetComponent<ColoringCloud>();
+		if (cloud == null)
 		{
 			// Returning here skips ResetCloudSpawn, so a prefab without ColoringCloud stops the
 			// chain.
-			UnityEngine.Object.Destroy(gameObject);
+			UnityEngine.Object.Destroy(cloudObject);
 			return;
 		}
 		// Distance is negative for a leftward drift. For example, xPos 20 gives -40, which at -0.6
 		// per second takes about 67 s.
-		component.Initialize(targetPos - xPos, -0.6f);
+		cloud.Initialize(targetPos - xPos, -0.6f);
 		if (reset)
 		{
 			ResetCloudSpawn();

@@ -70,8 +70,8 @@ public static class EnumUtils
     public static T GetRandomEnum<T>()
     {
         Array A = System.Enum.GetValues(typeof(T));
-        T num = (T)A.GetValue(Random.Range(0, A.Length));
-        return num;
+        T value = (T)A.GetValue(Random.Range(0, A.Length));
+        return value;
     }
 
     /// <summary>
@@ -83,8 +83,8 @@ public static class EnumUtils
         Array A = System.Enum.GetValues(typeof(T));
         int next = prev;
         next = (prev + 1 < A.Length) ? next + 1 : 0;
-        T num = (T)A.GetValue(next);
-        return num;
+        T value = (T)A.GetValue(next);
+        return value;
     }
 
     public static IEnumerable<T> GetEnumValues<T>()

@@ -572,19 +572,19 @@ public class EnvironmentMap :
 		// The intro starts 20% of the room width away from the target on the far side, flipped if
 		// that would leave the camera limits.
 		float moveDist = 0.2f * Mathf.Abs(RightEdge.transform.position.x - LeftEdge.transform.position.x);
-		Vector3 hudge = new Vector3(moveDist, 0f, 0f);
+		Vector3 nudge = new Vector3(moveDist, 0f, 0f);
 		if (travelTarget.x > camPos.x)
 		{
-			hudge.x *= -1f;
+			nudge.x *= -1f;
 		}
 
-		if (travelTarget.x + hudge.x < _camLeftEdge)
+		if (travelTarget.x + nudge.x < _camLeftEdge)
 		{
-			hudge.x *= -1f;
+			nudge.x *= -1f;
 		}
-		else if (travelTarget.x + hudge.x > _camRightEdge)
+		else if (travelTarget.x + nudge.x > _camRightEdge)
 		{
-			hudge.x *= -1f;
+			nudge.x *= -1f;
 		}
 
 		Vector3 startPos = camPos;
@@ -593,7 +593,7 @@ public class EnvironmentMap :
 		// instead of offsetting sideways.
 		if (!setCamTarget)
 		{
-			startPos = startPos + hudge;
+			startPos = startPos + nudge;
 		}
 		else if (IsLobbyEnv)
 		{

@@ -689,17 +689,17 @@ public class PetFeedLocation : LocationController, InputInterfaces.IDownListener
         float fixedDeltaTime = UnityEngine.Time.fixedDeltaTime;
         // Gravity scaled by dt squared so it can be added directly to the per-step displacement
         // instead of to a velocity.
-        Vector3 vector = Physics.gravity * fixedDeltaTime * fixedDeltaTime;
+        Vector3 gravityStep = Physics.gravity * fixedDeltaTime * fixedDeltaTime;
         // Linear drag factor per step; a drag of 0 leaves motion undamped, and drag above 1/dt
         // would flip the sign.
-        float num = 1f - fixedDeltaTime * rigidbody.drag;
-        Vector3 vector2 = velocity * fixedDeltaTime;
+        float dragFactor = 1f - fixedDeltaTime * rigidbody.drag;
+        Vector3 displacement = velocity * fixedDeltaTime;
 
         for (int i = 0; i < 100; i++)
         {
-            vector2 += vector;
-            vector2 *= num;
-            pos += vector2;
+            displacement += gravityStep;
+            displacement *= dragFactor;
+            pos += displacement;
 
             if (fixedDeltaTime * i >= time) return pos;
         }

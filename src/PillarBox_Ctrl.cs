@@ -72,7 +72,7 @@ public class PillarBox_Ctrl : DialogController, IPointerEnterHandler, IEventSyst
     // Leaving counts only while a press that began here is still held.
     if (_pointerDown)
     {
-      bool flag = true;
+      bool insideCanvas = true;
       Canvas canvasType = Managers.DialogManager.GetCanvasType(Canvas);
       RectTransform rectTransform = null;
       // With no canvas or no RectTransform the point is taken as inside, so the fake release and
@@ -81,9 +81,9 @@ public class PillarBox_Ctrl : DialogController, IPointerEnterHandler, IEventSyst
       {
         // A pointer that leaves the panel but is still inside the canvas moved onto other UI, so
         // the press is restarted there.
-        flag = RectTransformUtility.RectangleContainsScreenPoint(rectTransform, eventData.position, canvasType.worldCamera);
+        insideCanvas = RectTransformUtility.RectangleContainsScreenPoint(rectTransform, eventData.position, canvasType.worldCamera);
       }
-      if (flag && !_doingFake)
+      if (insideCanvas && !_doingFake)
       {
         DoFakePointerReleasePress(eventData);
       }

@@ -268,18 +268,18 @@ public class Reward_Ctrl : DialogController
     // Both tap states are closed for the rest of the sequence.
     _state.SetState("Animating");
     GameSection sectionOfItem = Managers.Inventory.GetSectionOfItem(_currentReward.Type);
-    Vector3 vector = _quickNav.GetRewardViewPortPoint(sectionOfItem);
+    Vector3 iconViewportPoint = _quickNav.GetRewardViewPortPoint(sectionOfItem);
     Camera myCamera = Managers.DialogManager.GetCanvasControl("Perspective").MyCamera;
     // The viewport point from the Dialog camera is turned into a world point for the Perspective
     // camera, so the egg lands on the icon.
-    Vector3 vector2 = myCamera.ViewportToWorldPoint(vector);
+    Vector3 iconPosition = myCamera.ViewportToWorldPoint(iconViewportPoint);
     Vector3 position = EggContainer.transform.position;
-    float num = vector2.y - position.y;
+    float verticalGap = iconPosition.y - position.y;
     RedTween.Set set = RedTween.CreateSet("ZoomZoom");
     // The first 0.4 s moves left 200 and up a quarter of the vertical gap; a 400 gap gives 100.
     // Then 0.6 s moves straight to the target.
-    set.Track().AddLocalMoveBy(EggContainer, new Vector3(-200f, num * 0.25f, 0f), 0.4f, EaseType.EaseInOutQuad);
-    set.Track().AddMoveTo(EggContainer, vector2, 0.6f, EaseType.EaseInCubic, delegate
+    set.Track().AddLocalMoveBy(EggContainer, new Vector3(-200f, verticalGap * 0.25f, 0f), 0.4f, EaseType.EaseInOutQuad);
+    set.Track().AddMoveTo(EggContainer, iconPosition, 0.6f, EaseType.EaseInCubic, delegate
     {
       _quickNav.GiveNewReward(sectionOfItem);
     });
@@ -328,21 +328,21 @@ public class Reward_Ctrl : DialogController
   {
     SoundId rewardSound = GetRewardSound(_currentReward.Type);
     SoundId activitySound = GetActivitySound(_currentReward.Type);
-    List<SoundId> list = new List<SoundId>();
+    List<SoundId> sounds = new List<SoundId>();
     // Nothing plays when the type has no reward line; the "find it in" part is added only when
     // there is an activity line too.
     if (rewardSound != 0)
     {
-      list.Add(SoundId.TreasureChest_YouGot);
-      list.Add(rewardSound);
+      sounds.Add(SoundId.TreasureChest_YouGot);
+      sounds.Add(rewardSound);
       if (activitySound != 0)
       {
-        list.Add(SoundId.TreasureChest_FindItIn);
-        list.Add(activitySound);
+        sounds.Add(SoundId.TreasureChest_FindItIn);
+        sounds.Add(activitySound);
       }
       // The tap prompt is stopped so it does not overlap the announcement.
       Managers.SoundManager.StopSounds(SoundId.TreasureChest_TapTheChest);
-      Managers.SoundManager.PlaySoundSequence(list);
+      Managers.SoundManager.PlaySoundSequence(sounds);
     }
   }
 

@@ -485,13 +485,13 @@ public class UnlocksManager : ManagerBase
     /// </summary>
     internal void ReserveLockedReward(ref Reward reward)
     {
-        int num = UnityEngine.Random.Range(0, _locked[reward.Type].Count);
+        int pick = UnityEngine.Random.Range(0, _locked[reward.Type].Count);
         int index = 0;
         string item = string.Empty;
 
         foreach(string id in _locked[reward.Type])
         {
-            if (index == num)
+            if (index == pick)
             {
                 item = id;
                 break;

@@ -84,8 +84,8 @@ namespace GameTools
         public void SwitchToGameMode(GameMode _nextGameMode, bool _withLoading = false)
         {
             // Order must match the casts in SwitchToGameModeCoroutine: [0] GameMode, [1] bool.
-            object[] waaArgs = new object[] {_nextGameMode, _withLoading };
-            StartCoroutine(SwitchToGameModeCoroutine(waaArgs));
+            object[] switchArgs = new object[] {_nextGameMode, _withLoading };
+            StartCoroutine(SwitchToGameModeCoroutine(switchArgs));
         }
 
         #region COROUTINES
