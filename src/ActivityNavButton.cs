@@ -67,7 +67,7 @@ public class ActivityNavButton : MonoBehaviour
 		// Release and Cancel restore this scale. Cancel before any Touch has no object to scale.
 		_originalScale = _touched.transform.localScale;
 		_press = RedTween.CreateSet("press", null);
-		_press.Track(0, trackWait: true).AddScaleTo(_touched, _originalScale * 0.8f, 0.08f, EaseType.EaseOutQuad, (Action)null);
+		_press.Track(0, trackWait: true).AddScaleTo(_touched, _originalScale * 0.8f, 0.08f, EaseType.EaseOutQuad, null);
 		_press.SetEndAction(delegate
 		{
 			_press = null;
@@ -87,13 +87,13 @@ public class ActivityNavButton : MonoBehaviour
 			{
 				_press.SetEndAction(delegate
 				{
-					RedTween.ScaleTo(_touched, _originalScale, 0.1f, EaseType.EaseOutQuad, (Action)null);
+					RedTween.ScaleTo(_touched, _originalScale, 0.1f, EaseType.EaseOutQuad, null);
 					_control.SelectActivity(Activity);
 				});
 			}
 			else
 			{
-				RedTween.ScaleTo(_touched, _originalScale, 0.1f, EaseType.EaseOutQuad, (Action)null);
+				RedTween.ScaleTo(_touched, _originalScale, 0.1f, EaseType.EaseOutQuad, null);
 				_control.SelectActivity(Activity);
 			}
 			Managers.SoundManager.PlaySound(SoundId.General_Button_Release);
@@ -105,7 +105,7 @@ public class ActivityNavButton : MonoBehaviour
 		Debug.Log("Cancel: " + Activity);
 		_touching = false;
 		// Restores the scale without selecting an activity.
-		RedTween.ScaleTo(_touched, _originalScale, 0.1f, EaseType.EaseOutQuad, (Action)null);
+		RedTween.ScaleTo(_touched, _originalScale, 0.1f, EaseType.EaseOutQuad, null);
 	}
 
 	public void PopIn()
@@ -121,10 +121,10 @@ public class ActivityNavButton : MonoBehaviour
 		RedTween.Set set = RedTween.CreateSet("pop", null);
 		// The back panel overshoots to 1.1 and settles at 1 over 0.3 s. The icon uses its own
 		// track, going to 1.2 and back over 0.4 s.
-		set.Track(0, trackWait: true).AddScaleTo(BackPanel.gameObject, Vector3.one * 1.1f, 0.15f, EaseType.EaseInQuad, (Action)null);
-		set.Track(0, trackWait: true).AddScaleTo(BackPanel.gameObject, Vector3.one, 0.15f, EaseType.EaseOutQuad, (Action)null);
-		set.Track(1, trackWait: true).AddScaleTo(Icon.gameObject, Vector3.one * 1.2f, 0.2f, EaseType.EaseInQuad, (Action)null);
-		set.Track(1, trackWait: true).AddScaleTo(Icon.gameObject, Vector3.one, 0.2f, EaseType.EaseOutQuad, (Action)null);
+		set.Track(0, trackWait: true).AddScaleTo(BackPanel.gameObject, Vector3.one * 1.1f, 0.15f, EaseType.EaseInQuad, null);
+		set.Track(0, trackWait: true).AddScaleTo(BackPanel.gameObject, Vector3.one, 0.15f, EaseType.EaseOutQuad, null);
+		set.Track(1, trackWait: true).AddScaleTo(Icon.gameObject, Vector3.one * 1.2f, 0.2f, EaseType.EaseInQuad, null);
+		set.Track(1, trackWait: true).AddScaleTo(Icon.gameObject, Vector3.one, 0.2f, EaseType.EaseOutQuad, null);
 		set.Play();
 	}
 
@@ -134,8 +134,8 @@ public class ActivityNavButton : MonoBehaviour
 		{
 			Badge.Hide(false);
 		}
-		RedTween.ScaleTo(BackPanel.gameObject, Vector3.zero, 0.1f, EaseType.EaseOutQuad, (Action)null);
-		RedTween.ScaleTo(Icon.gameObject, Vector3.zero, 0.1f, EaseType.EaseOutQuad, (Action)null);
+		RedTween.ScaleTo(BackPanel.gameObject, Vector3.zero, 0.1f, EaseType.EaseOutQuad, null);
+		RedTween.ScaleTo(Icon.gameObject, Vector3.zero, 0.1f, EaseType.EaseOutQuad, null);
 		base.gameObject.SetActive(false);
 	}
 }

@@ -241,7 +241,7 @@ public class ArtCanvas : MonoBehaviour
     {
         Debug.Log("View Highlights");
 
-        BackgroundImage.texture = Shadows.Highlights.CreateTexture() as Texture;
+        BackgroundImage.texture = Shadows.Highlights.CreateTexture();
         LastView = ViewType.Highlight;
         HighlightButton(5);
     }
@@ -249,7 +249,7 @@ public class ArtCanvas : MonoBehaviour
     public void ViewCompositeShadows()
     {
         PixelArray preColor = MergeShadows();
-        BackgroundImage.texture = preColor.CreateTexture() as Texture;
+        BackgroundImage.texture = preColor.CreateTexture();
         LastView = ViewType.CompositeShadow;
         HighlightButton(6);
     }
@@ -259,7 +259,7 @@ public class ArtCanvas : MonoBehaviour
          PixelArray preColor = MergeShadows();
          PixelArray Final = MergeHighlights(preColor);
 
-         BackgroundImage.texture = Final.CreateTexture() as Texture;
+         BackgroundImage.texture = Final.CreateTexture();
          LastView = ViewType.CompositeFinal;
         HighlightButton(7);
     }
@@ -275,7 +275,7 @@ public class ArtCanvas : MonoBehaviour
         PixelArray preCrayon2 = MergeColor(preCrayon);
         PixelArray Final = MergeColorHighlights(preCrayon2);
 
-        BackgroundImage.texture = Final.CreateTexture() as Texture;
+        BackgroundImage.texture = Final.CreateTexture();
         LastView = ViewType.CompositeFinal;
         HighlightButton(8);
     }

@@ -38,7 +38,7 @@ public class AssetBundleHelperManager : ManagerBase
 
 		Signal.AddListener<string,AssetUpdateStatus>( SignalType.WebDownloadComplete, HandleWebDownloadComplete );
 
-        yield return StartCoroutine(SetupBundleManager(false, (System.Action<string>)delegate(string error)
+        yield return StartCoroutine(SetupBundleManager(false, delegate(string error)
 		{
 			if(!string.IsNullOrEmpty(error))
 			{

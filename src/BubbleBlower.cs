@@ -41,7 +41,7 @@ public class BubbleBlower : Touchable {
         RedTween.Wait( 0.1f, () => {
             // Each bubble effect is destroyed after 5 s; both waits are tagged so OnDestroy
             // cancels them.
-            GameObject bubbs = Instantiate (BubblesFX, transform) as GameObject;
+            GameObject bubbs = Instantiate (BubblesFX, transform);
             bubbs.SetActive (true);
             RedTween.Wait (5f, () => {
                 Destroy (bubbs);

@@ -19,7 +19,7 @@ public class CrystalHit : Touchable {
     }
 
     protected override void Activate (Vector3 position, Vector3 hitPoint, ActivateType type) {
-        GameObject hit = Instantiate (HitSpine, transform) as GameObject;
+        GameObject hit = Instantiate (HitSpine, transform);
         if (hit == null) {
             return;
         }

@@ -31,7 +31,7 @@ public class DandelionTouchable : Touchable {
             _ready = true;
         });
 
-        GameObject puff = Instantiate (PuffTemplate, transform) as GameObject;
+        GameObject puff = Instantiate (PuffTemplate, transform);
         puff.SetActive (true);
         RedTween.Wait (4.9f, () => {
             Destroy (puff);

@@ -975,7 +975,7 @@ public class EnvironmentMap :
 					}
 					// This reads _currentObject when the hop lands. By then the drag state is
 					// usually cleared, so this is often null.
-					EnvObject currentObject = _currentObject as EnvObject;
+					EnvObject currentObject = _currentObject;
 					if (currentObject != null)
 					{ 
 						currentObject.UpdateSpriteOrder();
@@ -1672,7 +1672,7 @@ public class EnvironmentMap :
 	private T CheckRay<T>(Vector3 pos, int mask, ref Vector3 touchPoint)
 	{
 		Ray ray = EnvCam.ScreenPointToRay(pos);
-		int layerMask = (1 << (int)mask);
+		int layerMask = (1 << mask);
 		if (Physics.Raycast(ray, out RaycastHit rayHit, 150f, layerMask))
 		{
 			T newHit = rayHit.transform.gameObject.GetComponent<T>();

@@ -53,7 +53,7 @@ public class GlowGemBehavior : Touchable {
     }
 
     private void PlayHitAnim (Vector3 hitPoint) {
-        GameObject hit = Instantiate (HitSpine, transform) as GameObject;
+        GameObject hit = Instantiate (HitSpine, transform);
         if (hit == null) {
             return;
         }

@@ -720,7 +720,7 @@ public class IceCreamLocation : LocationController, InputInterfaces.IDownListene
             }
 
             // Effects
-			SpawnLandOnScoopEffect(scoop.FlavorColor, scoop.transform.position, scoop.Joint.connectedBody ? scoop.Joint.connectedBody.transform.rotation : scoop.transform.rotation, (int)scoop.Scoop.sortingOrder - 1);
+			SpawnLandOnScoopEffect(scoop.FlavorColor, scoop.transform.position, scoop.Joint.connectedBody ? scoop.Joint.connectedBody.transform.rotation : scoop.transform.rotation, scoop.Scoop.sortingOrder - 1);
 
             // Camera
 			if (hitScoop != null) {

@@ -249,7 +249,7 @@ public class InfiniteScroll : MonoBehaviour
 
 		for (int i = 0; i < Width; i++)
 		{
-			var slotGO = (GameObject)Instantiate(SlotTemplate, Container);
+			var slotGO = Instantiate(SlotTemplate, Container);
 			slotGO.SetActive(true);
 			slotGO.name = "Slot_" + i;
 
@@ -571,7 +571,7 @@ public class InfiniteScroll : MonoBehaviour
 			{
 				if (selected.Id == _items[i].Id)
 				{
-					int halfWidth = (int)(Width / 2);
+					int halfWidth = Width / 2;
 					if (i < halfWidth)
 					{
 						startingItem = _items.Length - (halfWidth - i);

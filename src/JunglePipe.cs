@@ -42,7 +42,7 @@ public class JunglePipe : Touchable
         SpinePipe.PlayAnimation("instrument"+Id.ToString());
         // Each tap spawns a new note under the pipe that is destroyed after 2 seconds, so rapid
         // taps can show several notes at once.
-        GameObject note = GameObject.Instantiate(NoteFX, transform) as GameObject;
+        GameObject note = GameObject.Instantiate(NoteFX, transform);
         note.SetActive(true);
         RedTween.Wait(2f, delegate () 
         {

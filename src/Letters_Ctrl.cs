@@ -115,7 +115,7 @@ public class Letters_Ctrl : DialogController
 
     LettersSprayBottle SpawnSprayBottle(Color color, bool isRainbow = false)
     {
-        LettersSprayBottle bottle = Instantiate(SprayBottlePrefab) as LettersSprayBottle;
+        LettersSprayBottle bottle = Instantiate(SprayBottlePrefab);
         if (bottle)
         {
             bottle.transform.SetParent(SprayBottles, false);

@@ -974,7 +974,7 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
 
             for (int i = 0; i < _modifierItems.Length; i++)
             {
-                GameObject spawn = Instantiate(_modifierItems[i].ItemPrefab.gameObject) as GameObject;
+                GameObject spawn = Instantiate(_modifierItems[i].ItemPrefab.gameObject);
 
                 if (spawn)
                 {
@@ -1471,7 +1471,7 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
 
             for (int i = 0; i < _moldItems.Length; i++)
             {
-                MoldMakerMold mold = Instantiate(MoldPrefab) as MoldMakerMold;
+                MoldMakerMold mold = Instantiate(MoldPrefab);
 
                 if (mold)
                 {
@@ -1633,7 +1633,7 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
 
             yield return new WaitForSeconds(1.0f);
 
-            _moldCastFX = Instantiate(MoldCastFXPrefab) as MoldMakerMoldCastFX;
+            _moldCastFX = Instantiate(MoldCastFXPrefab);
 
             if (_moldCastFX != null)
             {
@@ -1707,7 +1707,7 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
 
         FloatAnimateMold(TargetMold.gameObject);
 
-        GameObject ringFX = Instantiate(MoldRingFXPrefab) as GameObject;
+        GameObject ringFX = Instantiate(MoldRingFXPrefab);
         ringFX.transform.SetParent(TargetMold.transform, false);
 
         NextStep();
@@ -1944,7 +1944,7 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
 
     private void SpawnMoldBreakLightFX(Transform mold)
     {
-        _moldCastRevealFX = Instantiate(MoldCastRevealFXPrefab) as GameObject;
+        _moldCastRevealFX = Instantiate(MoldCastRevealFXPrefab);
 
         if (_moldCastRevealFX)
         {
@@ -2055,7 +2055,7 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
     {
         if (MoldCastData != null && _moldCast == null)
         {
-            _moldCast = Instantiate(MoldCastPrefab) as MoldMakerMoldCast;
+            _moldCast = Instantiate(MoldCastPrefab);
 
             if (_moldCast)
             {
@@ -2079,7 +2079,7 @@ public class MoldMakerLocation : LocationController, InputInterfaces.ITapListene
                     {
                         if (_modifierItems[i].Id.Equals(MoldCastData.ModifierId))
                         {
-                            GameObject spawn = Instantiate(_modifierItems[i].FXPrefab) as GameObject;
+                            GameObject spawn = Instantiate(_modifierItems[i].FXPrefab);
 
                             if (spawn)
                             {

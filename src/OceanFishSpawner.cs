@@ -73,7 +73,7 @@ public class OcenFishSpawner : Touchable
         if (Physics.Raycast(ray, out hitInfo, 80f, mask))
         {
             // The fish is parented to the spawner, so it is also destroyed if the spawner goes.
-            GameObject go = Instantiate(FishPrefab, transform) as GameObject;
+            GameObject go = Instantiate(FishPrefab, transform);
             go.transform.position = hitInfo.point;
             go.SetActive(true);
         }

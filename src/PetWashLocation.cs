@@ -236,7 +236,7 @@ public class PetWashLocation : LocationController, IDragListener
             {
                 // The effects are parented to the hat socket so suds and drips follow the pet's
                 // head.
-                var eff = (GameObject) Instantiate(PetEffectsPrefab, hatTransform);
+                var eff = Instantiate(PetEffectsPrefab, hatTransform);
                 _petEffectsRoot = eff.GetComponent<WashPetEffectsRoot>();
             }
         }
@@ -655,7 +655,7 @@ public class PetWashLocation : LocationController, IDragListener
         // With NEED_SOAP = 0, the soap request uses RequestIcons[0].
         var icon = RequestIcons[(int)state];
 
-        var bubbleInstance = (GameObject) Instantiate(_requestBubblePrefab, _petCharacter.transform);
+        var bubbleInstance = Instantiate(_requestBubblePrefab, _petCharacter.transform);
         _requestBubbleInstance = bubbleInstance.GetComponent<RequestBubble>();
 
         var pb = _petCharacter.GetComponent<PetBase>();

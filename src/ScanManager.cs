@@ -193,7 +193,7 @@ public class ScanManager : MonoBehaviour
 		// Loads the line prefab from Resources; it must exist at this path or Instantiate fails.
 		GameObject obj = Resources.Load("Scanner/GreenLine") as GameObject;
 
-		GameObject go = (GameObject)GameObject.Instantiate(obj);
+		GameObject go = GameObject.Instantiate(obj);
 		LineRenderer lr = go.GetComponent<LineRenderer>();
 		lr.positionCount = newLine.Length;
 		lr.loop = true;

@@ -30,7 +30,7 @@ public class SoundManager : ManagerBase
 		// instead of waiting.
 		for(int i = 0; i < 8; i++)
 		{
-			GameObject newTemplate = GameObject.Instantiate(TemplateSource.gameObject, transform) as GameObject;
+			GameObject newTemplate = GameObject.Instantiate(TemplateSource.gameObject, transform);
 			AudioSource source = newTemplate.GetComponent<AudioSource>();
 			_sources.Add(source);
 			_availableIndices.Enqueue(i);

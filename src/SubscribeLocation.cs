@@ -106,7 +106,7 @@ public class SubscribeLocation : LocationController
                 // call finishedCallback. The callback must run exactly once.
                 goingForScreen = true;
                 StartCoroutine(Managers.AssetBundleHelperManager.LoadAssetAsyncFromMap(data.ScreenPrefab, false,
-                    (System.Action<GameObject>)((GameObject assetPrefabObj) =>
+                    ((GameObject assetPrefabObj) =>
                     {
                         // If the prefab fails to load, the existing screen (if any) is kept and
                         // initialised instead.
@@ -120,7 +120,7 @@ public class SubscribeLocation : LocationController
                                 Destroy(activeScreen.gameObject);
                             }
 
-                            GameObject actualScreen = Instantiate(assetPrefabObj) as GameObject;
+                            GameObject actualScreen = Instantiate(assetPrefabObj);
                             activeScreen = actualScreen.GetComponent<SubscribeScreen>();
                             activeScreen.Canvas.worldCamera = MainCamera;
                         }

@@ -166,7 +166,7 @@ public class Videos_Ctrl : DialogController
 
     void CreateVideoThumb(VideoData videoData)
     {
-        VideosThumb video = Instantiate(VideoPrefab) as VideosThumb;
+        VideosThumb video = Instantiate(VideoPrefab);
         if (video)
         {
             video.transform.SetParent(VideosContent, false);
@@ -502,7 +502,7 @@ public class Videos_Ctrl : DialogController
         if (_location.VidPlayer.isPrepared)
         {
             // Seeking completes asynchronously; the bar is refreshed again in OnVideoSeekComplete.
-            _location.VidPlayer.frame = (long)(Mathf.RoundToInt(_location.VidPlayer.frameCount * pecent));
+            _location.VidPlayer.frame = Mathf.RoundToInt(_location.VidPlayer.frameCount * pecent);
         }
         UpdateProgressBar(true);
         ResetHideCtrlsTimer();
