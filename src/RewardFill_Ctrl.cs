@@ -377,7 +377,7 @@ public class RewardFill_Ctrl : DialogController
             {
                 // Runs from a full 640 down to the fill ReInit reloaded, with the radius going
                 // from 30 to the matching value.
-                int amt = (int)Mathf.Lerp(640, _currentFill, value);
+                int amt = (int)Mathf.Lerp(SIZE, _currentFill, value);
                 Fill.sizeDelta = new Vector2(amt, 0f);
 
                 int rad = (int)Mathf.Lerp(30f, radAmt, value);
