@@ -162,11 +162,11 @@ public class Shake : MonoBehaviour {
             _animShake.ForceEnd();
             _animShake.Kill();
             _animShake = null;
-        }
 
-        // Target must be set here; Stop runs before OnEnable when disabled or destroyed, and
-        // always snaps back to the origin.
-        Target.transform.localPosition = _origin;
+            // Only a running shake has moved the target, so only then does it snap back to the
+            // origin.
+            Target.transform.localPosition = _origin;
+        }
     }
 
 }

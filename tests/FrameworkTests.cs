@@ -301,6 +301,30 @@ public class FrameworkTests
         Assert.Equal(Vector3.zero, camera.transform.position);
     }
 
+    [Fact]
+    public void AnObjectSwitchedOffOutsideAShakeStaysWhereItIs()
+    {
+        PlayerLoopRunner.Reset();
+        // Never shaken.
+        GameObject still = new GameObject("Still");
+        still.SetActive(false);
+        still.AddComponent<Shake>().ShakeOnEnabled = false;
+        still.transform.localPosition = new Vector3(3f, 0f, 0f);
+        still.SetActive(true);
+        still.SetActive(false);
+        Assert.Equal(new Vector3(3f, 0f, 0f), still.transform.localPosition);
+
+        // Shaken once when switched on, then moved on.
+        GameObject moved = new GameObject("Moved");
+        moved.transform.localPosition = new Vector3(5f, 0f, 0f);
+        moved.AddComponent<Shake>();
+        Frames(60);
+        Assert.Equal(new Vector3(5f, 0f, 0f), moved.transform.localPosition);
+        moved.transform.localPosition = new Vector3(7f, 0f, 0f);
+        moved.SetActive(false);
+        Assert.Equal(new Vector3(7f, 0f, 0f), moved.transform.localPosition);
+    }
+
     #endregion
 
     #region GameModeManager

@@ -647,6 +647,12 @@ namespace Red
             /// </summary>
             public float Advance(float dt)
             {
+                // A step ends once: a set ended from the step's own end action does not run it
+                // again.
+                if (Done)
+                {
+                    return dt;
+                }
                 bool targetGone = ReferenceEquals(_target, null) ? false : _target == null;
                 if (!_started)
                 {
