@@ -379,10 +379,17 @@ public class SaveManager : GameTools.ManagerBase
 
         if (!String.IsNullOrEmpty(json))
         {
-            _saveFile = JsonUtility.FromJson<EvmevanSaveFile>(json);
+            try
+            {
+                _saveFile = JsonUtility.FromJson<EvmevanSaveFile>(json);
+            }
+            catch (Exception ex) {
+                // A save that does not parse stays null and is replaced below.
+                Debug.LogWarning("Parsing Player Save Data: " + ex.Message);
+            }
 
             // A save without a player id is discarded and replaced.
-            if (string.IsNullOrEmpty(_saveFile.PlayerId))
+            if (_saveFile != null && string.IsNullOrEmpty(_saveFile.PlayerId))
             {
                 Debug.Log("Player Save File is invalid. No Player ID. Creating a new Save file.");
                 _saveFile = null;
@@ -433,7 +440,14 @@ public class SaveManager : GameTools.ManagerBase
         if (json != null && json.Length > 0)
         {
             // Id and IdType are not serialized, so they stay empty until SetIds is called.
-            _admin = JsonUtility.FromJson<AdminData>(json);
+            try
+            {
+                _admin = JsonUtility.FromJson<AdminData>(json);
+            }
+            catch (Exception ex)
+            {
+                Debug.LogWarning("Parsing Admin Save Data: " + ex.Message);
+            }
         }
 
         yield return null;

@@ -98,10 +98,12 @@ public class SaveDataTests
         Assert.Contains("\"PlayerId\":\"Kid\"", File.ReadAllText(GameSave(data, "PlayerSave.txt")));
     }
 
-    /// <summary>An id-less save on the device is replaced by a fresh one, and the game still boots.</summary>
+    /// <summary>An id-less or cut-off save on the device is replaced by a fresh one, and the game still boots.</summary>
     [Theory]
     [InlineData("PlayerSave.txt", "{\"PlayerName\":\"Ann\"}")]
-    public void AnIdLessSaveFileIsReplacedAndTheGameBoots(string file, string contents)
+    [InlineData("PlayerSave.txt", "{\"PlayerId\":\"Ann\",\"Player")]
+    [InlineData("Admin.txt", "{\"m_lastActiveMember\":\"Ki")]
+    public void AnIdLessOrCutOffSaveFileIsReplacedAndTheGameBoots(string file, string contents)
     {
         string data = TravelTests.NewDataFolder();
         Directory.CreateDirectory(Path.Combine(data, "GameSave"));
