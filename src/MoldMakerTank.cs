@@ -230,8 +230,8 @@ public class MoldMakerTank : MonoBehaviour
             _shaking = true;
 
             ClearModifier();
-            // The static fill is hidden while the shake animator shows its own fill. Nothing in
-            // this method re-enables it.
+            // The static fill is hidden while the shake animator shows its own fill, until
+            // OnStopShake shows it again.
             Fill.enabled = FillSurface.enabled = FillTop.enabled = false;
             ShakeFillAnimator.SetBool("Shaking", true);
         }
@@ -243,6 +243,7 @@ public class MoldMakerTank : MonoBehaviour
         {
             _shaking = false;
 
+            Fill.enabled = FillSurface.enabled = FillTop.enabled = true;
             ShakeFillAnimator.SetBool("Shaking", false);
         }
     }

@@ -360,4 +360,18 @@ public class TravelTests
         StepUntil(() => Managers.DialogManager.GetActiveDialog<MoldMaker_Ctrl>("MoldMakerDialog") != null);
         Assert.Equal(MoldMakerGameStep.MIX, maker.CurrentStep);
     }
+
+    [Fact]
+    public void TheMoldMakersTankShowsItsLiquidAgainOnceAShakeStops()
+    {
+        Boot boot = StartWithSceneParts("MoldMaker");
+        DialogWithParts<MoldMaker_Ctrl>("MoldMakerDialog");
+        Assert.True(boot.Run(600), boot.Report());
+
+        MoldMakerTank tank = ((MoldMakerLocation)Boot.CurrentLocation).Tank;
+        tank.OnStartShake();
+        Assert.False(tank.Fill.enabled);
+        tank.OnStopShake();
+        Assert.True(tank.Fill.enabled && tank.FillTop.enabled && tank.FillSurface.enabled);
+    }
 }
