@@ -325,8 +325,7 @@ public class LettersObject : MonoBehaviour
     }
     bool IsHit(Rect area, Vector3 position)
     {
-        // Cells are in local space, so the touch is converted to local space first.
-        position = transform.InverseTransformPoint(position);
+        // Cells are in world space, as the stencil's bounds are, and so is the touch.
         position.z = 0;
 
         // The touch box is 1.5 cells wide, so one touch can mark its neighbouring cells too.
@@ -378,7 +377,7 @@ public class LettersObject : MonoBehaviour
                 if (!IsFillComplete)
                 {
                     Gizmos.color = Color.yellow;
-                    Gizmos.DrawWireCube(transform.position + new Vector3(_dragRect.x + (_dragRect.width * 0.5f), (_dragRect.y - (_dragRect.height * 0.5f))), new Vector3(_dragRect.width, _dragRect.height, 0));
+                    Gizmos.DrawWireCube(new Vector3(_dragRect.x + (_dragRect.width * 0.5f), (_dragRect.y - (_dragRect.height * 0.5f))), new Vector3(_dragRect.width, _dragRect.height, 0));
                 }
             }
         }

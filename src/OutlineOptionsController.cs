@@ -166,13 +166,20 @@ public class OutlineOptionsController : MonoBehaviour
 	private void ProcessImage()
 	{
 		_process.AverageEdgeDirections = AverageEdgeDirections;
-		// Null settings are passed, so the slider values other than AverageEdgeDirections never
-		// reach the processes; OutlineProcess casts null to EdgeSettings and then reads its
-		// fields.
-		_process.Process(_original, null);
+		// Contrasts below the white point draw white and those from the black point on draw black.
+		_process.Process(_original, new EdgeSettings { LowContrastCutOff = LumWhitePoint, WhitePoint = LumWhitePoint, BlackPoint = LumBlackPoint });
 		// Runs on the same original as the outline pass, not on its output, so the two results are
-		// independent layers.
-		_shadowsProcess.Process(_original, null);
+		// independent layers. The level sliders count 0 to 255, as the shadow pass's histogram does.
+		_shadowsProcess.Process(_original, new ShadowSettings
+		{
+			PosterizeLevels = PosterizationLevels,
+			ShadWhitePoint = ShadWhitePoint / 255f,
+			ShadBlackPoint = ShadBlackPoint / 255f,
+			ShadBlackOutput = ShadBlackOutput / 255f,
+			LightWhitePoint = LightWhitePoint / 255f,
+			LightBlackPoint = LightBlackPoint / 255f,
+			LightWhiteOutput = LightWhiteOutput / 255f
+		});
 		// Refreshes the displayed result after both passes have finished.
 		DemoGame.Inst.LastView();
 		Debug.Log("Processing Image...");

@@ -46,8 +46,7 @@ public class ShadowProcess : BaseImageProcess
 	private void ProcessSettings(FilterSettings settings)
 	{
 		_settings = (ShadowSettings) settings;
-		// Null settings fall back to fixed defaults, which is the path the options controllers
-		// take.
+		// Null settings fall back to fixed defaults.
 		if (_settings == null)
 		{
 			_settings = new ShadowSettings();

@@ -72,9 +72,16 @@ public class ShadowsOptionsController : MonoBehaviour
 	
 	private void ProcessImage()
 	{
-		// Null settings make ShadowProcess use its own defaults, so these fields only trigger
-		// reprocessing.
-		_process.Process(_original, null);
+		_process.Process(_original, new ShadowSettings
+		{
+			PosterizeLevels = PosterizeLevels,
+			ShadWhitePoint = ShadWhitePoint,
+			ShadBlackPoint = ShadBlackPoint,
+			ShadBlackOutput = ShadBlackOutput,
+			LightWhitePoint = LightWhitePoint,
+			LightBlackPoint = LightBlackPoint,
+			LightWhiteOutput = LightWhiteOutput
+		});
 		DemoGame.Inst.LastView();
 		// The snapshot is taken after processing so a change is not lost if processing fails.
 		_oldWhitePoint = ShadWhitePoint;

@@ -429,6 +429,66 @@ public class GameRulesTests
     }
 
     [Fact]
+    public void ThePhotoFilterOptionsReachTheOutlineAndShadowPasses()
+    {
+        PlayerLoopRunner.Reset();
+        // The filter prototype's canvas with its parts, shown on the photo scene of DemoGame.
+        ArtCanvas canvas = new GameObject("FilterDialog").AddComponent<ArtCanvas>();
+        TravelTests.GiveParts(canvas, 2);
+        canvas.ViewButtons = new List<Button>();
+        for (int i = 0; i < 9; i++) canvas.ViewButtons.Add(new GameObject("View", typeof(Image)).AddComponent<Button>());
+        DemoGame.Inst.PhotoScene = new GameObject("PhotoScene").AddComponent<PhotoSceneControl>();
+        DemoGame.Inst.PhotoScene.FilterDialog = canvas;
+        // 12 x 12, black on the left half and white on the right.
+        Texture2D picture = new Texture2D(12, 12);
+        Color[] pixels = new Color[12 * 12];
+        for (int i = 0; i < pixels.Length; i++) pixels[i] = i % 12 < 6 ? Color.black : Color.white;
+        picture.SetPixels(pixels);
+
+        // Outline white and black points 60 and 100; the shadows' black output at 102 of 255.
+        canvas.SetDefaults(60, 100, 0, 0, 32, 48, 25, 102, 252, 150, 178);
+        canvas.ProcessImage(picture, true, true, false);
+        Color Shown(int x, int y) { return ((Texture2D)canvas.BackgroundImage.texture).GetPixels()[y * 12 + x]; }
+        canvas.ViewOutlines();
+        Assert.Equal(Color.black, Shown(5, 6));
+        Assert.Equal(Color.white, Shown(2, 6));
+        canvas.ViewShadows();
+        Assert.Equal(0.4f, Shown(2, 6).r, 3);
+
+        // The shadows-only options, changed after the first pass.
+        ShadowProcess shadows = new ShadowProcess();
+        ShadowsOptionsController options = new GameObject("ShadowOptions").AddComponent<ShadowsOptionsController>();
+        options.Initialize(shadows, picture);
+        Assert.Equal(0.3f, shadows.ResultPixels.Pixels[2, 6].r, 3);
+        options.ShadBlackOutput = 0.5f;
+        PlayerLoopRunner.Step();
+        Assert.Equal(0.5f, shadows.ResultPixels.Pixels[2, 6].r, 3);
+    }
+
+    // ---------------------------------------------------------------- letters
+
+    [Fact]
+    public void TracingOverALetterAwayFromTheOriginCompletesIt()
+    {
+        PlayerLoopRunner.Reset();
+        // A letter 140 units square, standing at (300, 100).
+        GameObject go = new GameObject("Letter");
+        go.transform.position = new Vector3(300f, 100f, 0f);
+        LettersObject letter = go.AddComponent<LettersObject>();
+        letter.StepPaths = new BezierPathDisplay[0];
+        letter.HitArea = go.AddComponent<PolygonCollider2D>();
+        letter.HitArea.points = new[] { new Vector2(-70f, -70f), new Vector2(70f, -70f), new Vector2(70f, 70f), new Vector2(-70f, 70f) };
+        // As Setup builds the letter's cells.
+        typeof(LettersObject).GetMethod("CalulateHitAreas", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(letter, null);
+
+        for (float x = 240f; x <= 360f; x += 20f)
+            for (float y = 40f; y <= 160f; y += 20f)
+                letter.MarkAreaComplete(new Vector3(x, y, 0f));
+
+        Assert.True(letter.IsFillComplete);
+    }
+
+    [Fact]
     public void ATrailingPointLiesItsDistanceBackAlongTheTrail()
     {
         TrailSpline trail = new TrailSpline(100f, 1f);
