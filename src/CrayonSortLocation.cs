@@ -350,8 +350,9 @@ public class CrayonSortLocation : LocationController, InputInterfaces.IDownListe
         _completedObjCount = 0;
         _dialog.ResetObjectives();
 
-        SetupBoxes();
+        // The round shows or hides boxes 1 and 2, so the boxes are set up after it.
         SetupRound();
+        SetupBoxes();
 
         if (_rounds == 0)
         {

@@ -276,6 +276,44 @@ public class TravelTests
         Assert.Equal("Active", Boot.LocationState(game));
     }
 
+    [Fact]
+    public void TheBoxesThatARoundShowsGetColoursOfTheirOwn()
+    {
+        CrayonSortBox[] boxes = new CrayonSortBox[3];
+        Boot boot = StartWithSceneParts("CrayonSort", null, scene =>
+        {
+            CrayonSortLocation sorting = (CrayonSortLocation)scene;
+            // One box in the first round and three in the next; the scene hides the second and third.
+            sorting.RoundSettings = new[] { new CrayonSortRound(), new CrayonSortRound { SecondBox = true, ThirdBox = true } };
+            for (int i = 0; i < 3; i++)
+            {
+                GameObject box = new GameObject("Box" + i);
+                box.transform.SetParent(scene.transform, false);
+                boxes[i] = box.AddComponent<CrayonSortBox>();
+                GiveParts(boxes[i], 1);
+                box.SetActive(i == 0);
+            }
+            sorting.Boxes = boxes;
+        });
+        DialogWithParts<CrayonSort_Ctrl>("CrayonSortDialog");
+        GameObject objective = new GameObject("CrayonSortObjective_Module");
+        objective.SetActive(false);
+        GiveParts(objective.AddComponent<CrayonSortObjective>(), 1);
+        Resources.RegisterPrefab(objective.name, objective);
+        Assert.True(boot.Run(600), boot.Report());
+        CrayonSortLocation game = (CrayonSortLocation)Boot.CurrentLocation;
+        StepUntil(() => game.IsPlaying);
+
+        // The first round's reward cutscene ends.
+        game.IsCutscene = true;
+        game.EndCutscene();
+
+        Assert.Equal(1, game.CurrentRound);
+        int[] colours = Array.ConvertAll(boxes, box => box.CurrentColorIndex);
+        Assert.DoesNotContain(-1, colours);
+        Assert.Equal(3, new HashSet<int>(colours).Count);
+    }
+
     /// <summary>
     /// Boots at the location with its scene's parts, saves a new pet, whose model is not in the content
     /// folder so that it is never built, and names it in the location state; returns that first visit.
