@@ -203,12 +203,11 @@ public class HatcheryLocation : LocationController, InputInterfaces.IDownListene
     public override void Terminate()
     {
         // The screenshot coroutine is started first so it can still read _petId and _pet; it calls
-        // base.Terminate again when it finishes.
+        // base.Terminate when it finishes, so the scene is unloaded only after the portrait is
+        // taken.
         StartCoroutine(SnapScreenshot(base.Terminate));
 
         Signal.RemoveListener(SignalType.ColoringToolsOpened, FireOnColoringDrawerOpened);
-
-        base.Terminate();
     }
 
     public override string Parent

@@ -314,6 +314,39 @@ public class TravelTests
         Assert.Equal(3, new HashSet<int>(colours).Count);
     }
 
+    [Fact]
+    public void LeavingTheHatcheryWithANewPetTakesItsPortraitBeforeTheSceneGoes()
+    {
+        // The egg's poof: two particle systems, the second on its second child.
+        Boot boot = StartWithSceneParts("Hatchery", null, scene =>
+        {
+            GameObject poof = ((HatcheryLocation)scene).Egg.PoofFX;
+            poof.AddComponent<ParticleSystem>();
+            new GameObject("Ring").transform.SetParent(poof.transform, false);
+            new GameObject("Sparks", typeof(ParticleSystem)).transform.SetParent(poof.transform, false);
+        });
+        Assert.True(boot.Run(600), boot.Report());
+        HatcheryLocation hatchery = (HatcheryLocation)Boot.CurrentLocation;
+
+        // The pet as the hatch leaves it: its id and its character, posed by an animator.
+        GameObject pet = new GameObject("Pet");
+        new GameObject("Model", typeof(Animator)).transform.SetParent(pet.transform, false);
+        Character character = pet.AddComponent<Character>();
+        character.enabled = false;
+        character.AnimationController = pet.AddComponent<CharacterAnimatorController>();
+        typeof(HatcheryLocation).GetField("_petId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hatchery, "NewPet");
+        typeof(HatcheryLocation).GetField("_pet", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hatchery, character);
+
+        string log = Logged(() =>
+        {
+            Managers.LocationManager.GoTo("BookBrowser");
+            StepUntil(Arrived<BookBrowserLocation>);
+        });
+        Assert.True(File.Exists(Path.Combine(Data.PDP_PATH, "PetPortraits/NewPet.png")));
+        // The scene goes only once the portrait is taken.
+        Assert.True(log.IndexOf("Captured  Pet Image: NewPet") < log.IndexOf("Scene Hatchery - Unloading"));
+    }
+
     /// <summary>
     /// Boots at the location with its scene's parts, saves a new pet, whose model is not in the content
     /// folder so that it is never built, and names it in the location state; returns that first visit.
