@@ -68,14 +68,15 @@ public class ColoringControls_Ctrl : DialogController
 
     private void FillBrushDropDown()
     {
-        // _brushItems stays empty after this, so OnBrushDropdownChanged finds no item for any
-        // index.
+        // Each option's brush stands at the same index of _brushItems; a brush that the inventory
+        // has not loaded is null there, and OnBrushDropdownChanged skips it.
         _brushItems.Clear();
         _brushDropdown.ClearOptions();
         List<string> options = new List<string>();
         foreach(BrushData brush in _brushesData.Brushes)
         {
             options.Add(brush.Name);
+            _brushItems.Add(Managers.Inventory.GetItem<BrushItem>(InvType.Brush, brush.Id));
         }
         _brushDropdown.AddOptions(options);
     }

@@ -314,10 +314,9 @@ public class TravelTests
         Assert.Equal(3, new HashSet<int>(colours).Count);
     }
 
-    [Fact]
-    public void LeavingTheHatcheryWithANewPetTakesItsPortraitBeforeTheSceneGoes()
+    /// <summary>Boots at the hatchery with its scene's parts; its egg's poof is two particle systems, the second on its second child.</summary>
+    static HatcheryLocation EnterTheHatchery()
     {
-        // The egg's poof: two particle systems, the second on its second child.
         Boot boot = StartWithSceneParts("Hatchery", null, scene =>
         {
             GameObject poof = ((HatcheryLocation)scene).Egg.PoofFX;
@@ -326,7 +325,39 @@ public class TravelTests
             new GameObject("Sparks", typeof(ParticleSystem)).transform.SetParent(poof.transform, false);
         });
         Assert.True(boot.Run(600), boot.Report());
-        HatcheryLocation hatchery = (HatcheryLocation)Boot.CurrentLocation;
+        return (HatcheryLocation)Boot.CurrentLocation;
+    }
+
+    [Fact]
+    public void TheBrushChosenInTheColoringControlsIsTheSurfacesBrush()
+    {
+        HatcheryLocation hatchery = EnterTheHatchery();
+        // The egg's drawing surface with its parts, as its Initialize leaves it.
+        GiveParts(hatchery.Surface.Coloring, 1);
+        hatchery.Surface.Coloring.CurrentBrushContext = new BrushContext();
+        // The controls' prefab with its sliders and dropdowns.
+        ColoringControls_Ctrl controls = DialogWithParts<ColoringControls_Ctrl>("ColoringControls");
+        foreach (string part in new[] { "_sizeSlider", "_spacingSlider", "_brushDropdown", "_colorDropdown" })
+        {
+            FieldInfo field = typeof(ColoringControls_Ctrl).GetField(part, BindingFlags.NonPublic | BindingFlags.Instance);
+            GameObject partObject = new GameObject(part);
+            partObject.transform.SetParent(controls.transform, false);
+            field.SetValue(controls, partObject.AddComponent(field.FieldType));
+        }
+        typeof(ColoringControls_Ctrl).GetField("_brushColors", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controls, new List<Color> { Color.red });
+
+        // As the egg's drawing area opens them; the first brush is chosen.
+        Managers.DialogManager.StartCoroutine(Managers.DialogManager.ShowAsync<DialogController>("ColoringControls", "Standard"));
+        StepUntil(() => Managers.DialogManager.GetActiveDialog<ColoringControls_Ctrl>("ColoringControls") != null);
+
+        Assert.Equal("Crayon", hatchery.Surface.Coloring.CurrentBrushContext.Brush.Id);
+        Assert.Equal(24f, hatchery.Surface.Coloring.CurrentBrushContext.Brush.Size);
+    }
+
+    [Fact]
+    public void LeavingTheHatcheryWithANewPetTakesItsPortraitBeforeTheSceneGoes()
+    {
+        HatcheryLocation hatchery = EnterTheHatchery();
 
         // The pet as the hatch leaves it: its id and its character, posed by an animator.
         GameObject pet = new GameObject("Pet");
