@@ -83,6 +83,7 @@ public class InfiniteScroll : MonoBehaviour
 
 	private float _scaleFactor = 1;
 	private bool _scrollActive = true;
+	private bool _centerWhenSelected;
 	
 	float _containerWidth = 1150;
 
@@ -217,6 +218,14 @@ public class InfiniteScroll : MonoBehaviour
 		_swatches = new Swatch_Module[0];
 		_items = new SwatchData[0];
 
+		// A strip whose last list fitted scrolls and centers again for the next one, which
+		// Initialize measures anew.
+		if (!_scrollActive)
+		{
+			_scrollActive = true;
+			CenterWhenSelected = _centerWhenSelected;
+		}
+
 		_initialized = false;
 	}
 
@@ -268,11 +277,12 @@ public class InfiniteScroll : MonoBehaviour
 		}
 
 		// When every item fits inside the visible width, scrolling and centering on selection are
-		// turned off.
+		// turned off until Clear.
 		if (_slots.Length == _items.Length && _items.Length * HorzSpacing < _containerWidth)
 		{
 			Debug.Log("No Need to scroll this " + gameObject.name);
 			_scrollActive = false;
+			_centerWhenSelected = CenterWhenSelected;
 			CenterWhenSelected = false;
 		}
 
@@ -442,7 +452,7 @@ public class InfiniteScroll : MonoBehaviour
 
 	/// <summary>
 	/// Rebuilds the strip in place: slots return to their start positions and the existing modules
-	/// are re-filled, with no modules created or destroyed.
+	/// are re-filled, but a grouped strip's slots get new modules of their items' kinds (SetSlot).
 	/// </summary>
 	public void ResetItems(BaseData selected = null)
 	{
@@ -475,7 +485,12 @@ public class InfiniteScroll : MonoBehaviour
 
 			if (slot >= _swatches.Length)
 				slot -= _swatches.Length;
-			_swatches[slot].SetData(_items[index]);
+			// In a grouped strip a slot may change between a divider and an item, so it gets the
+			// module of its item's kind.
+			if (string.IsNullOrEmpty(_dividerName))
+				_swatches[slot].SetData(_items[index]);
+			else
+				SetSlot(slot, _items[index]);
 
 			_botPointer = index;
 		}
@@ -514,6 +529,15 @@ public class InfiniteScroll : MonoBehaviour
 	private void FillContent(BaseData selected, string module, string divider = "")
 	{
 		int startingItem = FindStartingItem(selected);
+
+		// The modules of the list before go, so that the new ones do not pile up over them.
+		if (_swatches != null)
+		{
+			for (int i = 0; i < _swatches.Length; i++)
+			{
+				_controller.DestroyModule(_swatches[i]);
+			}
+		}
 
 		_swatches = new InfiniteScrollModule[_slots.Length];
 		_topPointer = startingItem;

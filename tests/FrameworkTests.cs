@@ -327,6 +327,91 @@ public class FrameworkTests
 
     #endregion
 
+    #region InfiniteScroll
+
+    /// <summary>
+    /// A strip of three slots 100 apart on the error screen's dialog, with a module prefab for items
+    /// and one for the dividers between groups.
+    /// </summary>
+    static InfiniteScroll ScrollOnADialog(out DialogController dialog)
+    {
+        TravelTests.BootAt("ErrorRecovery");
+        dialog = Managers.DialogManager.GetDialog(Dialog);
+        GameObject item = new GameObject("ItemModule", typeof(RectTransform));
+        item.SetActive(false);
+        item.AddComponent<PageDivide_Module>();
+        Resources.RegisterPrefab(item.name, item);
+        GameObject divider = new GameObject("DividerModule", typeof(RectTransform));
+        divider.SetActive(false);
+        divider.AddComponent<CostumeDividerModule>();
+        Resources.RegisterPrefab(divider.name, divider);
+
+        GameObject strip = new GameObject("Scroll", typeof(RectTransform), typeof(UnityEngine.EventSystems.EventTrigger));
+        strip.transform.SetParent(dialog.transform, false);
+        InfiniteScroll scroll = strip.AddComponent<InfiniteScroll>();
+        scroll.Container = new GameObject("Container", typeof(RectTransform)).GetComponent<RectTransform>();
+        scroll.Container.SetParent(strip.transform, false);
+        scroll.SlotTemplate = new GameObject("Slot", typeof(RectTransform));
+        scroll.SlotTemplate.SetActive(false);
+        scroll.SlotTemplate.transform.SetParent(strip.transform, false);
+        scroll.Width = 3;
+        scroll.HorzSpacing = 100f;
+        scroll.CenterWhenSelected = true;
+        return scroll;
+    }
+
+    static BaseData[] Items(params string[] ids) { return Array.ConvertAll(ids, id => new BaseData(id)); }
+
+    static string[] ShownIds()
+    {
+        List<string> ids = new List<string>();
+        foreach (InfiniteScrollModule module in UnityEngine.Object.FindObjectsOfType<InfiniteScrollModule>())
+        {
+            // Each module is of its item's kind.
+            Assert.Equal(module.Id.StartsWith("Divider"), module is CostumeDividerModule);
+            ids.Add(module.Id);
+        }
+        ids.Sort(string.CompareOrdinal);
+        return ids.ToArray();
+    }
+
+    [Fact]
+    public void AScrollFilledAgainShowsOnlyTheNewItemsAndScrollsOnceTheyNoLongerFit()
+    {
+        DialogController dialog;
+        InfiniteScroll scroll = ScrollOnADialog(out dialog);
+        scroll.SetItems(Items("a", "b", "c", "d", "e"), dialog, "ItemModule");
+        scroll.SetItems(Items("f", "g", "h", "i", "j"), dialog, "ItemModule");
+        Frames(1);
+        Assert.Equal(new[] { "f", "g", "h" }, ShownIds());
+
+        // Three items fit the strip, so it does not scroll; after a clear, six do not fit.
+        scroll.Clear();
+        scroll.SetItems(Items("a", "b", "c"), dialog, "ItemModule");
+        scroll.Clear();
+        scroll.SetItems(Items("a", "b", "c", "d", "e", "f"), dialog, "ItemModule");
+        Assert.True(scroll.CenterWhenSelected);
+        scroll.SettleOnStartItem(100f, 0.5f, null);
+        Assert.Equal(-100f, scroll.Container.anchoredPosition.x);
+    }
+
+    [Fact]
+    public void AGroupedScrollResetToAnotherItemGivesEachSlotTheModuleOfItsKind()
+    {
+        DialogController dialog;
+        InfiniteScroll scroll = ScrollOnADialog(out dialog);
+        // a, b, Divider_0, c, Divider_1: the strip opens on a, b and the first divider.
+        scroll.SetGroupedItems(new[] { Items("a", "b"), Items("c") }, dialog, "ItemModule", "DividerModule");
+        Frames(1);
+        Assert.Equal(new[] { "Divider_0", "a", "b" }, ShownIds());
+
+        scroll.ResetItems(new BaseData("c"));
+        Frames(1);
+        Assert.Equal(new[] { "Divider_0", "Divider_1", "c" }, ShownIds());
+    }
+
+    #endregion
+
     #region GameModeManager
 
     // A framework part this game does not start: a mode is a prefab the manager makes from its path.
